@@ -1,0 +1,23 @@
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Obnevio.ImportAgent.Config.DetailProfileDialog
+{
+    /// <summary>
+    /// Interaction logic for GeneralTab.xaml
+    /// </summary>
+    public partial class GeneralTab : UserControl
+    {
+        public GeneralTab()
+        {
+            InitializeComponent();
+
+            // Mirrors the tab's layout for right-to-left UI cultures.
+            if (Thread.CurrentThread.CurrentUICulture.TextInfo.IsRightToLeft)
+            {
+                this.FlowDirection = FlowDirection.RightToLeft;
+            }
+        }
+    }
+}

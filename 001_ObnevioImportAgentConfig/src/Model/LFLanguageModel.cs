@@ -1,0 +1,28 @@
+namespace Obnevio.ImportAgent.Config.Model
+{
+    /// <summary>
+    /// Pairs a language's display text with the value that is stored.
+    /// </summary>
+    internal class LFLanguageModel
+    {
+        private string _displayName;
+
+        private string _valueName;
+
+        public LFLanguageModel(string displayName, string valueName)
+        {
+            _displayName = displayName;
+            _valueName = valueName;
+        }
+
+        public string DisplayName
+        {
+            get { return _displayName; }
+        }
+
+        public string ValueName
+        {
+            get { return _valueName; }
+        }
+    }
+}

@@ -1,0 +1,115 @@
+#region Namespaces
+
+using System;
+using System.Linq;
+using System.Text;
+
+#endregion
+
+namespace Obnevio.EmailArchive.Email
+{
+    /// <summary>
+    /// One numbered section of a split content-type parameter; sections sort by number and are
+    /// joined with Merge.
+    /// </summary>
+    public class ContentTypeParameterSection : IComparable<ContentTypeParameterSection>
+    {
+        public string Name { get; }
+        public int Section { get; private set; }
+        public string Charset { get; }
+        public string Language { get; }
+        public string OriginValue { get; private set; }
+        public bool IsQuotedValue { get; }
+        public bool NeedDecode { get; }
+
+        public string Value { get; set; }
+
+        public ContentTypeParameterSection(string name, int section, string charset, string language, string valueSegment, bool isQuotedValue, bool needDecode)
+        {
+            this.Name = name;
+            this.Section = section;
+            this.Charset = charset;
+            this.Language = language;
+            this.OriginValue = valueSegment;
+            this.IsQuotedValue = isQuotedValue;
+            this.NeedDecode = needDecode;
+
+            this.Interpret();
+        }
+
+        private void Interpret()
+        {
+            if (IsQuotedValue)
+            {
+                this.Value = ParseQuotedString(OriginValue);
+            }
+            else if (NeedDecode)
+            {
+                // Percent-escaped values are unescaped without applying Charset.
+                this.Value = string.IsNullOrEmpty(OriginValue) ? string.Empty : Uri.UnescapeDataString(OriginValue);
+            }
+            else
+            {
+                this.Value = OriginValue;
+            }
+        }
+
+        private string ParseQuotedString(string input)
+        {
+            if (string.IsNullOrEmpty(input))
+            {
+                return string.Empty;
+            }
+
+            StringBuilder sb = new StringBuilder(input.Length);
+            bool slashFound = false;
+            foreach (char ch in input)
+            {
+                // A backslash escapes the next character, so "\\" gives one backslash and "\""
+                // gives one quote.
+                if (!slashFound && ch == '\\')
+                {
+                    slashFound = true;
+                }
+                else
+                {
+                    sb.Append(ch);
+                    slashFound = false;
+                }
+            }
+
+            return sb.ToString();
+        }
+
+        public bool Merge(ContentTypeParameterSection p2)
+        {
+            if (p2 == null)
+            {
+                return false;
+            }
+
+            if (!string.Equals(Name, p2.Name, StringComparison.OrdinalIgnoreCase))
+            {
+                return false;
+            }
+
+            // Only the next section in sequence is merged; for example section 1 merges into 0,
+            // and Section becomes 1 so section 2 can follow.
+            if (p2.Section - Section == 1)
+            {
+                this.Section = p2.Section;
+                Value += p2.Value;
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        public int CompareTo(ContentTypeParameterSection other)
+        {
+            return Section - other.Section;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Obnevio.EmailArchive
+{
+    /// <summary>
+    /// The kind of object being imported.
+    /// </summary>
+    public enum ImportObjType
+    {
+        Email,
+        Attachment,
+        DistributionList
+    }
+}

@@ -1,0 +1,4 @@
+namespace Obnevio.EmailArchive.Utils
+{
+    public delegate void GracePeriodHandler(object sender, GracePeriodEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace Obnevio.EmailArchive.Workers
+{
+    public interface ILinkEntryParameters
+    {
+        string SourceLinkName { get; }
+        string TargetLinkName { get; }
+        string Comment { get; }
+    }
+}
