@@ -1,5 +1,3 @@
-using S22.Imap;
-
 namespace Obnevio.EmailArchive
 {
     public class LFMailboxInfo

@@ -55,7 +55,7 @@ namespace Obnevio.EmailArchive.Email
                 LfMailMessage emlAttachmentMessage;
                 errorObjs = Read(input, out emlAttachmentMessage);
 
-                if (errorObjs == LfMailParserErrorObjs.NoError)
+                if (errorObjs == LfMailParserErrorObjs.None)
                 {
                     // When the top-level entity is itself a non-inline attachment, its content
                     // headers are removed and everything after the blank line ending the header is

@@ -17,7 +17,7 @@ namespace Obnevio.EmailArchive.Email
 		{
 			try
 			{
-				contentDisposition = GeneralEmailHeaderParser.RemoveComments(contentDisposition, stripQuotes: true);
+				contentDisposition = GeneralEmailHeaderParser.RemoveComments(contentDisposition, replaceBySpace: true);
 				bool inline;
 				string dispositionType;
 				string fileName;

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using Obnevio.RepositoryAccess;
 
 namespace Obnevio.EmailArchive.Models
 {

@@ -1,5 +1,3 @@
-using Obnevio.RepositoryAccess.ClientManagement;
-using Microsoft.Graph;
 using System.Xml.Serialization;
 
 namespace Obnevio.EmailArchive.Models

@@ -1,4 +1,3 @@
-using Obnevio.EmailArchive.Server;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

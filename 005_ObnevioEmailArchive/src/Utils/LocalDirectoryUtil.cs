@@ -1,11 +1,10 @@
 using System;
 using System.IO;
-using Obnevio.EmailArchive.Resources;
 
 namespace Obnevio.EmailArchive.Utils
 {
     // Helper class containing methods for constructing local directories and managing service data.
-    internal class LocalDirectoryUtil
+    public class LocalDirectoryUtil
     {
         // Service data are stored locally
         private static readonly string ServiceAppDataFolder = "EmailArchiveService";

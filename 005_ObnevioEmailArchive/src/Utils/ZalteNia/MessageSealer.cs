@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using Security.Cryptography;
+using ECDiffieHellmanCng = WindowsCng.ECDiffieHellmanCng;
 
 namespace Obnevio.EmailArchive.Utils.ZalteNia
 {
@@ -477,13 +478,13 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
 
                 // First buffer is the hash algorithm
                 buffers[0].cbBuffer = 14;
-                buffers[0].BufferType = (int)CngNativeMethods.BufferType.KDF_HASH_ALGORITHM;
+                buffers[0].BufferType = CngNativeMethods.KDF_HASH_ALGORITHM;
                 buffers[0].pvBuffer = pszHMAC;
                 Marshal.StructureToPtr(buffers[0], pCurrentBuffer, false);
 
                 // Second buffer is the HMAC secret
                 buffers[1].cbBuffer = 32;
-                buffers[1].BufferType = (int)CngNativeMethods.BufferType.KDF_HMAC_KEY;
+                buffers[1].BufferType = CngNativeMethods.KDF_HMAC_KEY;
                 buffers[1].pvBuffer = pHMACKey;
                 pCurrentBuffer += bufferLength;
                 Marshal.StructureToPtr(buffers[1], pCurrentBuffer, false);
@@ -493,7 +494,7 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
 
                 // A nonzero status means failure. The finally block frees all three native
                 // allocations on every exit path.
-                if (CngNativeMethods.NCryptDeriveKey(this.sharedSecret.DangerousGetHandle(),
+                if (WindowsCng.NCrypt.NCryptDeriveKey(this.sharedSecret.DangerousGetHandle(),
                     @"HMAC",
                     pKdfParamsDesc,
                     hmacKey,

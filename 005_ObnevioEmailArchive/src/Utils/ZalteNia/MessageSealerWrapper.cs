@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using CngKey = WindowsCng.CngKey;
+using ECDiffieHellmanCng = WindowsCng.ECDiffieHellmanCng;
 
 namespace Obnevio.EmailArchive.Utils.ZalteNia
 {
@@ -10,7 +12,7 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
     /// directory, wrapped with machine-scope DPAPI. The key pair agrees with its own public key, so
     /// the same key both seals and opens.
     /// </summary>
-    class MessageSealerWrapper
+    public class MessageSealerWrapper
     {
         private static readonly string SharedInfo = "keys";
         private static readonly byte[] SecureKey = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
