@@ -133,7 +133,7 @@ namespace Obnevio.ImportAgent.Library
                     // Strips the monitored prefix, e.g. monitor "C:\In" and file "C:\In\A\B\x.tif"
                     // give "A\B" after the leading backslash is trimmed.
                     _subdirectory = fullDirectoryName.Substring(monitorDirectoryInfo.FullName.Length);
-                    _subdirectory = _subdirectory.TrimStart('\\');
+                    _subdirectory = _subdirectory.TrimStart('\\', '/');
                 }
                 else
                 {

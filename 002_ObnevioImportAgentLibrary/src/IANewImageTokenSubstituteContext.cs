@@ -5,7 +5,7 @@ using System.Text;
 using Obnevio.Imaging;
 using System.Windows.Media.Imaging;
 using Obnevio.ImportAgent.Logging;
-using Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 
 namespace Obnevio.ImportAgent.Library
 {

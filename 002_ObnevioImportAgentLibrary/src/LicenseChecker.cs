@@ -1,5 +1,5 @@
 using Obnevio.LfLicense;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using System;
 using System.Reflection;
 using System.Timers;
@@ -52,7 +52,7 @@ namespace Obnevio.ImportAgent.Library
 					throw new Exception(Resource.ERRLicenseNoProduct);
 				}
 				ValidationErrorCode code = xmlLicense.Validate(licenseApp);
-				if (code != ValidationErrorCode.NoError)
+				if (code != ValidationErrorCode.Valid)
 				{
 					throw new Exception(code.ToString());
 				}
@@ -139,7 +139,7 @@ namespace Obnevio.ImportAgent.Library
 			try
 			{
 				ValidationErrorCode code = this._xmlLicense.Validate(this._licenseApp);
-				if (code == ValidationErrorCode.NoError)
+				if (code == ValidationErrorCode.Valid)
 				{
 					this._failedReason = null;
 					this._remainingDays = 7;

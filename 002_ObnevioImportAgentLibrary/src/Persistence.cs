@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using Obnevio.ImportAgent.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using Microsoft.Win32;
 
 namespace Obnevio.ImportAgent.Library

@@ -1,6 +1,6 @@
 using Obnevio.DistributedProcessing.ModuleInterface.OcrLfEntryInterface;
-using Obnevio.ImportAgent.Resources;
-using LFRepositoryAccess;
+using static Obnevio.ImportAgent.Library.Resources;
+using LFRepositoryAccess = Obnevio.RepositoryAccess;
 using Microsoft.Win32;
 using System;
 using static Obnevio.DistributedProcessing.ModuleInterface.OcrLfEntryInterface.OcrConstants;

@@ -6,7 +6,6 @@ using System.IO;
 using System.Xml;
 using Obnevio.EmailArchive.Utils;
 using Obnevio.EmailArchive.Utils.ZalteNia;
-using Obnevio.ImportAgent.LfNaming;
 
 namespace Obnevio.ImportAgent.Library
 {

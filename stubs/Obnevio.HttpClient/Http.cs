@@ -19,7 +19,7 @@ namespace Obnevio.HttpClient
         /// <summary>
         /// A request for a path (with its query) on this server.
         /// </summary>
-        public HttpRequest CreateRequest(string pathAndQuery)
+        public HttpRequest CreateRequest(Uri pathAndQuery)
         {
             UriBuilder uri = new UriBuilder(IsSecure ? "https" : "http", Server, Port);
             return new HttpRequest(this, new Uri(uri.Uri, pathAndQuery));
