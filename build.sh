@@ -17,7 +17,7 @@ dotnet build Obnevio.sln -nologo -v q -clp:ErrorsOnly || exit 1
 export MONO_IOMAP=all
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 dlls=$(ls tests/*/bin/Debug/*.Tests.dll)
-mono "$runner" $dlls -parallel none 2>&1 | tee /tmp/xunit-summary.txt
+mono "$runner" $dlls -parallel none -noshadow 2>&1 | tee /tmp/xunit-summary.txt
 status=${PIPESTATUS[0]}
 awk -F'[:,]' '/Total: +[0-9]+, Errors/ { t+=$2; e+=$4; f+=$6; s+=$8 }
     END { printf "%d passed, %d failed, %d skipped\n", t-e-f-s, f+e, s }' /tmp/xunit-summary.txt

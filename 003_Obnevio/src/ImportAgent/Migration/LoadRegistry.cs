@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using Obnevio.ImportAgent.Library;
 using Microsoft.Win32;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 
 namespace Obnevio.ImportAgent.Migration
 {
