@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Windows.Media.Imaging;
 
 namespace Obnevio.Imaging
@@ -20,6 +21,8 @@ namespace Obnevio.Imaging
         CCITT4,
         LZW,
         JPEG_LOSSY,
+        RLE,
+        PACKBITS,
     }
 
     /// <summary>
@@ -44,6 +47,18 @@ namespace Obnevio.Imaging
         public int PixelHeight { get; internal set; }
         public LfiPixelFormat Format { get; internal set; }
         public LfiBitmapCodec Codec { get; internal set; }
+
+        /// <summary>
+        /// The colour table of an indexed frame, or null.
+        /// </summary>
+        public BitmapPalette Palette
+        {
+            get { return Colors.Length == 0 ? null : new BitmapPalette(Colors.Select(c => System.Windows.Media.Color.FromArgb(c.A, c.R, c.G, c.B)).ToList()); }
+        }
+
+        internal System.Drawing.Color[] Colors { get; set; }
+        internal byte[] Source { get; set; }
+        internal int Index { get; set; }
     }
 
     /// <summary>
@@ -56,8 +71,12 @@ namespace Obnevio.Imaging
         public LfiBitmapDecoder(Stream stream, BitmapCreateOptions createOptions)
         {
             List<LfiBitmapFrame> frames = new List<LfiBitmapFrame>();
-            using (Image image = Image.FromStream(stream))
+            MemoryStream data = new MemoryStream();
+            stream.CopyTo(data);
+            using (Image image = LfiImage.Open(data))
             {
+                ContainerFormat = LfiImage.GetContainer(image);
+                byte[] bytes = data.ToArray();
                 FrameDimension pages = new FrameDimension(image.FrameDimensionsList[0]);
                 int count = image.GetFrameCount(pages);
                 for (int i = 0; i < count; i++)
@@ -69,6 +88,9 @@ namespace Obnevio.Imaging
                         PixelHeight = image.Height,
                         Format = new LfiPixelFormat(Image.GetPixelFormatSize(image.PixelFormat)),
                         Codec = GetCodec(image),
+                        Colors = image.Palette.Entries,
+                        Source = bytes,
+                        Index = i,
                     });
                 }
             }
@@ -76,6 +98,8 @@ namespace Obnevio.Imaging
         }
 
         public ReadOnlyCollection<LfiBitmapFrame> Frames { get; }
+
+        public LfiContainerFormat ContainerFormat { get; }
 
         private static LfiBitmapCodec GetCodec(Image image)
         {
@@ -87,13 +111,15 @@ namespace Obnevio.Imaging
                 return LfiBitmapCodec.None;
             if (!image.RawFormat.Equals(ImageFormat.Tiff) || System.Array.IndexOf(image.PropertyIdList, TiffCompressionTag) < 0)
                 return LfiBitmapCodec.Unknown;
-            switch (image.GetPropertyItem(TiffCompressionTag).Value[0])
+            switch (System.BitConverter.ToUInt16(image.GetPropertyItem(TiffCompressionTag).Value, 0))
             {
                 case 1: return LfiBitmapCodec.None;
+                case 2: return LfiBitmapCodec.RLE;
                 case 3: return LfiBitmapCodec.CCITT3;
                 case 4: return LfiBitmapCodec.CCITT4;
                 case 5: return LfiBitmapCodec.LZW;
                 case 7: return LfiBitmapCodec.JPEG_LOSSY;
+                case 32773: return LfiBitmapCodec.PACKBITS;
                 default: return LfiBitmapCodec.Unknown;
             }
         }
