@@ -176,7 +176,7 @@ namespace Obnevio.EmailArchive
             StoreFactory storeFactory = new StoreFactory();
             this._store = mode.HasFlag(ServiceMode.Cloud) ? storeFactory.CreateStore(StoreType.Cloud) : storeFactory.CreateStore(StoreType.Xml);
 
-            this._config = (Models.Configuration)this._store.Load(StoreObjectType.Config);
+            this._config = (Models.Configuration)this._store.Load(StoreObjectType.Configuration);
         }
 
         private void InitializeWebServer()
@@ -187,7 +187,7 @@ namespace Obnevio.EmailArchive
             if (this._config.WebServer.Port != EmbeddedServer.Port)
             {
                 this._config.WebServer.Port = EmbeddedServer.Port;
-                this._store!.Save(StoreObjectType.Config, this._config);
+                this._store!.Save(StoreObjectType.Configuration, this._config);
             }
         }
 

@@ -1,6 +1,5 @@
 using Obnevio.EmailArchive.Logging;
 using Obnevio.EmailArchive.MicrosoftGraph;
-using Obnevio.Util;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using Obnevio.EmailArchive.Models;
 using Obnevio.EmailArchive.Utils;
+using ZalteNia = Obnevio.EmailArchive.Utils.ZalteNia;
 using Obnevio.RepositoryAccess;
 using System;
 using System.Collections.Concurrent;

@@ -53,7 +53,7 @@ namespace Obnevio.PdfServices
         /// <summary>
         /// Dots per inch of blank pages.
         /// </summary>
-        public int ImageResolution { get; set; } = 200;
+        public long ImageResolution { get; set; } = 200;
 
         public void ImportPDFFile(string path, DocumentInfo document)
         {

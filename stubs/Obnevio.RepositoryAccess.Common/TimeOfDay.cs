@@ -25,6 +25,14 @@ namespace Obnevio.RepositoryAccess.Common
         public int Second { get; }
         public int Millisecond { get; }
 
+        /// <summary>
+        /// Formats the time as a DateTime format string would on any day.
+        /// </summary>
+        public string ToString(string format)
+        {
+            return new System.DateTime(2000, 1, 1, Hour, Minute, Second, Millisecond).ToString(format, CultureInfo.InvariantCulture);
+        }
+
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "{0:00}:{1:00}:{2:00}.{3:000}", Hour, Minute, Second, Millisecond);

@@ -399,6 +399,11 @@ namespace Obnevio.RepositoryAccess
             return Entry.GetEntryInfo(id, session) as FolderInfo ?? throw new ObjectNotFoundException("The entry " + id + " is not a folder.");
         }
 
+        public static FolderInfo GetFolderInfo(FolderInfo parent, string name, Session session)
+        {
+            return Entry.GetEntryInfo(parent, name, session) as FolderInfo ?? throw new ObjectNotFoundException("The entry " + name + " is not a folder.");
+        }
+
         public static FolderInfo GetFolderInfo(string path, Session session)
         {
             return Entry.GetEntryInfo(path, session) as FolderInfo ?? throw new ObjectNotFoundException("The entry " + path + " is not a folder.");

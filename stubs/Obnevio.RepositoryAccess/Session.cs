@@ -365,7 +365,7 @@ namespace Obnevio.RepositoryAccess
     {
         private const string Everyone = "S-1-1-0";
 
-        public static TrusteeAttributeCollection GetAttributes(SecurityIdentifier trustee, ISession session)
+        public static TrusteeAttributeCollection GetAttributes(IdentityReference trustee, ISession session)
         {
             return GetAttributes(trustee, "", session);
         }
@@ -373,7 +373,7 @@ namespace Obnevio.RepositoryAccess
         /// <summary>
         /// The attributes whose key starts with the prefix (keys keep the prefix).
         /// </summary>
-        public static TrusteeAttributeCollection GetAttributes(SecurityIdentifier trustee, string prefix, ISession session)
+        public static TrusteeAttributeCollection GetAttributes(IdentityReference trustee, string prefix, ISession session)
         {
             Session s = (Session)session;
             s.CheckConnected();

@@ -162,12 +162,16 @@ namespace Obnevio.RepositoryAccess
         {
         }
 
-        public ObnevioRepositoryException(string message, long errorCode) : base(message)
+        public ObnevioRepositoryException(int errorCode) : this("The repository refused the request (" + errorCode + ").", errorCode)
+        {
+        }
+
+        public ObnevioRepositoryException(string message, int errorCode) : base(message)
         {
             ErrorCode = errorCode;
         }
 
-        public long ErrorCode { get; }
+        public int ErrorCode { get; }
     }
 
     /// <summary>
@@ -175,7 +179,7 @@ namespace Obnevio.RepositoryAccess
     /// </summary>
     public class AccessDeniedException : ObnevioRepositoryException
     {
-        public AccessDeniedException(long errorCode) : base("Access denied.", errorCode)
+        public AccessDeniedException(int errorCode) : base("Access denied.", errorCode)
         {
         }
     }

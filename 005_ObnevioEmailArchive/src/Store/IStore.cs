@@ -5,7 +5,7 @@ namespace Obnevio.EmailArchive.Store
 {
     internal enum StoreObjectType
     {
-        Config,
+        Configuration,
     }
 
     internal enum StoreType

@@ -403,7 +403,7 @@ namespace Obnevio.EmailArchive.Store
                                 cmd.Parameters.Add(paramPieceNumber);
                                 cmd.Parameters.Add(paramTotalPieces);
 
-                                paramType.Value = (int)CacheEmlType.PartialMessage;
+                                paramType.Value = (int)CacheEmlType.Partial;
                                 paramId.Value = partialMessage.UniqueId;
                                 paramMessage.Value = partialMessage.RawData;
                                 paramAccountId.Value = ConvertAccountId(partialMessage.AccountIds);
@@ -448,7 +448,7 @@ namespace Obnevio.EmailArchive.Store
                     using (var getTotalCmd = new SQLiteCommand(conn))
                     {
                         SQLiteParameter paramType = new SQLiteParameter();
-                        paramType.Value = (int)CacheEmlType.PartialMessage;
+                        paramType.Value = (int)CacheEmlType.Partial;
 
                         SQLiteParameter paramMessageId = new SQLiteParameter();
                         paramMessageId.Value = partialMessage.Mail.ContentType.Id;
@@ -477,7 +477,7 @@ namespace Obnevio.EmailArchive.Store
                 using (var countCmd = new SQLiteCommand(conn))
                 {
                     SQLiteParameter paramType = new SQLiteParameter();
-                    paramType.Value = (int)CacheEmlType.PartialMessage;
+                    paramType.Value = (int)CacheEmlType.Partial;
 
                     SQLiteParameter paramMessageId = new SQLiteParameter();
                     paramMessageId.Value = partialMessage.Mail.ContentType.Id;
@@ -509,7 +509,7 @@ namespace Obnevio.EmailArchive.Store
                 using (var getAllPartialsTran = conn.BeginTransaction())
                 {
                     SQLiteParameter paramType = new SQLiteParameter();
-                    paramType.Value = (int)CacheEmlType.PartialMessage;
+                    paramType.Value = (int)CacheEmlType.Partial;
 
                     SQLiteParameter paramMessageId = new SQLiteParameter();
                     paramMessageId.Value = partialMessage.Mail.ContentType.Id;
@@ -556,7 +556,7 @@ namespace Obnevio.EmailArchive.Store
                 {
                     // The rebuilt message goes to the back of the queue, unlike saved messages
                     // that are returned to the front.
-                    messages.Enqueue(reassembledMessage, front: false);
+                    messages.Enqueue(reassembledMessage, forcibly: false);
 
                     //success
                     return EnumPartialEmailParserResult.Success;
@@ -568,7 +568,7 @@ namespace Obnevio.EmailArchive.Store
                     {
                         // The pieces are no longer in the database. They are queued again as
                         // separate messages at the back of the queue.
-                        messages.Enqueue(message, front: false);
+                        messages.Enqueue(message, forcibly: false);
                     }
 
                     return EnumPartialEmailParserResult.Failed;

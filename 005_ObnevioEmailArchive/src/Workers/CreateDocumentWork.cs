@@ -2,7 +2,6 @@ using System;
 
 namespace Obnevio.EmailArchive.Workers
 {
-    using Obnevio.EmailArchive.Data;
     using Obnevio.EmailArchive.Utils;
     using Obnevio.RepositoryAccess;
 
@@ -38,7 +37,7 @@ namespace Obnevio.EmailArchive.Workers
                 string docName = LFSUtil.NormalizeDocumentName(parameters.DocName, parameters.Extension, parameters.RetainExtension);
 
                 DocumentInfo doc;
-                if (parameters.DocCollisionHandler == DocCollisionHandling.AutoRename)
+                if (parameters.DocCollisionHandler == DocCollisionHandling.AddNewDocAutoRename)
                 {
                     // UsePatterns lets the repository pick a non-clashing name, so the result is
                     // always a new entry.

@@ -6,7 +6,6 @@ namespace Obnevio.EmailArchive.Workers
 {
     using Obnevio.DocumentServices;
     using Obnevio.Imaging;
-    using Obnevio.EmailArchive.PdfServices;
     using Obnevio.EmailArchive.Utils;
     using Obnevio.PdfServices;
     using Obnevio.RepositoryAccess;
