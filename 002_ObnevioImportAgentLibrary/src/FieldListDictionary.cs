@@ -6,8 +6,8 @@ using System.Collections.Specialized;
 namespace Obnevio.ImportAgent.Library
 {
     /// <summary>
-    /// Field name to value, compared without case like TagListDictionary. A field given several
-    /// values holds them as a List&lt;string&gt;.
+    /// Field name to values, compared without case like TagListDictionary. A field's values are
+    /// held as a List&lt;string&gt;, as the configuration program sets them and the service reads them.
     /// </summary>
     public class FieldListDictionary : ListDictionary
     {
@@ -23,7 +23,7 @@ namespace Obnevio.ImportAgent.Library
             object existing = this[field];
             if (existing == null)
             {
-                Add(field, value);
+                Add(field, new List<string> { value });
             }
             else if (existing is List<string> values)
             {

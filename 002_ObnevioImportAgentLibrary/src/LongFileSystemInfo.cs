@@ -26,7 +26,7 @@ namespace Obnevio.ImportAgent.Library
         public string FullName { get { return _sFullName; } }
         public virtual string Name { get { return LongPath.GetFileName(_sFullName); } }
         public string Extension { get { return LongPath.GetExtension(_sFullName); } }
-        public FileAttributes Attributes { get { return LongFile.GetAttributes(_sFullName); } }
+        public FileAttributes Attributes { get { return LongFile.GetAttributes(_sFullName); } set { LongFile.SetAttributes(_sFullName, value); } }
         public DateTime CreationTime { get { return LongFile.GetCreationTime(_sFullName); } }
         public DateTime LastWriteTime { get { return LongFile.GetLastWriteTime(_sFullName); } }
         public DateTime LastWriteTimeUtc { get { return LongFile.GetLastWriteTimeUtc(_sFullName); } }

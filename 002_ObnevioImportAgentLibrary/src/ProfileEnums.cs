@@ -6,6 +6,15 @@ namespace Obnevio.ImportAgent.Library
     /// </summary>
     public enum DocHandling
     {
+        Create,
+        MergePages,
+        InsertPagesFirst,
+        DeleteDocAndCreateNew,
+        OverwriteIfHasElecDocOnly,
+        OverwriteLatestVersionIfHasElecDocOnly,
+        OverwriteAllVersionsIfHasElecDocOnly,
+        AbortImport,
+        Unknown,
     }
 
     /// <summary>
@@ -13,6 +22,13 @@ namespace Obnevio.ImportAgent.Library
     /// </summary>
     public enum EDocHandling
     {
+        NONE,
+        CREATE_NEW_VERSION,
+        ADD_TO_EMPTY,
+        OVERWRITE_EDOC,
+        OVERWRITE_CREATEDOCCOPY,
+        CREATE_VERSION_OVERWRITE_EDOC,
+        VERSION_OVERWRITE,
     }
 
     /// <summary>
@@ -21,6 +37,10 @@ namespace Obnevio.ImportAgent.Library
     /// </summary>
     public enum CollisionHandling
     {
+        NoMergeOK,
+        AlwaysOverwrite,
+        AccumulateNoOverwrite,
+        AccumulateOverwrite,
     }
 
     /// <summary>
@@ -29,6 +49,9 @@ namespace Obnevio.ImportAgent.Library
     /// </summary>
     public enum FolderHandling
     {
+        CreateIfNotExist,
+        AlternateFolder,
+        RejectFile,
     }
 
     /// <summary>

@@ -47,7 +47,7 @@ namespace ImportAgentLibrary.Tests
                 Assert.Equal("\\Imports\\%(Date)", loaded.strLfFolder);
                 Assert.False(loaded.bAllFiles);
                 Assert.Equal(new[] { "*.pdf", "*.tif" }, new List<string>(new[] { loaded.scFilter[0], loaded.scFilter[1] }));
-                Assert.Equal("%(Filename)", loaded.ldFields["customer"]);
+                Assert.Equal(new List<string> { "%(Filename)" }, loaded.ldFields["customer"]);
                 Assert.Equal(new List<string> { "a", "b" }, loaded.ldFields["Keywords"]);
                 Assert.Equal("from import", loaded.ldTags["INBOX"]);
                 ScheduleSegment segment = (ScheduleSegment)loaded.schedule[0];

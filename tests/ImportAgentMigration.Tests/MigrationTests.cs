@@ -76,7 +76,7 @@ namespace ImportAgentMigration.Tests
                 Assert.Equal("0ld-Secret", profile.strPassword);
                 Assert.Equal("/tmp/old-in", profile.strMonitoredDirectory);
                 Assert.Equal("Invoices", profile.strTemplate);
-                Assert.Equal("%(Filename)", profile.ldFields["Customer"]);
+                Assert.Equal(new System.Collections.Generic.List<string> { "%(Filename)" }, profile.ldFields["Customer"]);
                 using (RegistryKey settings = Registry.LocalMachine.OpenSubKey(Settings))
                 {
                     Assert.Equal("true", settings.GetValue("Migrated"));

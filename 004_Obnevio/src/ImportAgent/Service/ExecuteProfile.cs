@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading;
 
 using Obnevio.ImportAgent.Library;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using Obnevio.ImportAgent.Logging;
 using Obnevio.RepositoryAccess;
 
@@ -573,9 +573,9 @@ namespace Obnevio.ImportAgent.Service
                     // Sorting happens per call, so order holds only within one directory (and one
                     // filter). Jobs from different directories follow the order in which the
                     // directories were scanned.
-                    if (settings.nImportOrder == Settings.ImportOrder.BYCREATIONDATE)
+                    if (settings.nImportOrder == Settings.ImportOrder.CreationDate)
                         Array.Sort(files, new FileInfoCreationDateComparer());
-                    else if (settings.nImportOrder == Settings.ImportOrder.BYLASTMODIFY)
+                    else if (settings.nImportOrder == Settings.ImportOrder.ModifiedDate)
                         Array.Sort(files, new FileInfoModifiedDateComparer());
 
                     foreach (LongFileInfo file in files)
@@ -598,9 +598,9 @@ namespace Obnevio.ImportAgent.Service
                         LongFileInfo[] files = ldiSrcDir.GetFiles(filter);
 
                         Settings settings = settingProvider.GetSettings();
-                        if (settings.nImportOrder == Settings.ImportOrder.BYCREATIONDATE)
+                        if (settings.nImportOrder == Settings.ImportOrder.CreationDate)
                             Array.Sort(files, new FileInfoCreationDateComparer());
-                        else if (settings.nImportOrder == Settings.ImportOrder.BYLASTMODIFY)
+                        else if (settings.nImportOrder == Settings.ImportOrder.ModifiedDate)
                             Array.Sort(files, new FileInfoModifiedDateComparer());
 
                         foreach (LongFileInfo file in files)

@@ -44,7 +44,7 @@ namespace Obnevio.ImportAgent.Service
                             throw new Exception(string.Format(Resource.LFFolderNotExist, strFolder));
                         }
                         break;
-                    case FolderHandling.AlternateIfNotExist:
+                    case FolderHandling.AlternateFolder:
                         ldfiFolder = GetFolder(session, strFolder, true);
                         if (ldfiFolder == null)
                         {
@@ -80,11 +80,11 @@ namespace Obnevio.ImportAgent.Service
                     // The importer drives the transfer: each request asks for data, a seek or the
                     // stream position, and the loop answers it until Finished or an unknown
                     // request type arrives.
-                    while (!finished && request.RequestType != BriefcaseRequestType.Finished)
+                    while (!finished && request.RequestType != BriefcaseRequestType.Done)
                     {
                         switch (request.RequestType)
                         {
-                            case BriefcaseRequestType.Data:
+                            case BriefcaseRequestType.Write:
                                 int numRequested = request.DataRequested;
                                 int numActual;
                                 // Never sends more than the bytes left in the file. At the end of
@@ -130,9 +130,9 @@ namespace Obnevio.ImportAgent.Service
                             case BriefcaseRequestType.Tell:
                                 request = importer.TellPosition(stream.Position);
                                 break;
-                            case BriefcaseRequestType.MatchTemplate:
+                            case BriefcaseRequestType.MatchTemplates:
                                 // No template is matched; the request is only acknowledged.
-                                string templateName = request.MatchTemplates;
+                                TemplateMatchingRule[] templateName = request.MatchTemplates;
                                 request = importer.FinishedMatchingTemplates();
                                 break;
                             case BriefcaseRequestType.Wait:

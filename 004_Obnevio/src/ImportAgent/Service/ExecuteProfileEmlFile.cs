@@ -5,10 +5,10 @@ using System.Security.Cryptography;
 using System.Text;
 using Obnevio.EmailArchive.Email;
 using Obnevio.EmailArchive.Email.Model;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using Obnevio.ImportAgent.Logging;
 using Obnevio.ImportAgent.Library;
-using Obnevio.ImportAgent.Library.Token;
+using static Obnevio.ImportAgent.Library.Token;
 using Obnevio.RepositoryAccess;
 using System.Security.Principal;
 
@@ -67,7 +67,7 @@ namespace Obnevio.ImportAgent.Service
         {
             switch (type)
             {
-                case Library.Token.Type.EmailSentBy:
+                case Library.Token.Type.EmailSender:
                     InitialEmailInfo();
                     List<String> tempSentBy = new List<string>();
                     if (_emailInfo != null)
@@ -79,7 +79,7 @@ namespace Obnevio.ImportAgent.Service
                     }
                     value = new MultipleTokenValueModel(tempSentBy.ToArray());
                     return true;
-                case Library.Token.Type.EmailSentByAddress:
+                case Library.Token.Type.EmailSenderAddr:
                     InitialEmailInfo();
                     List<String> tempSentByAddress = new List<string>();
                     if (_emailInfo != null)
@@ -92,7 +92,7 @@ namespace Obnevio.ImportAgent.Service
 
                     value = new MultipleTokenValueModel(tempSentByAddress.ToArray());
                     return true;
-                case Library.Token.Type.EmailSendTo:
+                case Library.Token.Type.EmailRecipients:
                     InitialEmailInfo();
                     List<string> tempSendTo = new List<string>();
                     if (_emailInfo != null)
@@ -104,7 +104,7 @@ namespace Obnevio.ImportAgent.Service
                     }
                     value = new MultipleTokenValueModel(tempSendTo.ToArray());
                     return true;
-                case Library.Token.Type.EmailSendToAddress:
+                case Library.Token.Type.EmailRecipientAddrs:
                     InitialEmailInfo();
                     List<String> tempSendToAddress = new List<string>();
                     if (_emailInfo != null)
@@ -117,7 +117,7 @@ namespace Obnevio.ImportAgent.Service
 
                     value = new MultipleTokenValueModel(tempSendToAddress.ToArray());
                     return true;
-                case Library.Token.Type.EmailCCRecipients:
+                case Library.Token.Type.EmailCCs:
                     InitialEmailInfo();
                     List<String> tempCC = new List<string>();
                     if (_emailInfo != null)
@@ -129,7 +129,7 @@ namespace Obnevio.ImportAgent.Service
                     }
                     value = new MultipleTokenValueModel(tempCC.ToArray());
                     return true;
-                case Library.Token.Type.EmailCCAddresses:
+                case Library.Token.Type.EmailCCAddrs:
                     InitialEmailInfo();
                     List<String> tempCCAddresses = new List<string>();
                     if (_emailInfo != null)
@@ -141,7 +141,7 @@ namespace Obnevio.ImportAgent.Service
                     }
                     value = new MultipleTokenValueModel(tempCCAddresses.ToArray());
                     return true;
-                case Library.Token.Type.EmailBCCRecipients:
+                case Library.Token.Type.EmailBCCs:
                     InitialEmailInfo();
                     List<String> tempBCC = new List<string>();
                     if (_emailInfo != null)
@@ -153,7 +153,7 @@ namespace Obnevio.ImportAgent.Service
                     }
                     value = new MultipleTokenValueModel(tempBCC.ToArray());
                     return true;
-                case Library.Token.Type.EmailBCCAddresses:
+                case Library.Token.Type.EmailBCCAddrs:
                     InitialEmailInfo();
                     List<String> tempBCCAddresses = new List<string>();
                     if (_emailInfo != null)
@@ -169,21 +169,21 @@ namespace Obnevio.ImportAgent.Service
                     InitialEmailInfo();
                     value = _emailInfo == null ? string.Empty : _emailInfo.Subject;
                     return true;
-                case Library.Token.Type.EmailDateReceived:
+                case Library.Token.Type.EmailReceivedTime:
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : (object)_emailInfo.DeliveryDate.ToLocalTime();
                     return true;
-                case Library.Token.Type.EmailDateSent:
+                case Library.Token.Type.EmailSentTime:
                     InitialEmailInfo();
                     // The sent date is also taken from DeliveryDate, so both date tokens hold the
                     // same value.
                     value = _emailInfo == null ? null : (object)_emailInfo.DeliveryDate.ToLocalTime();
                     return true;
-                case Library.Token.Type.EmailImportance:
+                case Library.Token.Type.EmailPriority:
                     InitialEmailInfo();
                     value = _emailInfo == null ? string.Empty : GetImportanceString(_emailInfo.Importance);
                     return true;
-                case Library.Token.Type.EmailImportanceInteger:
+                case Library.Token.Type.EmailPriorityInt:
                     InitialEmailInfo();
                     // Importance as its numeric enum value in string form.
                     value = _emailInfo == null ? null : (object)(Convert.ToString((int)_emailInfo.Importance));
@@ -201,7 +201,7 @@ namespace Obnevio.ImportAgent.Service
                     }
 
                     return true;
-                case Library.Token.Type.EmailMessageID:
+                case Library.Token.Type.EmailUniqueMessageID:
                     InitialEmailInfo();
                     if (_emailInfo == null)
                         value = string.Empty;

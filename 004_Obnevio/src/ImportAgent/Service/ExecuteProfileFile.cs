@@ -953,7 +953,7 @@ namespace Obnevio.ImportAgent.Service
 		{
 			switch (type)
 			{
-				case Obnevio.ImportAgent.Library.Token.Type.LfCount:
+				case Obnevio.ImportAgent.Library.Token.Type.Count:
 					{
 						if (!String.IsNullOrEmpty(_countValue))
 						{
@@ -984,7 +984,7 @@ namespace Obnevio.ImportAgent.Service
 							return true;
 						}
 					}
-				case Library.Token.Type.LfProfileCount:
+				case Library.Token.Type.ProfileCount:
 					{
 						if (!String.IsNullOrEmpty(_profileCountValue))
 						{
@@ -1438,7 +1438,7 @@ namespace Obnevio.ImportAgent.Service
 							if (isInGroup)
 							continue;
 					}
-					else if (LFField.FieldType == RepositoryAccess.FieldType.TimeOfDay)
+					else if (LFField.FieldType == RepositoryAccess.FieldType.Time)
 					{
 						if (DateTime.TryParse(strValue, out DateTime time))
 						{
@@ -1453,7 +1453,7 @@ namespace Obnevio.ImportAgent.Service
 				else if (value is DateTime)
 				{
 					DateTime dateTimeValue = (DateTime)value;
-					if (LFField.FieldType == RepositoryAccess.FieldType.TimeOfDay)
+					if (LFField.FieldType == RepositoryAccess.FieldType.Time)
 					{
 
 						value = new RepositoryAccess.Common.TimeOfDay(dateTimeValue.Hour, dateTimeValue.Minute, dateTimeValue.Second);
@@ -1574,7 +1574,7 @@ namespace Obnevio.ImportAgent.Service
 							value = date;
 						}
 					}
-					else if (LFField.FieldType == RepositoryAccess.FieldType.TimeOfDay)
+					else if (LFField.FieldType == RepositoryAccess.FieldType.Time)
 					{
 						if (DateTime.TryParse(strValue, out DateTime time))
 						{
@@ -1586,7 +1586,7 @@ namespace Obnevio.ImportAgent.Service
 				else if (value is DateTime)
 				{
 					DateTime dateTimeValue = (DateTime)value;
-					if (LFField.FieldType == RepositoryAccess.FieldType.TimeOfDay)
+					if (LFField.FieldType == RepositoryAccess.FieldType.Time)
 					{
 
 						value = new RepositoryAccess.Common.TimeOfDay(dateTimeValue.Hour, dateTimeValue.Minute, dateTimeValue.Second);
@@ -1795,11 +1795,11 @@ namespace Obnevio.ImportAgent.Service
 
 			if (UserAttributesUtil.GetBurnPdfAnnotationAttr(LFDoc.Session))
 			{
-				PDFLFExtractor.PDFContent = PdfExtractor.PDFContentType.PDFTextAndAnnotations;
+				PDFLFExtractor.PDFContent = PdfExtractor.PDFContentType.Optimized | PdfExtractor.PDFContentType.Annotations;
 			}
 			else
 			{
-				PDFLFExtractor.PDFContent = PdfExtractor.PDFContentType.PDFTextAndImages; 
+				PDFLFExtractor.PDFContent = PdfExtractor.PDFContentType.Optimized; 
 			}
 
 

@@ -1,6 +1,6 @@
 using Obnevio.Imaging;
 using Obnevio.ImportAgent.Library;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using Obnevio.ImportAgent.Logging;
 using Obnevio.RepositoryAccess;
 using Obnevio.RepositoryAccess.Common;
@@ -57,16 +57,16 @@ namespace Obnevio.ImportAgent.Service
                 // get folder on LF server
                 string strLfFolder = GetFolderName(nativeSession, pr, tiFirstPage);
 
-                if (pr.nDocHandling != DocHandling.unknown)
+                if (pr.nDocHandling != DocHandling.Create)
                 # region Get existing LF Doc
                 {
                     LFDoc = GetExistingDocument(nativeSession, strLfFolder, strDocName, tiFirstPage);
                     if (LFDoc != null)
                     {
                         // title page is the only page in LFDoc, replace the page instead of creat a new document.
-                        if ((int)pr.nDocHandling == (int)DocHandling.onlyVersionTitlePage
-                            || (int)pr.nDocHandling == (int)DocHandling.onlyVersionReplaceTitlePage
-                            || (int)pr.nDocHandling == (int)DocHandling.ifCheckedInOnlyVersionRepTitlePage)
+                        if ((int)pr.nDocHandling == (int)DocHandling.OverwriteIfHasElecDocOnly
+                            || (int)pr.nDocHandling == (int)DocHandling.OverwriteLatestVersionIfHasElecDocOnly
+                            || (int)pr.nDocHandling == (int)DocHandling.OverwriteAllVersionsIfHasElecDocOnly)
                         {
                             // In the title-page modes, an existing document that holds an
                             // electronic file is not reused. It is released and a new document is
@@ -98,36 +98,36 @@ namespace Obnevio.ImportAgent.Service
 
                     switch (pr.nDocHandling)
                     {
-                        case DocHandling.cancelImport:
+                        case DocHandling.AbortImport:
                             // The exception reaches the outer catch with bLFDocCreatedHere false,
                             // so the existing document is kept.
                             throw new Exception(ResMan.GetString("DocAlreadyExists"));
-                        case DocHandling.replaceIfCheckedIn:
-                        case DocHandling.onlyVersionReplaceTitlePage:
+                        case DocHandling.InsertPagesFirst:
+                        case DocHandling.OverwriteLatestVersionIfHasElecDocOnly:
                             LFDoc.LockWithCheck(LockType.CheckOut);
                             CheckEntryVersionControl(LFDoc, pr.bNewVersion);
                             // nPage 0 inserts the new pages at 1..n ahead of the existing pages.
                             // The other modes pass -1 to append.
                             MergeDocumentPropertiesAndImportImageOrTextToPage(LFDoc, pr, tiFile, context, 0,
                                 fi, bOCRImages, bIndexText,
-                                DocHandling.replaceIfCheckedIn, firstPagePath);
+                                DocHandling.InsertPagesFirst, firstPagePath);
                             break;
-                        case DocHandling.insertIfCheckedIn:
-                        case DocHandling.onlyVersionTitlePage:
+                        case DocHandling.MergePages:
+                        case DocHandling.OverwriteIfHasElecDocOnly:
                             LFDoc.LockWithCheck(LockType.CheckOut);
                             CheckEntryVersionControl(LFDoc, pr.bNewVersion);
                             MergeDocumentPropertiesAndImportImageOrTextToPage(LFDoc, pr, tiFile, context, nPage: -1,
                                 fi, bOCRImages, bIndexText,
-                                DocHandling.insertIfCheckedIn, firstPagePath);
+                                DocHandling.MergePages, firstPagePath);
                             break;
-                        case DocHandling.ifCheckedInOnlyVersionRepTitlePage:
+                        case DocHandling.OverwriteAllVersionsIfHasElecDocOnly:
                             LFDoc.LockWithCheck(LockType.CheckOut);
                             CheckEntryVersionControl(LFDoc, pr.bNewVersion);
                             MergeDocumentPropertiesAndImportImageOrTextToPage(LFDoc, pr, tiFile, context, nPage: -1,
                                 fi, bOCRImages, bIndexText,
-                                DocHandling.ifCheckedInOnlyVersionRepTitlePage, firstPagePath);
+                                DocHandling.OverwriteAllVersionsIfHasElecDocOnly, firstPagePath);
                             break;
-                        case DocHandling.deleteIfCheckedInOrCreate:
+                        case DocHandling.DeleteDocAndCreateNew:
                             LFDoc.LockWithCheck(LockType.CheckOut);
                             // When a new version is requested, the entry is kept and its pages are
                             // emptied before the import. Otherwise the entry is deleted and
@@ -139,7 +139,7 @@ namespace Obnevio.ImportAgent.Service
                                 LFDoc.DeletePages(pages);
 
                                 MergeDocumentPropertiesAndImportImageOrTextToPage(LFDoc, pr, tiFile, context, nPage: -1, fi, bOCRImages, bIndexText,
-                                    DocHandling.deleteIfCheckedInOrCreate, firstPagePath);
+                                    DocHandling.DeleteDocAndCreateNew, firstPagePath);
                             }
                             else
                             {
@@ -149,7 +149,7 @@ namespace Obnevio.ImportAgent.Service
                                 bLFDocCreatedHere = true;
                             }
                             break;
-                        case DocHandling.unknown:
+                        case DocHandling.Unknown:
                             throw new Exception(ResMan.GetString("UnknownError"));
                         default:
                             throw new Exception(ResMan.GetString("InvalidDocHandlingParam"));
@@ -718,13 +718,13 @@ namespace Obnevio.ImportAgent.Service
             bool bUseNewTemplate = false;
             Session nativeSession = LFDoc.Session;
             // set new template for document
-            if (profile.nCollisionHandling != CollisionHandling.doNotChange)
+            if (profile.nCollisionHandling != CollisionHandling.NoMergeOK)
             {
                 if (string.IsNullOrEmpty(profile.strTemplate))
                 {
                     // In clear mode with no profile template, an existing template is removed,
                     // because SetTemplate is later given an empty name.
-                    if (!String.IsNullOrEmpty(fvc.TemplateName) && profile.nCollisionHandling == CollisionHandling.clear)
+                    if (!String.IsNullOrEmpty(fvc.TemplateName) && profile.nCollisionHandling == CollisionHandling.AlwaysOverwrite)
                     {
                         bUseNewTemplate = true;
                     }
@@ -740,8 +740,8 @@ namespace Obnevio.ImportAgent.Service
                     {
                         switch (profile.nCollisionHandling)
                         {
-                            case CollisionHandling.clear:
-                            case CollisionHandling.overwrite:
+                            case CollisionHandling.AlwaysOverwrite:
+                            case CollisionHandling.AccumulateOverwrite:
                                 bUseNewTemplate = true;
                                 break;
                             default:
@@ -753,7 +753,7 @@ namespace Obnevio.ImportAgent.Service
 
             // This mode removes every existing page before the import, so the document ends up
             // holding only the new pages.
-            if (handleCase == DocHandling.ifCheckedInOnlyVersionRepTitlePage)
+            if (handleCase == DocHandling.OverwriteAllVersionsIfHasElecDocOnly)
             {
                 PageSet pages = LFDoc.AllPages;
                 LFDoc.DeletePages(pages);
@@ -771,13 +771,13 @@ namespace Obnevio.ImportAgent.Service
                     this                                                    // most {} tokens
             });
 
-            if (profile.nCollisionHandling != CollisionHandling.doNotChange)
+            if (profile.nCollisionHandling != CollisionHandling.NoMergeOK)
             {
                 // Fields that belong to a group are looked up once and then handled as multi-value
                 // entries below.
                 Dictionary<string, int> groupColumns = GetGroupFields(profile.strTemplate, nativeSession);
 
-                if (profile.nCollisionHandling == CollisionHandling.addMissing)
+                if (profile.nCollisionHandling == CollisionHandling.AccumulateNoOverwrite)
                 {
                     // overwrite empty fields only
                     foreach (DictionaryEntry field in (ListDictionary)profile.ldFields)
@@ -810,7 +810,7 @@ namespace Obnevio.ImportAgent.Service
                         }
                     }
                 }
-                else if (profile.nCollisionHandling == CollisionHandling.overwrite)
+                else if (profile.nCollisionHandling == CollisionHandling.AccumulateOverwrite)
                 {
                     // overwrite fields with the new non-empty values
                     foreach (DictionaryEntry field in (ListDictionary)profile.ldFields)
@@ -850,7 +850,7 @@ namespace Obnevio.ImportAgent.Service
                         }
                     }
                 }
-                else if (profile.nCollisionHandling == CollisionHandling.clear)
+                else if (profile.nCollisionHandling == CollisionHandling.AlwaysOverwrite)
                 {
                     // Clear mode starts from an empty collection, so fields that are not in the
                     // profile lose their values. Profile fields without values are written as

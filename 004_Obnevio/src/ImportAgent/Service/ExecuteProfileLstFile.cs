@@ -4,7 +4,7 @@ using System.IO;
 using Obnevio.ImportAgent.Library;
 using Obnevio.RepositoryAccess;
 using Obnevio.ImportAgent.Logging;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using System.Text;
 namespace Obnevio.ImportAgent.Service
 {

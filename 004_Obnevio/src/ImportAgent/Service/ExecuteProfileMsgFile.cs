@@ -58,37 +58,37 @@ namespace Obnevio.ImportAgent.Service
         {
             switch (type)
             {
-                case Token.Type.EmailFrom:
+                case Token.Type.EmailSender:
                     InitialEmailInfo();
                     value = _emailInfo == null ? String.Empty : _emailInfo.From;
                     return true;
-                case Token.Type.EmailFromAddr:
+                case Token.Type.EmailSenderAddr:
                     InitialEmailInfo();
                     value = _emailInfo == null ? String.Empty : _emailInfo.FromAddr;
                     return true;
-                case Token.Type.EmailTo:
+                case Token.Type.EmailRecipients:
                     InitialEmailInfo();
                     // Recipient tokens give null when there is no mail info, while the text tokens
                     // such as EmailFrom give an empty string.
                     value = _emailInfo == null ? null : _emailInfo.To;
                     return true;
-                case Token.Type.EmailToAddr:
+                case Token.Type.EmailRecipientAddrs:
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : _emailInfo.ToAddr;
                     return true;
-                case Token.Type.EmailCC:
+                case Token.Type.EmailCCs:
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : _emailInfo.CC;
                     return true;
-                case Token.Type.EmailCCAddr:
+                case Token.Type.EmailCCAddrs:
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : _emailInfo.CCAddr;
                     return true;
-                case Token.Type.EmailBCC:
+                case Token.Type.EmailBCCs:
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : _emailInfo.BCC;
                     return true;
-                case Token.Type.EmailBCCAddr:
+                case Token.Type.EmailBCCAddrs:
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : _emailInfo.BCCAddr;
                     return true;
@@ -96,11 +96,11 @@ namespace Obnevio.ImportAgent.Service
                     InitialEmailInfo();
                     value = _emailInfo == null ? String.Empty : _emailInfo.Subject;
                     return true;
-                case Token.Type.DateMailSent:
+                case Token.Type.EmailSentTime:
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : (object)_emailInfo.SentTime;
                     return true;
-                case Token.Type.DateMailReceived:
+                case Token.Type.EmailReceivedTime:
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : (object)_emailInfo.ReceivedTime;
                     return true;
@@ -112,7 +112,7 @@ namespace Obnevio.ImportAgent.Service
                     InitialEmailInfo();
                     value = _emailInfo == null ? null : (object)_emailInfo.PriorityInt;
                     return true;
-                case Token.Type.EmailMessageId:
+                case Token.Type.EmailConversationID:
                     InitialEmailInfo();
                     if (_emailInfo == null)
                     {
@@ -126,7 +126,7 @@ namespace Obnevio.ImportAgent.Service
                         value = GenerateMessageId(emailTopic);
                     }
                     return true;
-                case Token.Type.EmailThreadId:
+                case Token.Type.EmailUniqueMessageID:
                     InitialEmailInfo();
                     if (_emailInfo == null)
                     {

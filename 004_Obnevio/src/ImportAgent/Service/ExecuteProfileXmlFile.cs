@@ -686,11 +686,11 @@ namespace Obnevio.ImportAgent.Service
 
                 if (willBurnPdfAnnotation)
                 {
-                    pdfProcessor.PDFContent = PdfExtractor.PDFContentType.RenderAnnotation;
+                    pdfProcessor.PDFContent = PdfExtractor.PDFContentType.Optimized | PdfExtractor.PDFContentType.Annotations;
                 }
                 else
                 {
-                    pdfProcessor.PDFContent = PdfExtractor.PDFContentType.PreserveAnnotation;
+                    pdfProcessor.PDFContent = PdfExtractor.PDFContentType.Optimized;
                 }
                 foreach (XmlNode pdfNode in nodePdfPageExtractor)
                 {
@@ -824,7 +824,7 @@ namespace Obnevio.ImportAgent.Service
 
                                         LfiImageConverter converter = new LfiImageConverter();
                                         converter.Quality = uas.JPEGCompression;
-                                        converter.ConvertFile(filename, i, outfile, LfiContainerFormat.ContainerFormat_Jpeg, LfiBitmapCodec.BMPCODEC_JPEG);
+                                        converter.ConvertFile(filename, i, outfile, LfiContainerFormat.Jpeg, LfiBitmapCodec.JPEG_LOSSY);
                                         convertedFiles.Add(outfile);
                                     }
                                     else
@@ -840,7 +840,7 @@ namespace Obnevio.ImportAgent.Service
                                         {
                                             isServerCompatible = true;
                                         }
-                                        if ((uas.PreserveJPEG) && (decoder.ContainerFormat == LfiContainerFormat.ContainerFormat_Jpeg))
+                                        if ((uas.PreserveJPEG) && (decoder.ContainerFormat == LfiContainerFormat.Jpeg))
                                         {
                                             isServerCompatible = true;
                                         }
@@ -886,7 +886,7 @@ namespace Obnevio.ImportAgent.Service
                                     this._tempFiles.Add(outfile);
                                     if ((!isBlackAndWhite) && (decoder.Frames[i].Format.BitsPerPixel > 8))
                                     {
-                                        converter.ConvertFile(filename, i, outfile, LfiContainerFormat.ContainerFormat_Jpeg, LfiBitmapCodec.BMPCODEC_JPEG);
+                                        converter.ConvertFile(filename, i, outfile, LfiContainerFormat.Jpeg, LfiBitmapCodec.JPEG_LOSSY);
                                     }
                                     else
                                     {
@@ -901,7 +901,7 @@ namespace Obnevio.ImportAgent.Service
                                         {
                                             isServerCompatible = true;
                                         }
-                                        if ((uas.PreserveJPEG) && (decoder.ContainerFormat == LfiContainerFormat.ContainerFormat_Jpeg))
+                                        if ((uas.PreserveJPEG) && (decoder.ContainerFormat == LfiContainerFormat.Jpeg))
                                         {
                                             isServerCompatible = true;
                                         }
@@ -1092,28 +1092,28 @@ namespace Obnevio.ImportAgent.Service
 
             switch (decoder.ContainerFormat)
             {
-                case LfiContainerFormat.ContainerFormat_Jpeg:
-                    return (decoder.Frames[index].Codec == LfiBitmapCodec.BMPCODEC_JPEG);
-                case LfiContainerFormat.ContainerFormat_Tiff:
+                case LfiContainerFormat.Jpeg:
+                    return (decoder.Frames[index].Codec == LfiBitmapCodec.JPEG_LOSSY);
+                case LfiContainerFormat.Tiff:
                     switch (decoder.Frames[index].Codec)
                     {
-                        case LfiBitmapCodec.BMPCODEC_JPEG:
+                        case LfiBitmapCodec.JPEG_LOSSY:
                             return true;
-                        case LfiBitmapCodec.BMPCODEC_LZW:
+                        case LfiBitmapCodec.LZW:
                             return (decoder.Frames[index].Format.BitsPerPixel != 1);
-                        case LfiBitmapCodec.BMPCODEC_RLE:
+                        case LfiBitmapCodec.RLE:
                             return (decoder.Frames[index].Format.BitsPerPixel == 1);
-                        case LfiBitmapCodec.BMPCODEC_PACKBITS:
-                        case LfiBitmapCodec.BMPCODEC_CCITT4:
+                        case LfiBitmapCodec.PACKBITS:
+                        case LfiBitmapCodec.CCITT4:
                         default:
                             return false;
                     }
-                case LfiContainerFormat.ContainerFormat_Bmp:
-                case LfiContainerFormat.ContainerFormat_Png:
-                case LfiContainerFormat.ContainerFormat_Raw:
-                case LfiContainerFormat.ContainerFormat_Pcx:
-                case LfiContainerFormat.ContainerFormat_Tga:
-                case LfiContainerFormat.ContainerFormat_LWF:
+                case LfiContainerFormat.Bmp:
+                case LfiContainerFormat.Png:
+                case LfiContainerFormat.Raw:
+                case LfiContainerFormat.Pcx:
+                case LfiContainerFormat.Tga:
+                case LfiContainerFormat.LWF:
                 default:
                     return false;
             }

@@ -3,7 +3,7 @@ using System.Threading;
 
 using Obnevio.ImportAgent.Library;
 using Obnevio.ImportAgent.Logging;
-using Res = Obnevio.ImportAgent.Library.Resources.ResMan;
+using static Obnevio.ImportAgent.Library.Resources;
 namespace Obnevio.ImportAgent.Service
 {
     /// <summary>
@@ -39,7 +39,7 @@ namespace Obnevio.ImportAgent.Service
             }
             catch (Exception ex)
             {
-                LfIALogWrapper.SettingsError(Res.GetString("ErrorLoadSettings"), ex);
+                LfIALogWrapper.SettingsError(ResMan.GetString("ErrorLoadSettings"), ex);
                 throw;
             }
 
@@ -123,7 +123,7 @@ namespace Obnevio.ImportAgent.Service
                     }
                     catch (Exception ex)
                     {
-                        LfIALogWrapper.LicenseError(Res.GetString("ErrorReadingLicense"), ex.Message);
+                        LfIALogWrapper.LicenseError(ResMan.GetString("ErrorReadingLicense"), ex.Message);
 
                         if (LicenseChecker.ShouldRetry(ex.Message) && retry < 10)
                         {
@@ -152,7 +152,7 @@ namespace Obnevio.ImportAgent.Service
             catch (Exception ex)
             {
                 // Any licence failure leaves nothing started and reports false.
-                LfIALogWrapper.LicenseError(Res.GetString("ErrorReadingLicense"), ex.Message);
+                LfIALogWrapper.LicenseError(ResMan.GetString("ErrorReadingLicense"), ex.Message);
                 return false;
             }
 
@@ -226,7 +226,7 @@ namespace Obnevio.ImportAgent.Service
             // Otherwise only a warning is logged.
             if (e.TerminateImmediately || e.RemainingDays <= 0)
             {
-                LfIALogWrapper.LicenseError(string.Format(Res.GetString("ErrorReadingLicense"), e.FailedReason));
+                LfIALogWrapper.LicenseError(string.Format(ResMan.GetString("ErrorReadingLicense"), e.FailedReason));
                 if (ForceStopService != null)
                 {
                     ForceStopService(this, new EventArgs());
@@ -251,7 +251,7 @@ namespace Obnevio.ImportAgent.Service
                 }
                 catch (Exception ex)
                 {
-                    LfIALogWrapper.SettingsError(Res.GetString("ErrorLoadSettings"), ex);
+                    LfIALogWrapper.SettingsError(ResMan.GetString("ErrorLoadSettings"), ex);
                 }
             }
 

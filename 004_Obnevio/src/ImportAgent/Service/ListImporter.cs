@@ -1584,7 +1584,7 @@ namespace Obnevio.ImportAgent.Service
                         {
                             new LfiImageConverter() { Quality = uaSetting.JPEGCompression }.ConvertFile(
                                imagePath, i, tempMinimalFile,
-                               LfImaging.LfiContainerFormat.Jpeg, LfImaging.LfiBitmapCodec.Jpeg
+                               LfImaging.LfiContainerFormat.Jpeg, LfImaging.LfiBitmapCodec.JPEG_LOSSY
                                );
                         }
                         else
@@ -1780,13 +1780,13 @@ namespace Obnevio.ImportAgent.Service
             switch (decoder.ContainerFormat)
             {
                 case LfImaging.LfiContainerFormat.Jpeg:
-                    return decoder.Frames[index].Codec == LfImaging.LfiBitmapCodec.Jpeg;
+                    return decoder.Frames[index].Codec == LfImaging.LfiBitmapCodec.JPEG_LOSSY;
                 case LfImaging.LfiContainerFormat.Tiff:
                     switch (decoder.Frames[index].Codec)
                     {
-                        case LfImaging.LfiBitmapCodec.Jpeg: return true;
-                        case LfImaging.LfiBitmapCodec.Group4: return decoder.Frames[index].Format.BitsPerPixel != 1;
-                        case LfImaging.LfiBitmapCodec.Rle: return decoder.Frames[index].Format.BitsPerPixel == 1;
+                        case LfImaging.LfiBitmapCodec.JPEG_LOSSY: return true;
+                        case LfImaging.LfiBitmapCodec.CCITT4: return decoder.Frames[index].Format.BitsPerPixel != 1;
+                        case LfImaging.LfiBitmapCodec.RLE: return decoder.Frames[index].Format.BitsPerPixel == 1;
                         default: return false;
                     }
                 default:
