@@ -335,7 +335,7 @@ namespace Obnevio.ImportAgent.Config
         /// <param name="uriPath">The constant parameters, such as LFIconFile and PauseIconFile located in IconsUtil.cs </param>
         public static System.Drawing.Icon GetRawIcon(string uriPath)
         {
-            using (System.IO.Stream resource = System.Windows.Application.GetResourceStream(new Uri(uriPath)).Stream)
+            using (System.IO.Stream resource = GetPackResourceStream(uriPath))
             {
                 return new Icon(resource);
             }
@@ -343,9 +343,28 @@ namespace Obnevio.ImportAgent.Config
 
         public static System.Drawing.Image GetRawImage(string uriPath)
         {
-            using (System.IO.Stream resource = System.Windows.Application.GetResourceStream(new Uri(uriPath)).Stream)
+            using (System.IO.Stream resource = GetPackResourceStream(uriPath))
             {
                 return Image.FromStream(resource);
+            }
+        }
+
+        /// <summary>
+        /// Reads "pack://application:,,,/Assembly;component/Path" from the assembly's WPF resources
+        /// (Assembly.g.resources, key "path" in lower case) without a WPF Application, so the
+        /// Windows Forms windows also get their icons where WPF is missing (Mono).
+        /// </summary>
+        private static System.IO.Stream GetPackResourceStream(string uriPath)
+        {
+            string part = uriPath.Substring(uriPath.IndexOf(",,,/") + 4);
+            int sep = part.IndexOf(";component/");
+            string assemblyName = part.Substring(0, sep);
+            using (System.Resources.ResourceSet set = new System.Resources.ResourceSet(System.Reflection.Assembly.Load(assemblyName).GetManifestResourceStream(assemblyName + ".g.resources")))
+            {
+                System.IO.MemoryStream copy = new System.IO.MemoryStream();
+                ((System.IO.Stream)set.GetObject(part.Substring(sep + 11).ToLowerInvariant())).CopyTo(copy);
+                copy.Position = 0;
+                return copy;
             }
         }
 

@@ -7,8 +7,8 @@ using System.Text;
 using System.Windows.Forms;
 using Obnevio.ImportAgent.Config.LocalResources;
 using Obnevio.ImportAgent.Config.Utils;
-using Obnevio.ImportAgent.Config.Utils.RepositoryUtil;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Config.Utils.RepositoryUtil;
+using static Obnevio.ImportAgent.Library.Resources;
 using Obnevio.RepositoryAccess;
 using Microsoft.Win32;
 

@@ -7,7 +7,7 @@ using System.Threading;
 using System.ComponentModel;
 
 using Obnevio.ImportAgent.Library;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using Obnevio.ImportAgent.Config.Utils;
 using Obnevio.ImportAgent.Config.LocalResources;
 using Microsoft.Win32;

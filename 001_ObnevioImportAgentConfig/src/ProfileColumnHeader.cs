@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Obnevio.ImportAgent.Library;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 
 namespace Obnevio.ImportAgent.Config
 {

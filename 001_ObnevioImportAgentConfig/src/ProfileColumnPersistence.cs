@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Obnevio.ImportAgent.Library;
@@ -55,6 +56,14 @@ namespace Obnevio.ImportAgent.Config
                     ProfileColumnHeader ch=(ProfileColumnHeader) lv.Columns[i];
                     // Format is "type,width;" per column; for example Name at 100 then Server at
                     // 120 becomes "1,100;6,120;".
+                    storage+=string.Format("{0},{1};",(int) ch.ColType,ch.Width);
+                }
+            }
+            else
+            {
+                // Without the order message (Mono) the columns' own display order is used.
+                foreach(ProfileColumnHeader ch in lv.Columns.Cast<ProfileColumnHeader>().OrderBy(c => c.DisplayIndex))
+                {
                     storage+=string.Format("{0},{1};",(int) ch.ColType,ch.Width);
                 }
             }

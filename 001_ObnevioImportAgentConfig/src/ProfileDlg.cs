@@ -15,7 +15,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using Obnevio.ImportAgent.Config.Model;
 using System.Windows.Interop;
 using Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel;
@@ -228,12 +228,17 @@ namespace Obnevio.ImportAgent.Config
       // 
       this.imageListIcons.ImageStream = ((ImageListStreamer)(resources.GetObject("imageListIcons.ImageStream")));
       this.imageListIcons.TransparentColor = System.Drawing.Color.Transparent;
-      this.imageListIcons.Images.SetKeyName(0, "");
-      this.imageListIcons.Images.SetKeyName(1, "");
-      this.imageListIcons.Images.SetKeyName(2, "");
-      this.imageListIcons.Images.SetKeyName(3, "");
-      this.imageListIcons.Images.SetKeyName(4, "");
-      this.imageListIcons.Images.SetKeyName(5, "");
+      // The resources hold no image stream (the constructor adds the images), so there are no
+      // designer images to name.
+      if (this.imageListIcons.Images.Count == 6)
+      {
+        this.imageListIcons.Images.SetKeyName(0, "");
+        this.imageListIcons.Images.SetKeyName(1, "");
+        this.imageListIcons.Images.SetKeyName(2, "");
+        this.imageListIcons.Images.SetKeyName(3, "");
+        this.imageListIcons.Images.SetKeyName(4, "");
+        this.imageListIcons.Images.SetKeyName(5, "");
+      }
       // 
       // lvProfiles
       // 
@@ -405,7 +410,14 @@ namespace Obnevio.ImportAgent.Config
       // 
       // serviceController
       // 
-      this.serviceController.ServiceName = "Obnevio Import Agent Service";
+      try
+      {
+        this.serviceController.ServiceName = "Obnevio Import Agent Service";
+      }
+      catch (NotImplementedException)
+      {
+        // No service manager (Mono): RefreshServiceButtons then disables the service commands.
+      }
       // 
       // ProfileDlg
       // 
@@ -474,8 +486,8 @@ namespace Obnevio.ImportAgent.Config
         ArrayList sortableList = new ArrayList();
         foreach (ProfileColumnHeader.ProfileColumnType type in Enum.GetValues(typeof(ProfileColumnHeader.ProfileColumnType)))
         {
-          // Title is excluded from the column choices, so it is never offered in the header menu.
-          if (type == ProfileColumnHeader.ProfileColumnType.Title)
+          // Unknown (no column) is excluded from the column choices, so it is never offered in the header menu.
+          if (type == ProfileColumnHeader.ProfileColumnType.Unknown)
             continue;
           sortableList.Add(type);
         }

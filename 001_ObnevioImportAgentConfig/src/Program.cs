@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Forms;
 using Obnevio.ImportAgent.Library;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using System.Threading;
 
 namespace Obnevio.ImportAgent.Config

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using ObnevioFieldType = Obnevio.RepositoryAccess.FieldType;
 
 namespace Obnevio.ImportAgent.Config.DetailProfileDialog
 {

@@ -7,7 +7,7 @@ using Obnevio.ImportAgent.Config.Dialogs.ViewModel;
 using Obnevio.ImportAgent.Config.Dialogs;
 using System.Windows;
 using Obnevio.ImportAgent.Config.Utils;
-using Obnevio.ImportAgent.Config.Utils.RepositoryUtil;
+using static Obnevio.ImportAgent.Config.Utils.RepositoryUtil;
 
 namespace Obnevio.ImportAgent.Config.Model
 {

@@ -43,11 +43,11 @@ namespace Obnevio.ImportAgent.Config.Model
                     value = DateTime.Now.ToString("T", Thread.CurrentThread.CurrentCulture);
                     return true;
 
-                case Token.Type.UserName:
+                case Token.Type.Username:
                     value = _profile.UserName;
                     return true;
 
-                case Token.Type.GeneratedArchiveCopyCounter:
+                case Token.Type.Count:
                     string count = Persistence.LoadCount();
                     // int.Parse throws if the stored count is not an integer string.
                     value = int.Parse(count);

@@ -102,71 +102,47 @@ namespace Obnevio.ImportAgent.Config.Model
                     date.Children.Add(new IATokenItem(Token.Type.Date));
                     date.Children.Add(new IATokenItem(Token.Type.Time));
                     date.Children.Add(new IATokenItem(Token.Type.DateTime));
-                    date.Children.Add(new IATokenItem(Token.Type.UserName));
+                    date.Children.Add(new IATokenItem(Token.Type.Username));
                     FieldTokens.Add(date);
-                    // Machine name and environment variable are added at the top level, not under
-                    // a group.
-                    FieldTokens.Add(new IATokenItem(Token.Type.MachineName));
-                    FieldTokens.Add(new IATokenItem(Token.Type.EnvironmentVariable));
 
                     file.Children = new List<IATokenItem>();
-                    file.Children.Add(new IATokenItem(Token.Type.FileName));
-                    file.Children.Add(new IATokenItem(Token.Type.FileNameOnly));
-                    file.Children.Add(new IATokenItem(Token.Type.FileExtension));
-                    file.Children.Add(new IATokenItem(Token.Type.FileSource));
+                    file.Children.Add(new IATokenItem(Token.Type.Filename));
+                    file.Children.Add(new IATokenItem(Token.Type.Extension));
                     file.Children.Add(new IATokenItem(Token.Type.FilePath));
                     FieldTokens.Add(file);
 
                     entry.Children = new List<IATokenItem>();
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryVolume));
                     entry.Children.Add(new IATokenItem(Token.Type.EntryID));
                     entry.Children.Add(new IATokenItem(Token.Type.EntryName));
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryFullPath));
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryTemplate));
                     FieldTokens.Add(entry);
 
                     email.Children = new List<IATokenItem>();
-                    email.Children.Add(new IATokenItem(Token.Type.EmailRecipient));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailCC));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailBCC));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailRecipients));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailCCs));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailBCCs));
                     email.Children.Add(new IATokenItem(Token.Type.EmailSender));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailSenderEmailAddress));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailSenderDomain));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailSenderAddr));
                     email.Children.Add(new IATokenItem(Token.Type.EmailSubject));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailImportance));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailAttachmentNames));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailSentDate));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailReceivedDate));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailBody));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailRecipientEmailAddress));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailRecipientDomain));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailPriority));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailSentTime));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailReceivedTime));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailRecipientAddrs));
                     FieldTokens.Add(email);
 
                     pages.Children = new List<IATokenItem>();
-                    pages.Children.Add(new IATokenItem(Token.Type.PathToDocumentPages));
                     pages.Children.Add(new IATokenItem(Token.Type.PageCount));
-                    pages.Children.Add(new IATokenItem(Token.Type.DocumentPagesAsXml));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageWidth));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageHeight));
-                    pages.Children.Add(new IATokenItem(Token.Type.ZoneText));
-                    pages.Children.Add(new IATokenItem(Token.Type.ZoneToken));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageFormat));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageHorizontalResolution));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageVerticalResolution));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageColorMode));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageCompression));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageCreationDate));
+                    pages.Children.Add(new IATokenItem(Token.Type.Width));
+                    pages.Children.Add(new IATokenItem(Token.Type.Height));
+                    pages.Children.Add(new IATokenItem(Token.Type.ImageType));
+                    pages.Children.Add(new IATokenItem(Token.Type.TakenDate));
                     FieldTokens.Add(pages);
 
                     count.Children = new List<IATokenItem>();
-                    count.Children.Add(new IATokenItem(Token.Type.GeneratedArchiveCopyCounter));
-                    count.Children.Add(new IATokenItem(Token.Type.GeneratedGlobalCounter));
-                    count.Children.Add(new IATokenItem(Token.Type.GeneratedGlobalYearMonthCounter));
+                    count.Children.Add(new IATokenItem(Token.Type.Count));
                     FieldTokens.Add(count);
                     // Every case except the default ends with a null entry followed by
                     // IATokenItem(true). Anything reading FieldTokens must allow for a null item
                     // in the list.
-                    FieldTokens.Add(new IATokenItem(Token.Type.Literal));
                     FieldTokens.Add(null);
                     FieldTokens.Add(new IATokenItem(true));
                     break;
@@ -177,25 +153,14 @@ namespace Obnevio.ImportAgent.Config.Model
                 case FieldType.LongInteger:
                     entry.Children = new List<IATokenItem>();
                     entry.Children.Add(new IATokenItem(Token.Type.EntryID));
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryFullPath));
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryTemplate));
                     FieldTokens.Add(entry);
-                    email.Children = new List<IATokenItem>();
-                    // EmailBodyWordCount is offered only here, because a word count is numeric,
-                    // while the email body itself is text.
-                    email.Children.Add(new IATokenItem(Token.Type.EmailBodyWordCount));
-                    FieldTokens.Add(email);
                     pages.Children = new List<IATokenItem>();
                     pages.Children.Add(new IATokenItem(Token.Type.PageCount));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageWidth));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageHeight));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageHorizontalResolution));
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageVerticalResolution));
+                    pages.Children.Add(new IATokenItem(Token.Type.Width));
+                    pages.Children.Add(new IATokenItem(Token.Type.Height));
                     FieldTokens.Add(pages);
                     count.Children = new List<IATokenItem>();
-                    count.Children.Add(new IATokenItem(Token.Type.GeneratedArchiveCopyCounter));
-                    count.Children.Add(new IATokenItem(Token.Type.GeneratedGlobalCounter));
-                    count.Children.Add(new IATokenItem(Token.Type.GeneratedGlobalYearMonthCounter));
+                    count.Children.Add(new IATokenItem(Token.Type.Count));
                     FieldTokens.Add(count);
                     FieldTokens.Add(null);
                     FieldTokens.Add(new IATokenItem(true));
@@ -209,18 +174,14 @@ namespace Obnevio.ImportAgent.Config.Model
                     date.Children.Add(new IATokenItem(Token.Type.Date));
                     FieldTokens.Add(date);
                     file.Children = new List<IATokenItem>();
-                    file.Children.Add(new IATokenItem(Token.Type.FileSource));
                     file.Children.Add(new IATokenItem(Token.Type.FilePath));
                     FieldTokens.Add(file);
-                    entry.Children = new List<IATokenItem>();
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryTemplate));
-                    FieldTokens.Add(entry);
                     email.Children = new List<IATokenItem>();
-                    email.Children.Add(new IATokenItem(Token.Type.EmailSentDate));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailReceivedDate));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailSentTime));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailReceivedTime));
                     FieldTokens.Add(email);
                     pages.Children = new List<IATokenItem>();
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageCreationDate));
+                    pages.Children.Add(new IATokenItem(Token.Type.TakenDate));
                     FieldTokens.Add(pages);
                     FieldTokens.Add(null);
                     FieldTokens.Add(new IATokenItem(true));
@@ -231,18 +192,14 @@ namespace Obnevio.ImportAgent.Config.Model
                     date.Children.Add(new IATokenItem(Token.Type.DateTime));
                     FieldTokens.Add(date);
                     file.Children = new List<IATokenItem>();
-                    file.Children.Add(new IATokenItem(Token.Type.FileSource));
                     file.Children.Add(new IATokenItem(Token.Type.FilePath));
                     FieldTokens.Add(file);
-                    entry.Children = new List<IATokenItem>();
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryTemplate));
-                    FieldTokens.Add(entry);
                     email.Children = new List<IATokenItem>();
-                    email.Children.Add(new IATokenItem(Token.Type.EmailSentDate));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailReceivedDate));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailSentTime));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailReceivedTime));
                     FieldTokens.Add(email);
                     pages.Children = new List<IATokenItem>();
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageCreationDate));
+                    pages.Children.Add(new IATokenItem(Token.Type.TakenDate));
                     FieldTokens.Add(pages);
                     FieldTokens.Add(null);
                     FieldTokens.Add(new IATokenItem(true));
@@ -252,18 +209,14 @@ namespace Obnevio.ImportAgent.Config.Model
                     date.Children.Add(new IATokenItem(Token.Type.Time));
                     FieldTokens.Add(date);
                     file.Children = new List<IATokenItem>();
-                    file.Children.Add(new IATokenItem(Token.Type.FileSource));
                     file.Children.Add(new IATokenItem(Token.Type.FilePath));
                     FieldTokens.Add(file);
-                    entry.Children = new List<IATokenItem>();
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryTemplate));
-                    FieldTokens.Add(entry);
                     email.Children = new List<IATokenItem>();
-                    email.Children.Add(new IATokenItem(Token.Type.EmailSentDate));
-                    email.Children.Add(new IATokenItem(Token.Type.EmailReceivedDate));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailSentTime));
+                    email.Children.Add(new IATokenItem(Token.Type.EmailReceivedTime));
                     FieldTokens.Add(email);
                     pages.Children = new List<IATokenItem>();
-                    pages.Children.Add(new IATokenItem(Token.Type.ImageCreationDate));
+                    pages.Children.Add(new IATokenItem(Token.Type.TakenDate));
                     FieldTokens.Add(pages);
                     FieldTokens.Add(null);
                     FieldTokens.Add(new IATokenItem(true));
@@ -271,9 +224,6 @@ namespace Obnevio.ImportAgent.Config.Model
                 // List and Blob fields get only the entry template token.
                 case FieldType.List:
                 case FieldType.Blob:
-                    entry.Children = new List<IATokenItem>();
-                    entry.Children.Add(new IATokenItem(Token.Type.EntryTemplate));
-                    FieldTokens.Add(entry);
                     FieldTokens.Add(null);
                     FieldTokens.Add(new IATokenItem(true));
                     break;

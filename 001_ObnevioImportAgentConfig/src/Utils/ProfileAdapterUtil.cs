@@ -30,7 +30,7 @@ namespace Obnevio.ImportAgent.Config.Utils
       model.MonitoredFolder = profile.strMonitoredDirectory;
       model.RetrieveFromSubfolders = profile.bMonitorSubDirectories;
       // Any value other than AllFiles is written back as bAllFiles = false.
-      model.ImportFileFilterType = profile.bAllFiles ? FilterType.AllFiles : FilterType.FileTypes;
+      model.ImportFileFilterType = profile.bAllFiles ? FilterType.AllFiles : FilterType.SpecificFiles;
       // The filters are copied into a new list, so editing the model does not change
       // profile.scFilter.
       ICollection<string> importFilterFiles = new List<string>();
@@ -63,9 +63,9 @@ namespace Obnevio.ImportAgent.Config.Utils
       {
         // Keys must be strings; any other key type throws InvalidCastException.
         string fieldName = (string)pair.Key;
-        // A null value becomes an empty list. A non-null value that is not a List<string> becomes
-        // a null FieldValue through the "as" cast.
-        List<string> fieldValue = pair.Value == null ? new List<string>() : pair.Value as List<string>;
+        // A null value becomes an empty list; a single value (LoadProfile keeps it as a string)
+        // becomes a list of one.
+        List<string> fieldValue = pair.Value == null ? new List<string>() : pair.Value as List<string> ?? new List<string> { pair.Value.ToString() };
 
         configuredFields.Add(new MetadataMappingModel { FieldName = fieldName, FieldValue = fieldValue });
       }
@@ -138,9 +138,9 @@ namespace Obnevio.ImportAgent.Config.Utils
 
       model.TimeNum = profile.iTimeNum;
       model.TimeUnit = profile.strTimeUnit;
-      model.DocHandle = profile.nDocHandling;
-      model.EdocHandle = profile.nEDocHandling;
-      model.MetadataHandle = profile.nCollisionHandling;
+      model.DocHandle = (Model.DocHandling)profile.nDocHandling;
+      model.EdocHandle = (EdocHandling)profile.nEDocHandling;
+      model.MetadataHandle = (MetadataHandling)profile.nCollisionHandling;
       model.NewVersion = profile.bNewVersion;
       model.ExceptionFolder = profile.exceptionFolder;
       model.DeleteEmptySubFolders = profile.bDeleteEmptySubFolders;
@@ -157,7 +157,7 @@ namespace Obnevio.ImportAgent.Config.Utils
     /// originalName is passed to the Profile constructor next to the edited name, so the two can
     /// differ, for example after a rename.
     /// </summary>
-    public static Profile ConvertToLibProfile(IProfileInfo profile, string originalName)
+    public static Profile ConvertToLibProfile(this IProfileInfo profile, string originalName)
     {
       Profile model = new Profile(profile.ProfileName, originalName, profile.SaveNewProfile);
       // This is set again even though the constructor already received the name.
@@ -252,9 +252,9 @@ namespace Obnevio.ImportAgent.Config.Utils
       {
         model.schedule.Add(scheduleSegment);
       }
-      model.nDocHandling = profile.DocHandle;
-      model.nEDocHandling = profile.EdocHandle;
-      model.nCollisionHandling = profile.MetadataHandle;
+      model.nDocHandling = (Library.DocHandling)profile.DocHandle;
+      model.nEDocHandling = (EDocHandling)profile.EdocHandle;
+      model.nCollisionHandling = (CollisionHandling)profile.MetadataHandle;
       model.bNewVersion = profile.NewVersion;
       model.exceptionFolder = profile.ExceptionFolder;
       model.bDeleteEmptySubFolders = profile.DeleteEmptySubFolders;

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Obnevio.RepositoryAccess.Common;
-using Obnevio.ImportAgent.Config.Properties;
 
 namespace Obnevio.ImportAgent.Config.Utils
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Obnevio.ImportAgent.Config.Model;
 using Obnevio.RepositoryAccess;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using System.Collections.ObjectModel;
 using System.Text;
 using System.Security.Principal;

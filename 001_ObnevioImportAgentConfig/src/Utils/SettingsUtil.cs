@@ -1,5 +1,5 @@
 using Obnevio.ImportAgent.Library;
-using Obnevio.ImportAgent.Library.Resources;
+using static Obnevio.ImportAgent.Library.Resources;
 using System;
 using System.Text;
 using System.Windows.Forms;

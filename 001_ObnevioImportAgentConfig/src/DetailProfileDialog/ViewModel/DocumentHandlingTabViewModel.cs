@@ -20,12 +20,12 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
     {
       // New profiles start from replace-existing, create-after-import and the default metadata
       // mode; only an opened profile keeps its stored values.
-      _docHandle = profile.OpenExistingProfile ? profile.DocHandle : DocHandling.ReplaceExistingDoc;
-      _edocHandle = profile.OpenExistingProfile ? profile.EdocHandle : EdocHandling.CreateAfterDocImport;
+      _docHandle = profile.OpenExistingProfile ? profile.DocHandle : DocHandling.CreateNewDoc;
+      _edocHandle = profile.OpenExistingProfile ? profile.EdocHandle : EdocHandling.CreateNewDoc;
       _metadataHandle = profile.OpenExistingProfile ? profile.MetadataHandle : default(MetadataHandling);
       // These two flags read the profile's stored values even for a new profile, unlike the fields
       // above.
-      _changeExistingDoc = profile.DocHandle != DocHandling.ReplaceExistingDoc;
+      _changeExistingDoc = profile.DocHandle != DocHandling.CreateNewDoc;
       _updateExistingMeta = (profile.MetadataHandle == MetadataHandling.MergeMetadataWithExistingFirst) ||
                                (profile.MetadataHandle == MetadataHandling.MergeMetadataWithNewDocFirst);
 
@@ -70,7 +70,7 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
         _changeExistingDoc = value;
         // Turning the flag on while the mode is still replace switches to appending, so the flag
         // and the mode never disagree; turning it off leaves DocHandle as it is.
-        if (_changeExistingDoc && DocHandle == DocHandling.ReplaceExistingDoc)
+        if (_changeExistingDoc && DocHandle == DocHandling.CreateNewDoc)
         {
           DocHandle = DocHandling.UpdateExistingDocWithAppending;
         }

@@ -1,4 +1,3 @@
-using Obnevio.ImportAgent.Config.DetailProfileDialog.View;
 using Obnevio.ImportAgent.Config.Model;
 using System.Windows;
 

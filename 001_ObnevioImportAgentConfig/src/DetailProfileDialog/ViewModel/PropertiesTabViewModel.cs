@@ -9,7 +9,7 @@ using System.Windows.Input;
 using Obnevio.ImportAgent.Config.LocalResources;
 using Obnevio.ImportAgent.Config.Model;
 using Obnevio.ImportAgent.Config.Utils;
-using Obnevio.ImportAgent.Config.Utils.RepositoryUtil;
+using static Obnevio.ImportAgent.Config.Utils.RepositoryUtil;
 using Obnevio.ImportAgent.Config.WPF;
 using Obnevio.ImportAgent.Library;
 using Obnevio.RepositoryAccess;
@@ -236,7 +236,7 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             {
                 if (_browseLFCommand == null)
                 {
-                    _browseLFCommand = new ConfigCommand(param => BrowseLf());
+                    _browseLFCommand = new ConfigCommand(() => BrowseLf());
                 }
                 return _browseLFCommand;
             }
@@ -249,7 +249,7 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             {
                 if (_browserAltLFCommand == null)
                 {
-                    _browserAltLFCommand = new ConfigCommand(param => BrowseAltLf());
+                    _browserAltLFCommand = new ConfigCommand(() => BrowseAltLf());
                 }
                 return _browserAltLFCommand;
             }
@@ -267,7 +267,7 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             {
                 if (_changeRepoCommand == null)
                 {
-                    _changeRepoCommand = new ConfigCommand(param => ChangeRepository());
+                    _changeRepoCommand = new ConfigCommand(() => ChangeRepository());
                 }
                 return _changeRepoCommand;
             }
@@ -365,7 +365,7 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
 
             _lfFolder = profileInfo.OpenExistingProfile ? profileInfo.LfFolder : "\\";
 
-            _useAltFolder = profileInfo.UseAltFolder == FolderHandling.UseAlternativeFolder;
+            _useAltFolder = profileInfo.UseAltFolder == FolderHandling.AlternateFolder;
             _lfAltFolder = profileInfo.LfAltFolder;
             InitialVolumeList(profileInfo);
 
@@ -434,31 +434,22 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             globalItem.Children.Add(new IATokenItem(Token.Type.Count));
             globalItem.Children.Add(new IATokenItem(Token.Type.Date));
             globalItem.Children.Add(new IATokenItem(Token.Type.Time));
-            globalItem.Children.Add(new IATokenItem(Token.Type.User));
+            globalItem.Children.Add(new IATokenItem(Token.Type.Username));
             _docNameTokens.Add(globalItem);
 
             fileItem.Children = new List<IATokenItem>();
-            fileItem.Children.Add(new IATokenItem(Token.Type.FileName));
-            fileItem.Children.Add(new IATokenItem(Token.Type.FileSize));
+            fileItem.Children.Add(new IATokenItem(Token.Type.Filename));
             fileItem.Children.Add(new IATokenItem(Token.Type.FileCreateDate));
-            fileItem.Children.Add(new IATokenItem(Token.Type.FileLastModifyDate));
+            fileItem.Children.Add(new IATokenItem(Token.Type.FileModifiedDate));
             _docNameTokens.Add(fileItem);
 
             entryItem.Children = new List<IATokenItem>();
-            entryItem.Children.Add(new IATokenItem(Token.Type.LF_DocType));
-            entryItem.Children.Add(new IATokenItem(Token.Type.LF_DocTemplate));
-            entryItem.Children.Add(new IATokenItem(Token.Type.LF_DocCreateDate));
-            entryItem.Children.Add(new IATokenItem(Token.Type.LF_DocCreator));
             _docNameTokens.Add(entryItem);
 
             countItem.Children = new List<IATokenItem>();
-            countItem.Children.Add(new IATokenItem(Token.Type.CoverPageCount));
-            countItem.Children.Add(new IATokenItem(Token.Type.DocCountForAttachment));
             countItem.Children.Add(new IATokenItem(Token.Type.PageCount));
             _docNameTokens.Add(countItem);
 
-            _docNameTokens.Add(new IATokenItem(Token.Type.MetaData));
-            _docNameTokens.Add(new IATokenItem(Token.Type.VirtualColumn));
         }
 
         private void InitialFolderTokens()
@@ -474,22 +465,18 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             globalItem.Children.Add(new IATokenItem(Token.Type.Count));
             globalItem.Children.Add(new IATokenItem(Token.Type.Date));
             globalItem.Children.Add(new IATokenItem(Token.Type.Time));
-            globalItem.Children.Add(new IATokenItem(Token.Type.User));
+            globalItem.Children.Add(new IATokenItem(Token.Type.Username));
             _folderTokens.Add(globalItem);
 
-            _folderTokens.Add(new IATokenItem(Token.Type.LF_Path));
 
             fileItem.Children = new List<IATokenItem>();
-            fileItem.Children.Add(new IATokenItem(Token.Type.FileName));
-            fileItem.Children.Add(new IATokenItem(Token.Type.FileExtension));
-            fileItem.Children.Add(new IATokenItem(Token.Type.FileSize));
+            fileItem.Children.Add(new IATokenItem(Token.Type.Filename));
+            fileItem.Children.Add(new IATokenItem(Token.Type.Extension));
             fileItem.Children.Add(new IATokenItem(Token.Type.FileCreateDate));
-            fileItem.Children.Add(new IATokenItem(Token.Type.FileLastModifyDate));
+            fileItem.Children.Add(new IATokenItem(Token.Type.FileModifiedDate));
             _folderTokens.Add(fileItem);
 
             countItem.Children = new List<IATokenItem>();
-            countItem.Children.Add(new IATokenItem(Token.Type.CoverPageCount));
-            countItem.Children.Add(new IATokenItem(Token.Type.DocCountForAttachment));
             countItem.Children.Add(new IATokenItem(Token.Type.PageCount));
             _folderTokens.Add(countItem);
 
@@ -507,8 +494,6 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
                 }
                 _folderTokens.Add(lfFieldItem);
             }
-            _folderTokens.Add(new IATokenItem(Token.Type.MetaData));
-            _folderTokens.Add(new IATokenItem(Token.Type.VirtualColumn));
         }
 
         public string HeaderTabTitle { get; set; }
@@ -565,7 +550,7 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             profileInfo.LfFolder = LfFolder;
             // The check box maps onto the two folder handling values; unchecked means inherit the
             // parent folder path.
-            profileInfo.UseAltFolder = UseAltFolder ? FolderHandling.UseAlternativeFolder : FolderHandling.InheritParentFolderPath;
+            profileInfo.UseAltFolder = UseAltFolder ? FolderHandling.AlternateFolder : FolderHandling.CreateIfNotExist;
             profileInfo.LfAltFolder = LfAltFolder;
             profileInfo.LfVolume = VolumeName;
             profileInfo.ProfileCount = TokenCount;
