@@ -1,3 +1,4 @@
+extern alias EmailArchiveService;
 using Obnevio.EmailArchive.ConfigUtility.Native;
 using Obnevio.EmailArchive.Utils.ZalteNia;
 using Obnevio.EmailArchive.Models;
@@ -8,6 +9,8 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using System.Security.Principal;
+using LicenseChecker = EmailArchiveService::Obnevio.EmailArchive.Utils.LicenseChecker;
+using LFCloudDatabase = EmailArchiveService::Obnevio.EmailArchive.Utils.LFCloudDatabase;
 
 namespace Obnevio.EmailArchive.ConfigUtility.Dialogs
 {

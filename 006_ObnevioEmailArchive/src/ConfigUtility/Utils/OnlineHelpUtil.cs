@@ -3,19 +3,6 @@ using System.Threading;
 
 namespace Obnevio.EmailArchive.ConfigUtility.Utils
 {
-    enum OnlineHelpPage
-    {
-        MainWindow,
-        TabGeneral,
-        TabImportRules,
-        TabMailSettings,
-        TabTemplateFields,
-        TabTags,
-        DialogServerConfiguration,
-        DialogUtilityConfiguration,
-        DialogOAuthConnections,
-    }
-
     /// <summary>
     /// Builds help URLs from the UI culture and opens them in the default handler.
     /// </summary>

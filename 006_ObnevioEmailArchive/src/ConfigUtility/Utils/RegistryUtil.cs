@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Win32;
+using Obnevio.EmailArchive.ConfigUtility.Utils.Registry;
 
 namespace Obnevio.EmailArchive.ConfigUtility.Utils
 {
@@ -26,13 +27,13 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
             RegistryKey moduleKey = null;
             try
             {
-                if (level == RegistryValueLevel.System)
+                if (level == RegistryValueLevel.Public)
                 {
-                    moduleKey = Registry.LocalMachine.OpenSubKey(keyPath);
+                    moduleKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath);
                 }
                 else
                 {
-                    moduleKey = Registry.CurrentUser.OpenSubKey(keyPath);
+                    moduleKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(keyPath);
                 }
                 if (moduleKey != null)
                 {
@@ -62,10 +63,10 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
             {
                 // The key is opened writable, and created if absent, under HKCU only. An existing
                 // value is overwritten.
-                moduleKey = Registry.CurrentUser.OpenSubKey(OptionsKey, true);
+                moduleKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(OptionsKey, true);
                 if (moduleKey == null)
                 {
-                    moduleKey = Registry.CurrentUser.CreateSubKey(OptionsKey);
+                    moduleKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(OptionsKey);
                 }
 
                 if (moduleKey != null)

@@ -1,6 +1,5 @@
 using Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel;
 using System.Windows;
-using Obnevio.EmailArchive.ConfigUtility.Helper;
 
 namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.View
 {

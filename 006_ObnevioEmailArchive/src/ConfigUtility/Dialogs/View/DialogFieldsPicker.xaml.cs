@@ -5,8 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Obnevio.EmailArchive.ConfigUtility.Dialogs.Model;
 using Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel;
-using Obnevio.EmailArchive.ConfigUtility.Helper;
-using Obnevio.EmailArchive.ConfigUtility.Helper.Logger;
 
 namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.View
 {

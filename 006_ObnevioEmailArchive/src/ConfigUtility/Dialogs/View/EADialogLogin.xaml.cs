@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel;
 using Obnevio.EmailArchive.Utils.ZalteNia;
 using Obnevio.EmailArchive.Utils;
-using Obnevio.EmailArchive.ConfigUtility.Helper.Logger;
 using Obnevio.EmailArchive.ConfigUtility.LocalResources;
 
 namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.View

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Input;
 using System.Windows;
 using System.Windows.Markup;
-using Obnevio.EmailArchive.ConfigUtility.Helper;
 
 namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.View
 {

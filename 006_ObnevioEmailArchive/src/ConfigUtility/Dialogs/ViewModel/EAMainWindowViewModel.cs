@@ -1,3 +1,4 @@
+extern alias EmailArchiveService;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -138,7 +139,7 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
             // Disabled profiles skip schema validation, so they can load even if they would not
             // pass it.
             if (profile?.Disabled != true)
-                Obnevio.EmailArchive.Utils.ProfileValidationUtil.ValidateSchema(path, schemaName);
+                EmailArchiveService::Obnevio.EmailArchive.Utils.ProfileValidationUtil.ValidateSchema(path, schemaName);
             // Missing server settings sections are filled with empty objects so editors can bind
             // to them without null checks.
             if (profile.ImapServerSettings == null)

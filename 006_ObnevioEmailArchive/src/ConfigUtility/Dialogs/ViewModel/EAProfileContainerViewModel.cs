@@ -164,7 +164,7 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
                     // IMAP profiles carry an empty rule set.
                     Profile.RuleDef = new EARuleDef();
                 }
-                else if (generalTab.Protocol == EmailProtocol.MAPI)
+                else if (generalTab.Protocol == EmailProtocol.SMTP)
                 {
                     ITabViewModel target = null;
                     foreach (var tab in _allTabsViewModels)
