@@ -18,6 +18,7 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.View
             }
             // The view model is the binding source for everything shown in the window.
             DataContext = model;
+            Owner = model.Owner;
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Obnevio.EmailArchive.ConfigUtility.Commands;
@@ -10,6 +12,7 @@ using Obnevio.EmailArchive.ConfigUtility.LocalResources;
 using Obnevio.EmailArchive.ConfigUtility.Utils;
 using Obnevio.EmailArchive.ConfigUtility.Wpf;
 using Obnevio.EmailArchive.Models;
+using Obnevio.EmailArchive.Utils.ZalteNia;
 
 namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
 {
@@ -23,6 +26,8 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
         private readonly IProfileInfo _profileInfo;
         private bool _validationTurnedOn;
         private WizardCommand _editRepositoryCommand;
+        private WizardCommand _testConnectionCommand;
+        private string _testResult;
 
         public TabGeneralViewModel(IProfileInfo profileInfo, IProfilesInfo profilesInfo)
         {
@@ -211,6 +216,59 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
         {
             get { return Imap.ErrorFolder; }
             set { Imap.ErrorFolder = value; OnPropertyChanged(nameof(ErrorFolder)); }
+        }
+
+        /// <summary>
+        /// The mailbox's folders found by the last connection test, offered for the folder boxes.
+        /// </summary>
+        public List<string> Mailboxes { get; private set; } = new List<string>();
+
+        /// <summary>
+        /// What the last connection test found: connecting, connected or failed.
+        /// </summary>
+        public string TestResult
+        {
+            get { return _testResult; }
+            private set { _testResult = value; OnPropertyChanged(nameof(TestResult)); }
+        }
+
+        /// <summary>
+        /// Connects to the mailbox with the settings given and lists its folders.
+        /// </summary>
+        public ICommand TestConnectionCommand
+        {
+            get { return _testConnectionCommand ?? (_testConnectionCommand = new WizardCommand(TestConnection)); }
+        }
+
+        private async void TestConnection()
+        {
+            TestResult = Resources.TabGeneral_Label_Connecting;
+            try
+            {
+                Mailboxes = await Task.Run(() => ListMailboxes());
+                OnPropertyChanged(nameof(Mailboxes));
+                TestResult = Resources.TabGeneral_Label_Sucessfully_Connected;
+            }
+            catch (Exception)
+            {
+                TestResult = Resources.TabGeneral_Label_Failed_Connection;
+            }
+        }
+
+        /// <summary>
+        /// Office 365 through Graph with the client secret; otherwise IMAP with the password, both
+        /// sealed as the view stores them.
+        /// </summary>
+        private List<string> ListMailboxes()
+        {
+            if (IsOffice365)
+            {
+                return new Office365OAuthUtil(ImapUser, ImapClientId, ImapTenantId).ListMailboxes(ImapRawClientSecret).Result;
+            }
+            using (var client = new S22.Imap.ImapClient(ImapServer, ImapPort, Imap.UserQualifiedBySharedMailbox(), new MessageSealerWrapper().SafeDecryptText(ImapRawPassword), S22.Imap.AuthMethod.Login, ImapUseSSL))
+            {
+                return client.ListMailboxes().ToList();
+            }
         }
 
         /// <summary>
