@@ -76,7 +76,10 @@ namespace Obnevio.RepositoryAccess
         internal void Write()
         {
             Meta.SetAttributeValue("modified", DateTime.UtcNow.ToString("o"));
-            Meta.Save(System.IO.Path.Combine(Dir, RepositoryStore.MetaFile));
+            lock (RepositoryStore.MetaLock)
+            {
+                Meta.Save(System.IO.Path.Combine(Dir, RepositoryStore.MetaFile));
+            }
         }
 
         /// <summary>
@@ -84,11 +87,14 @@ namespace Obnevio.RepositoryAccess
         /// </summary>
         internal void CreateIn(FolderInfo parent, string name, EntryType type, EntryNameOption option)
         {
-            Dir = System.IO.Path.Combine(parent.Dir, FreeName(parent.Dir, name, option));
-            Directory.CreateDirectory(Dir);
-            Meta = new XElement("entry", new XAttribute("id", RepositoryStore.NextId(Session.Folder)), new XAttribute("type", type),
-                new XAttribute("creator", Session.UserName), new XAttribute("created", DateTime.UtcNow.ToString("o")));
-            Write();
+            lock (RepositoryStore.MetaLock)
+            {
+                Dir = System.IO.Path.Combine(parent.Dir, FreeName(parent.Dir, name, option));
+                Directory.CreateDirectory(Dir);
+                Meta = new XElement("entry", new XAttribute("id", RepositoryStore.NextId(Session.Folder)), new XAttribute("type", type),
+                    new XAttribute("creator", Session.UserName), new XAttribute("created", DateTime.UtcNow.ToString("o")));
+                Write();
+            }
         }
 
         private static string FreeName(string parentDir, string name, EntryNameOption option)
@@ -107,7 +113,7 @@ namespace Obnevio.RepositoryAccess
 
         internal static EntryInfo Load(Session session, string dir)
         {
-            XElement meta = XElement.Load(System.IO.Path.Combine(dir, RepositoryStore.MetaFile));
+            XElement meta = RepositoryStore.Load(System.IO.Path.Combine(dir, RepositoryStore.MetaFile));
             EntryType type = (EntryType)Enum.Parse(typeof(EntryType), (string)meta.Attribute("type"));
             EntryInfo entry = type == EntryType.Document ? new DocumentInfo(session) : type == EntryType.Shortcut ? new ShortcutInfo(session) : (EntryInfo)new FolderInfo(session);
             entry.Dir = dir;
@@ -161,12 +167,18 @@ namespace Obnevio.RepositoryAccess
 
         public void Refresh(bool full)
         {
-            Meta = XElement.Load(System.IO.Path.Combine(Dir, RepositoryStore.MetaFile));
+            Meta = RepositoryStore.Load(System.IO.Path.Combine(Dir, RepositoryStore.MetaFile));
         }
 
+        /// <summary>
+        /// Writes the entry; a deleted entry has nothing left to save.
+        /// </summary>
         public void Save()
         {
-            Write();
+            if (Directory.Exists(Dir))
+            {
+                Write();
+            }
         }
 
         public void Delete()

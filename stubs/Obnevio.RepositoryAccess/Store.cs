@@ -24,6 +24,12 @@ namespace Obnevio.RepositoryAccess
         private static readonly object _idLock = new object();
 
         /// <summary>
+        /// Held while an entry.xml is read or written and while an entry is made, so that import threads
+        /// neither meet a half-written file nor make the same entry twice.
+        /// </summary>
+        internal static readonly object MetaLock = new object();
+
+        /// <summary>
         /// The folder of an entry.
         /// </summary>
         public static string EntryFolder(EntryInfo entry)
@@ -88,13 +94,27 @@ namespace Obnevio.RepositoryAccess
         internal static string Root(string repository)
         {
             string root = Path.Combine(repository, "root");
-            if (!File.Exists(Path.Combine(root, MetaFile)))
+            lock (MetaLock)
             {
-                Directory.CreateDirectory(root);
-                new XElement("entry", new XAttribute("id", 1), new XAttribute("type", EntryType.Folder),
-                    new XAttribute("created", DateTime.UtcNow.ToString("o"))).Save(Path.Combine(root, MetaFile));
+                if (!File.Exists(Path.Combine(root, MetaFile)))
+                {
+                    Directory.CreateDirectory(root);
+                    new XElement("entry", new XAttribute("id", 1), new XAttribute("type", EntryType.Folder),
+                        new XAttribute("created", DateTime.UtcNow.ToString("o"))).Save(Path.Combine(root, MetaFile));
+                }
             }
             return root;
+        }
+
+        /// <summary>
+        /// An entry.xml, read under the lock.
+        /// </summary>
+        internal static XElement Load(string meta)
+        {
+            lock (MetaLock)
+            {
+                return XElement.Load(meta);
+            }
         }
 
         /// <summary>
@@ -109,7 +129,7 @@ namespace Obnevio.RepositoryAccess
             }
             foreach (string meta in Directory.EnumerateFiles(root, MetaFile, SearchOption.AllDirectories))
             {
-                if ((int?)XElement.Load(meta).Attribute("id") == id)
+                if ((int?)Load(meta).Attribute("id") == id)
                 {
                     return Path.GetDirectoryName(meta);
                 }

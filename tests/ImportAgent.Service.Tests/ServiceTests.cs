@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Xml.Linq;
 using Obnevio.ImportAgent.Library;
 using Obnevio.ImportAgent.Service;
 using Obnevio.RepositoryAccess;
+using OpenMcdf;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Writer;
 using Xunit;
 
 namespace ImportAgent.Service.Tests
@@ -21,7 +26,7 @@ namespace ImportAgent.Service.Tests
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "ia-svc-" + Guid.NewGuid().ToString("N"));
         private readonly string _in;
         private readonly string _repo;
-        private readonly Settings _settings = new Settings { lMinimumAge = 0, lImportThreadCount = 1 };
+        private readonly Settings _settings = new Settings { lMinimumAge = 0 };
 
         public ServiceTests()
         {
@@ -102,6 +107,82 @@ namespace ImportAgent.Service.Tests
         }
 
         [Fact]
+        public void RoundImportsPdfDocxAndMsgFromSubFoldersAsElectronicDocumentsWithMailTokens()
+        {
+            PdfDocumentBuilder pdf = new PdfDocumentBuilder();
+            pdf.AddPage(200, 200).AddText("pdf words", 12, new UglyToad.PdfPig.Core.PdfPoint(20, 100), pdf.AddStandard14Font(Standard14Font.Helvetica));
+            File.WriteAllBytes(Path.Combine(_in, "paper.pdf"), pdf.Build());
+            using (ZipArchive docx = ZipFile.Open(Path.Combine(_in, "letter.docx"), ZipArchiveMode.Create))
+            using (StreamWriter writer = new StreamWriter(docx.CreateEntry("word/document.xml").Open()))
+            {
+                writer.Write("<w:document/>");
+            }
+            Directory.CreateDirectory(Path.Combine(_in, "sub"));
+            using (RootStorage msg = RootStorage.Create(Path.Combine(_in, "sub", "note.msg"), OpenMcdf.Version.V3, StorageModeFlags.None))
+            {
+                foreach (string[] property in new[] { new[] { "001A", "IPM.Note" }, new[] { "0037", "Budget 2024" }, new[] { "0C1A", "Alice" } })
+                {
+                    Write(msg.CreateStream("__substg1.0_" + property[0] + "001F"), Encoding.Unicode.GetBytes(property[1]));
+                }
+                // Fixed-size properties: a 32-byte header, then tag (sent time, PT_SYSTIME), flags and value.
+                Write(msg.CreateStream("__properties_version1.0"), new byte[32].Concat(BitConverter.GetBytes(0x00390040)).Concat(BitConverter.GetBytes(6))
+                    .Concat(BitConverter.GetBytes(new DateTime(2024, 1, 2, 10, 0, 0, DateTimeKind.Utc).ToFileTimeUtc())).ToArray());
+            }
+            Profile profile = NewProfile();
+            profile.bMonitorSubDirectories = true;
+            profile.ldFields.AddOrUpdateValue("Subject", "%(EmailSubject) | %(EmailSender) | %(EmailSentTime)");
+            Run(profile);
+            Run(profile);
+
+            Assert.Matches(@"^Budget 2024 \| Alice \| .*2024", Values(Entry("Imports", "note"), "v")[0]);
+            Assert.Equal(new[] { "application/msoutlook", "msg" }, Values(Entry("Imports", "note"), "mimeType", "extension"));
+            Assert.Equal("pdf words", File.ReadAllText(Path.Combine(_repo, "root", "Imports", "paper", "1.txt")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(_in, "done", "letter.docx")), File.ReadAllBytes(Path.Combine(_repo, "root", "Imports", "letter", "electronic")));
+            Assert.Equal(new[] { "letter", "note", "paper" }, Directory.GetDirectories(Path.Combine(_repo, "root", "Imports")).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(new[] { "letter.docx", "note.msg", "paper.pdf" }, Directory.GetFiles(Path.Combine(_in, "done")).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Empty(Directory.GetFiles(_in, "*", SearchOption.AllDirectories).Where(f => !f.Contains("done")));
+        }
+
+        [Fact]
+        public void RoundImportsListImportXmlAndBriefcaseFilesWhenSettingsTurnThemOn()
+        {
+            string files = Path.Combine(_dir, "files");
+            Directory.CreateDirectory(files);
+            foreach (string name in new[] { "l.jpg", "x.jpg", "y.jpg" })
+            {
+                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(20, 10))
+                {
+                    bitmap.Save(Path.Combine(files, name), System.Drawing.Imaging.ImageFormat.Jpeg);
+                }
+            }
+            File.WriteAllText(Path.Combine(files, "page.txt"), "list page text");
+            File.WriteAllText(Path.Combine(_in, "batch.lst"), string.Join("\r\n", "OBNEVIO IMPORT LIST", "FOLDERS(Listed)", "DOCUMENT(fromlist)",
+                "STARTFIELDS", "Mail", "listed", "ENDFIELDS", "STARTLIST", Path.Combine(files, "l.jpg"), "," + Path.Combine(files, "page.txt"), "ENDLIST"));
+            string xml = "<LF:importengine xmlns:LF=\"http://obnevio.com/namespaces/importengine\"><LF:document name=\"{0}\"><LF:metadata><LF:field_values>" +
+                "<LF:field_value name=\"Source\">%(Filename) via xml</LF:field_value></LF:field_values></LF:metadata><LF:pages><LF:page><LF:imagepart>" +
+                "<LF:fileref ref=\"{1}\"/></LF:imagepart></LF:page></LF:pages></LF:document></LF:importengine>";
+            File.WriteAllText(Path.Combine(_in, "one.xml"), string.Format(xml, "xmldoc", Path.Combine(files, "x.jpg")));
+            File.WriteAllText(Path.Combine(_in, "two.lstx"), string.Format(xml, "lstxdoc", Path.Combine(files, "y.jpg")));
+            using (ZipArchive briefcase = ZipFile.Open(Path.Combine(_in, "case.lfb"), ZipArchiveMode.Create))
+            using (StreamWriter writer = new StreamWriter(briefcase.CreateEntry("Box/inner.txt").Open()))
+            {
+                writer.Write("in a briefcase");
+            }
+            _settings.bImportListFiles = _settings.bImportXmlFiles = _settings.bImportBriefcaseFiles = true;
+            Profile profile = NewProfile();
+            profile.nGeneratePageType = GeneratePageType.GenerateColorPages;
+            Run(profile);
+
+            Assert.Equal(new[] { "2", "Mail", "listed" }, Values(Entry("Imports", "Listed", "fromlist"), "pages", "template", "v"));
+            Assert.Equal("list page text", File.ReadAllText(Path.Combine(_repo, "root", "Imports", "Listed", "fromlist", "2.txt")));
+            Assert.Equal(new[] { "1", "x via xml" }, Values(Entry("Imports", "xmldoc"), "pages", "v"));
+            Assert.Equal(new[] { "1", "y via xml" }, Values(Entry("Imports", "lstxdoc"), "pages", "v"));
+            Assert.Equal("in a briefcase", File.ReadAllText(Path.Combine(_repo, "root", "Imports", "Box", "inner", "electronic")));
+            Assert.Equal(new[] { "batch.lst", "case.lfb", "l.jpg", "one.xml", "page.txt", "two.lstx", "x.jpg", "y.jpg" },
+                Directory.GetFiles(Path.Combine(_in, "done")).Select(Path.GetFileName).OrderBy(n => n));
+        }
+
+        [Fact]
         public void ExistingDocumentGetsPagesAndFieldsByDocumentAndCollisionHandling()
         {
             Profile profile = NewProfile();
@@ -120,7 +201,11 @@ namespace ImportAgent.Service.Tests
             Import(profile, "four");
             Assert.Equal("3", (string)Entry("Imports", "a").Attribute("pages"));
             Assert.True(File.Exists(Path.Combine(_in, "failed", "a.txt")));
-            Assert.Equal(new[] { "a (2).txt", "a (3).txt", "a.txt" }, Directory.GetFiles(Path.Combine(_in, "done")).Select(Path.GetFileName).OrderBy(n => n));
+
+            profile.nDocHandling = DocHandling.DeleteDocAndCreateNew;
+            Import(profile, "five");
+            Assert.Equal(new[] { "1", "Mail", "five", "from import" }, Values(Entry("Imports", "a"), "pages", "template", "v", "tag"));
+            Assert.Equal(new[] { "a (2).txt", "a (3).txt", "a (4).txt", "a.txt" }, Directory.GetFiles(Path.Combine(_in, "done")).Select(Path.GetFileName).OrderBy(n => n));
         }
 
         [Fact]
@@ -157,6 +242,14 @@ namespace ImportAgent.Service.Tests
             profile.ldFields.AddOrUpdateValue("Source", source);
             File.WriteAllText(Path.Combine(_in, "a.txt"), source);
             Run(profile);
+        }
+
+        private static void Write(Stream stream, byte[] data)
+        {
+            using (stream)
+            {
+                stream.Write(data, 0, data.Length);
+            }
         }
 
         private static string[] Values(XElement entry, params string[] names)

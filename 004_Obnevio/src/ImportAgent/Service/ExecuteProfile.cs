@@ -700,7 +700,7 @@ namespace Obnevio.ImportAgent.Service
         private bool CompareTwoDirectoryPath(string dir1, string dir2)
         {
             // The comparison ignores case and trailing backslashes, so C:\A\ equals c:\a.
-            return (0 == string.Compare(dir1.TrimEnd('\\'), dir2.TrimEnd('\\'), true));
+            return (0 == string.Compare(dir1.Replace('\\', Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar), dir2.Replace('\\', Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar), true));
         }
         #endregion
     }
