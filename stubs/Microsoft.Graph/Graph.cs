@@ -1,7 +1,7 @@
 // Stands in for Microsoft Graph's v4 request-builder client (Microsoft.Graph 4.x): GraphServiceClient,
 // the user/mail folder/message request builders, requests and collection pages that the Email
-// Archive calls, sent over HttpClient as Graph REST JSON. The Office 365 mailbox it reaches is
-// completed by the mailbox-sources work (issue 10).
+// Archive calls, sent over HttpClient as Graph REST JSON. The environment variable OBNEVIO_OFFICE365_URL,
+// when set, points the base URL at an Office 365 stand-in (its /v1.0).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -105,7 +105,7 @@ namespace Microsoft.Graph
             HttpProvider = new HttpProvider(authenticationProvider);
         }
 
-        public string BaseUrl { get; set; } = "https://graph.microsoft.com/v1.0";
+        public string BaseUrl { get; set; } = (Environment.GetEnvironmentVariable("OBNEVIO_OFFICE365_URL")?.TrimEnd('/') ?? "https://graph.microsoft.com") + "/v1.0";
 
         public IHttpProvider HttpProvider { get; }
 

@@ -73,7 +73,7 @@ namespace EmailArchive.Service.Tests
             File.WriteAllText(Path.Combine(folder, "volumes.txt"), "DEFAULT\n");
         }
 
-        private void WriteProfile(string address, string repository, string ruleKey, string ruleValue)
+        public string WriteProfile(string address, string repository, string ruleKey, string ruleValue, Action<ImportProfile> settings = null)
         {
             ImportProfile profile = new ImportProfile { ID = Guid.NewGuid().ToString(), Address = address };
             profile.RuleDef.Rules = new List<Rule> { new Rule { Key = ruleKey, Operator = "Contain", Value = new List<string> { ruleValue } } };
@@ -83,6 +83,7 @@ namespace EmailArchive.Service.Tests
             profile.FieldSettings.Add(new FieldSettingsDef { FieldName = "Sender", Values = new List<string> { "%(EmailSenderAddr)" } });
             profile.FieldSettings.Add(new FieldSettingsDef { FieldName = "Subject", Values = new List<string> { "%(EmailSubject)" } });
             profile.TagsSettings.Add(new TagSettingsDef { TagName = "Archived", Comment = "%(EmailSubject)" });
+            settings?.Invoke(profile);
             string file = Path.Combine(LocalDirectoryUtil.GetProfilesDirectory(), "test-" + profile.ID + ".xml");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             using (FileStream stream = File.Create(file))
@@ -90,6 +91,7 @@ namespace EmailArchive.Service.Tests
                 XmlFileStore.Serialize(profile, stream);
             }
             _profiles.Add(file);
+            return file;
         }
 
         private static int FreePort()

@@ -62,7 +62,8 @@ namespace Obnevio.EmailArchive.MicrosoftGraph
                     ClientId = _clientId,
                     TenantId = _tenantId,
                     ClientSecret = messageSealerWrapper.SafeDecryptText(_clientSecret),
-                    RedirectUri = "https://login.microsoftonline.com/common/oauth2/nativeclient"
+                    RedirectUri = "https://login.microsoftonline.com/common/oauth2/nativeclient",
+                    Instance = Environment.GetEnvironmentVariable("OBNEVIO_OFFICE365_URL")
                 };
 
                 _cca = ConfidentialClientApplicationBuilder
