@@ -601,7 +601,7 @@ namespace Obnevio.ImportAgent.Config
                     string strError;
                     if (ex.Message != null && ex.Message != "")
                     {
-                        strError = string.Format("{0} ({1})", ResMan.GetString("ErrorLogIn"), ex.Message);
+                        strError = string.Format(ResMan.GetString("ErrorLogIn"), ex.Message);
                     }
                     else
                     {
@@ -689,7 +689,7 @@ namespace Obnevio.ImportAgent.Config
                     string strError;
                     if (ex.Message != null && ex.Message != "")
                     {
-                        strError = string.Format("{0} ({1})", ResMan.GetString("ErrorLogIn"), ex.Message);
+                        strError = string.Format(ResMan.GetString("ErrorLogIn"), ex.Message);
                     }
                     else
                     {

@@ -701,23 +701,7 @@ namespace Obnevio.ImportAgent.Config
           newProfile.RASession = session;
           newProfile.ExistingProfileNames = ProfileSerializer.GetProfileNames();
 
-          DetailProfileContainerViewModel newProfileContainerViewModel =
-            new DetailProfileContainerViewModel(newProfile);
-          DetailProfileContainer detailProfileContainer = new DetailProfileContainer(newProfileContainerViewModel);
-          // Making this form the owner of the WPF window keeps the profile editor above it while
-          // it is shown modally. The owner must be set before ShowDialog.
-          WindowInteropHelper wih = new WindowInteropHelper(detailProfileContainer);
-          wih.Owner = this.Handle;
-          foreach (ITabViewModel tabViewModel in newProfileContainerViewModel.AllTabsViewModels)
-          {
-            tabViewModel.Owner = detailProfileContainer;
-          }
-          // ShowDialog returns bool?; null counts as not saved, and the list is only reloaded on
-          // true.
-          if (detailProfileContainer.ShowDialog().GetValueOrDefault())
-          {
-            RefreshProfileList();
-          }
+          ShowProfileDialog(newProfile);
           // The session is logged out whether the dialog was saved or cancelled, so no repository
           // connection outlives the editor.
           if (newProfile.RASession != null)
@@ -771,19 +755,7 @@ namespace Obnevio.ImportAgent.Config
             return;
           }
 
-          DetailProfileContainerViewModel newProfileContainerViewModel =
-            new DetailProfileContainerViewModel(newProfile);
-          DetailProfileContainer detailProfileContainer = new DetailProfileContainer(newProfileContainerViewModel);
-          WindowInteropHelper wih = new WindowInteropHelper(detailProfileContainer);
-          wih.Owner = this.Handle;
-          foreach (ITabViewModel tabViewModel in newProfileContainerViewModel.AllTabsViewModels)
-          {
-            tabViewModel.Owner = detailProfileContainer;
-          }
-          if (detailProfileContainer.ShowDialog().GetValueOrDefault())
-          {
-            RefreshProfileList();
-          }
+          ShowProfileDialog(newProfile);
           if (newProfile.RASession != null)
           {
             if (newProfile.RASession.IsConnected)
@@ -803,6 +775,31 @@ namespace Obnevio.ImportAgent.Config
           MessageBoxUtil.ShowMessage(this, ex.Message,
             MessageBoxButtons.OK, MessageBoxIcon.Stop);
         }
+      }
+    }
+
+    /// <summary>
+    /// Opens the WPF profile dialog for the profile. Kept out of AddProfile and EditProfile so that
+    /// their WinForms steps (copy choice, log-in) run where WPF cannot be loaded (Mono).
+    /// </summary>
+    private void ShowProfileDialog(IProfileInfo profile)
+    {
+      DetailProfileContainerViewModel newProfileContainerViewModel =
+        new DetailProfileContainerViewModel(profile);
+      DetailProfileContainer detailProfileContainer = new DetailProfileContainer(newProfileContainerViewModel);
+      // Making this form the owner of the WPF window keeps the profile editor above it while
+      // it is shown modally. The owner must be set before ShowDialog.
+      WindowInteropHelper wih = new WindowInteropHelper(detailProfileContainer);
+      wih.Owner = this.Handle;
+      foreach (ITabViewModel tabViewModel in newProfileContainerViewModel.AllTabsViewModels)
+      {
+        tabViewModel.Owner = detailProfileContainer;
+      }
+      // ShowDialog returns bool?; null counts as not saved, and the list is only reloaded on
+      // true.
+      if (detailProfileContainer.ShowDialog().GetValueOrDefault())
+      {
+        RefreshProfileList();
       }
     }
 
@@ -865,19 +862,7 @@ namespace Obnevio.ImportAgent.Config
           profile.RASession = session;
           profile.ExistingProfileNames = ProfileSerializer.GetProfileNames();
 
-          DetailProfileContainerViewModel existingProfileContainerViewModel =
-            new DetailProfileContainerViewModel(profile);
-          DetailProfileContainer detailProfileContainer = new DetailProfileContainer(existingProfileContainerViewModel);
-          WindowInteropHelper wih = new WindowInteropHelper(detailProfileContainer);
-          wih.Owner = this.Handle;
-          foreach (ITabViewModel tabViewModel in existingProfileContainerViewModel.AllTabsViewModels)
-          {
-            tabViewModel.Owner = detailProfileContainer;
-          }
-          if (detailProfileContainer.ShowDialog().GetValueOrDefault())
-          {
-            RefreshProfileList();
-          }
+          ShowProfileDialog(profile);
           // The session is logged out after the editor closes, saved or not.
           if (profile.RASession != null)
           {

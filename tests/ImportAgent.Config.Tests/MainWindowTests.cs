@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using Obnevio.ImportAgent.Config;
+using Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel;
+using Obnevio.ImportAgent.Config.Model;
+using Obnevio.ImportAgent.Config.Utils;
+using Obnevio.ImportAgent.Library;
+using Obnevio.RepositoryAccess;
+using Xunit;
+
+namespace ImportAgent.Config.Tests
+{
+    /// <summary>
+    /// The main window's jobs through what its handlers call (WinForms controls need a display
+    /// under Mono): the profile list and its columns, copying a profile, the global settings, and
+    /// the profile dialog's tabs. The repository session is the one the licence-checked log-in
+    /// would have opened.
+    /// </summary>
+    public class MainWindowTests
+    {
+        private static readonly string Tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        [Fact]
+        public void ListFollowsTheProfileFolderAndTheChosenColumns()
+        {
+            string a = "List A " + Tag, b = "List B " + Tag, c = "List C " + Tag;
+            Save(NewProfile(a, "/tmp/in/a"), null);
+            Save(NewProfile(b, "/tmp/in/b"), null);
+            string columnsBefore = (string)Registry.LocalMachine.OpenSubKey(ProfileColumnPersistence.strColumnsKey)?.GetValue("Columns");
+            try
+            {
+                // Choose columns' OK, then the list as RefreshColumnsAndProfileList builds it.
+                ProfileColumnPersistence.SaveColumns(new[] { new ProfileColumnHeader(ProfileColumnHeader.ProfileColumnType.Name),
+                    new ProfileColumnHeader(ProfileColumnHeader.ProfileColumnType.Server) { Width = 77 },
+                    new ProfileColumnHeader(ProfileColumnHeader.ProfileColumnType.MonitoredDirectory) });
+                List<ProfileColumnHeader> columns = ProfileColumnPersistence.LoadColumns().Cast<ProfileColumnHeader>().ToList();
+                Assert.Equal(new[] { "Name", "Server", "MonitoredDirectory" }, columns.Select(h => h.ColType.ToString()));
+                Assert.Equal(77, columns[1].Width);
+                Assert.Equal(new[] { a, "srv", "/tmp/in/a" }, Rows(columns)[a]);
+                Assert.True(Rows(columns).ContainsKey(b));
+
+                // Refresh lists a profile that appeared in the folder; Remove deletes one.
+                string dir = Path.GetDirectoryName(ProfileSerializer.GetProfileFullPath(a));
+                File.WriteAllText(Path.Combine(dir, c + ".xml"), File.ReadAllText(ProfileSerializer.GetProfileFullPath(a)).Replace("\"" + a + "\"", "\"" + c + "\""));
+                Assert.Equal("/tmp/in/a", Rows(columns)[c][2]);
+                ProfileSerializer.DeleteProfile(b);
+                Assert.False(Rows(columns).ContainsKey(b));
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ProfileColumnPersistence.strColumnsKey))
+                    key.SetValue("Columns", columnsBefore ?? "");
+                foreach (string name in new[] { a, b, c }.Where(ProfileSerializer.GetProfileNames().Contains))
+                    ProfileSerializer.DeleteProfile(name);
+            }
+        }
+
+        [Fact]
+        public void CopyMakesANewProfileFromTheChosenOne()
+        {
+            Session session = OpenRepository(out string root);
+            string original = "Copy from " + Tag, copy = "Copy to " + Tag;
+            IProfileInfo template = NewProfile(original, "/tmp/in/orig");
+            template.TemplateName = "Invoice";
+            template.DocLfTags = new Dictionary<string, string> { { "Reviewed", "" } };
+            Save(template, null);
+
+            // AddProfile's copy path, then the dialog's OK (General tab: new name and folder).
+            IProfileInfo newProfile = ProfileAdapterUtil.ConvertToConfigProfile(ProfileSerializer.LoadProfile(original, true));
+            newProfile.ExistingProfileNames = ProfileSerializer.GetProfileNames();
+            newProfile.SaveNewProfile = true;
+            newProfile.ProfileCount = 1;
+            newProfile.ProfileCountChanged = true;
+            newProfile.RASession = session;
+            newProfile.ProfileName = copy;
+            newProfile.MonitoredFolder = "/tmp/in/copy";
+            Save(newProfile, original);
+
+            Profile saved = ProfileSerializer.LoadProfile(copy, true);
+            Assert.Equal(new[] { "/tmp/in/copy", "Invoice", "VOL1", "srv" }, new[] { saved.strMonitoredDirectory, saved.strTemplate, saved.strVolume, saved.strServer });
+            Assert.True(saved.ldTags.Contains("Reviewed"));
+            Assert.Equal("/tmp/in/orig", ProfileSerializer.LoadProfile(original, true).strMonitoredDirectory);
+            ProfileSerializer.DeleteProfile(copy);
+            ProfileSerializer.DeleteProfile(original);
+            Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void OptionsSaveTheGlobalSettings()
+        {
+            Settings before = SettingsUtil.SafelyLoadSettings();
+            string countBefore = Persistence.LoadCount();
+            try
+            {
+                // OptionsDlg's OK (with a text extension added) and the image cleanup dialog's OK.
+                Settings settings = SettingsUtil.SafelyLoadSettings();
+                settings.scTextExtensions.Add("log" + Tag);
+                settings.lInterval = 31;
+                settings.DccOcrSettings.Ocr_SpeckleSize = 3;
+                settings.DccOcrSettings.Ocr_RotateImage = true;
+                settings.DccOcrSettings.Ocr_RotationType = 2;
+                Assert.True(settings.Save());
+                Persistence.SaveCount("42");
+
+                Settings read = SettingsUtil.SafelyLoadSettings();
+                Assert.Contains("log" + Tag, read.scTextExtensions.Cast<string>());
+                Assert.Equal(31, read.lInterval);
+                Assert.Equal(new[] { 3, 2 }, new[] { read.DccOcrSettings.Ocr_SpeckleSize, read.DccOcrSettings.Ocr_RotationType });
+                Assert.True(read.DccOcrSettings.Ocr_RotateImage);
+                Assert.Equal("42", Persistence.LoadCount());
+            }
+            finally
+            {
+                before.Save();
+                Persistence.SaveCount(countBefore);
+            }
+        }
+
+        [Fact]
+        public void ProfileDialogTabsReachTheSavedProfile()
+        {
+            Session session = OpenRepository(out string root);
+            string name = "Tabs " + Tag;
+            IProfileInfo profile = new ProfileDetail { RASession = session, LFServerName = "srv", RepositoryName = "Repo1", UserName = "admin",
+                UserPassword = "pw", SaveNewProfile = true, ExistingProfileNames = ProfileSerializer.GetProfileNames(), ConfiguredFields = new List<MetadataMappingModel>(),
+                DocLfTags = new Dictionary<string, string>(), ImportSchedules = new List<ScheduleSegment>(), ImportAlways = true };
+
+            // Built as DetailProfileContainerViewModel builds them; values as the user enters them.
+            GeneralTabViewModel general = new GeneralTabViewModel(profile) { ProfileName = name, MonitoredFolder = "/tmp/in/tabs", ImportSpecificFiles = true, FilterFiles = "*.pdf; *.tif" };
+            PropertiesTabViewModel properties = new PropertiesTabViewModel(profile) { VolumeName = "VOL1", DocName = "%(Filename)", LfFolder = "\\Invoices" };
+            FieldsTabViewModel fields = new FieldsTabViewModel(profile);
+            fields.FieldAssigning.SelectedTemplate = fields.FieldAssigning.AllTemplates.Single(t => t.ValueName == "Invoice");
+            fields.FieldAssigning.SelectedFields.Single(f => f.FieldName == "Invoice No").FieldValue = "%(Filename)";
+            foreach (ITabViewModel tab in new ITabViewModel[] { general, properties, fields })
+                tab.CollectProfileInfo(profile);
+            Save(profile, null);
+
+            string xml = File.ReadAllText(ProfileSerializer.GetProfileFullPath(name));
+            foreach (string part in new[] { "\"/tmp/in/tabs\"", "*.pdf", "*.tif", "\"VOL1\"", "\"Invoice\"", "Invoice No", "%(Filename)", "\\Invoices" })
+                Assert.Contains(part, xml);
+            ProfileSerializer.DeleteProfile(name);
+            Directory.Delete(root, true);
+        }
+
+        private static IProfileInfo NewProfile(string name, string folder)
+        {
+            return new ProfileDetail { SaveNewProfile = true, LFServerName = "srv", RepositoryName = "Repo1", UserName = "admin", UserPassword = "pw",
+                ProfileName = name, MonitoredFolder = folder, ImportFileFilterType = FilterType.AllFiles, ImportFilterFiles = new List<string>(),
+                ConfiguredFields = new List<MetadataMappingModel>(), DocLfTags = new Dictionary<string, string>(), ImportSchedules = new List<ScheduleSegment>(),
+                ImportAlways = true, LfVolume = "VOL1" };
+        }
+
+        /// <summary>
+        /// What the profile dialog's OK saves (the profile under the name it was opened with), then
+        /// the main window's refresh of the name list.
+        /// </summary>
+        private static void Save(IProfileInfo profile, string openedName)
+        {
+            ProfileSerializer.Save(profile.ConvertToLibProfile(openedName));
+            ProfileSerializer.UpdateNamePathDict();
+        }
+
+        /// <summary>
+        /// RefreshProfileList's rows: every listed profile, a cell per column as ProfileListViewItem fills it.
+        /// </summary>
+        private static Dictionary<string, string[]> Rows(List<ProfileColumnHeader> columns)
+        {
+            ProfileSerializer.UpdateNamePathDict();
+            return ProfileSerializer.GetProfileNames().Select(n => ProfileSerializer.LoadProfile(n, true))
+                .ToDictionary(p => p.ProfileName, p => columns.Select(h => h.GetSubItemText(p)).ToArray());
+        }
+
+        /// <summary>
+        /// A repository stand-in and the session RepositoryUtil holds after the checked log-in.
+        /// </summary>
+        private static Session OpenRepository(out string root)
+        {
+            root = Path.Combine(Path.GetTempPath(), "ia-config-" + Guid.NewGuid().ToString("N"));
+            string repo = Path.Combine(root, "srv", "Repo1");
+            Directory.CreateDirectory(Path.Combine(repo, "root"));
+            File.WriteAllText(Path.Combine(repo, "users.txt"), "admin\tpw\n");
+            File.WriteAllText(Path.Combine(repo, "fields.txt"), "Invoice No\tString\t40\t\t\t\t\n");
+            File.WriteAllText(Path.Combine(repo, "templates.txt"), "Invoice\tInvoice No\n");
+            File.WriteAllText(Path.Combine(repo, "tags.txt"), "Reviewed\tChecked\t\n");
+            File.WriteAllText(Path.Combine(repo, "volumes.txt"), "VOL1\n");
+            Environment.SetEnvironmentVariable("OBNEVIO_REPOSITORY_ROOT", root);
+            Session session = new Session();
+            session.LogIn("admin", "pw", new RepositoryRegistration("srv", "Repo1"));
+            typeof(RepositoryUtil).GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(RepositoryUtil.RepUtil, session);
+            RepositoryUtil.RepUtil.ResetRepositoryInfo();
+            return session;
+        }
+    }
+}
