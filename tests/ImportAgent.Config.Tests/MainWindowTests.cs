@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Microsoft.Win32;
 using Obnevio.ImportAgent.Config;
 using Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel;
@@ -134,13 +135,38 @@ namespace ImportAgent.Config.Tests
             FieldsTabViewModel fields = new FieldsTabViewModel(profile);
             fields.FieldAssigning.SelectedTemplate = fields.FieldAssigning.AllTemplates.Single(t => t.ValueName == "Invoice");
             fields.FieldAssigning.SelectedFields.Single(f => f.FieldName == "Invoice No").FieldValue = "%(Filename)";
-            foreach (ITabViewModel tab in new ITabViewModel[] { general, properties, fields })
+            TagsTabViewModel tags = new TagsTabViewModel(profile);
+            LFTagModel reviewed = tags.AllTags.Single(t => t.TagName == "Reviewed");
+            reviewed.IsChosen = true;
+            reviewed.Comments = "Checked by AP";
+            ScheduleTabViewModel schedule = new ScheduleTabViewModel(profile) { ImportAtSpecifiedTimes = true };
+            schedule.ImportSchedules.Add(new ScheduleSegment(new TimeOfWeek(DayOfWeek.Monday, 8, 30), new TimeOfWeek(DayOfWeek.Friday, 17, 45)));
+            ProcessingTabViewModel processing = new ProcessingTabViewModel(profile) { OcrImageFile = true, OcrUseDefaultSettings = false, OcrLanguage = "German",
+                OcrOptimization = "2", OcrDeskew = true, OcrSpeckleSize = 4, SplitLargeTextToPages = true, NumberOfLinesPerPage = 57, PdfImportSetDPI = true, PdfImportDPISetting = 301 };
+            PostProcessingTabViewModel post = new PostProcessingTabViewModel(profile) { SucceedProcessFolder = "/tmp/done", SucceedProcessSubfolder = "ok%(Date)",
+                FailedProcessFolder = "/tmp/failed", FailedProcessSubfolder = "bad", NeedDeleteAfterMove = true, TimeNum = 12, TimeUnit = "Hours", ExceptionFolder = "/tmp/exc" };
+            DocumentHandlingTabViewModel documents = new DocumentHandlingTabViewModel(profile) { ChangeExistingDoc = true, SelectedExistDocHandle = Obnevio.ImportAgent.Config.Model.DocHandling.UpdateExistingDocWithPrepending,
+                EdocHandle = EdocHandling.ReplaceEdoc, UpdateExistingMeta = true, SelectedExistMetaHandle = MetadataHandling.MergeMetadataWithNewDocFirst, NewVersion = true };
+            ITabViewModel[] tabs = { general, properties, fields, tags, schedule, processing, post, documents };
+            Assert.All(tabs, tab => Assert.True(tab.IsValid, tab.GetType().Name));
+            foreach (ITabViewModel tab in tabs)
                 tab.CollectProfileInfo(profile);
             Save(profile, null);
 
             string xml = File.ReadAllText(ProfileSerializer.GetProfileFullPath(name));
             foreach (string part in new[] { "\"/tmp/in/tabs\"", "*.pdf", "*.tif", "\"VOL1\"", "\"Invoice\"", "Invoice No", "%(Filename)", "\\Invoices" })
                 Assert.Contains(part, xml);
+            // The other tabs' values, as named attributes (the first of each name) of the saved file.
+            XElement[] attributes = XDocument.Parse(xml).Descendants("Attribute").ToArray();
+            Assert.Equal(new[] { "Reviewed", "Checked by AP", "1.08:30:00", "5.17:45:00", "false", "true",
+                    "true", "false", "German", "2", "true", "4", "true", "57", "true", "301",
+                    "/tmp/done", "ok%(Date)", "/tmp/failed", "bad", "true", "12", "Hours", "/tmp/exc",
+                    "5", "4", "3", "true" },
+                new[] { "TagName", "TagComments", "StartTime", "EndTime", "ImportAlways", "Enabled",
+                    "OCRImages", "OcrUseDefault", "OcrLanguage", "OcrOptimization", "OcrDeskew", "OcrSpeckleSize", "SplitTextFiles", "LinesPerPage", "SetPdfImageDpi", "PdfImportResolution",
+                    "SuccessDirectory", "SuccessSubfolder", "FailedDirectory", "FailedSubfolder", "NeedDeleteAfterMove", "TimeNum", "TimeUnit", "ExceptionFolder",
+                    "DocHandling", "EDocHandling", "CollisionHandling", "NewVersion" }
+                    .Select(n => (string)attributes.First(a => (string)a.Attribute("name") == n).Attribute("value")));
             ProfileSerializer.DeleteProfile(name);
             Directory.Delete(root, true);
         }
