@@ -304,29 +304,34 @@ namespace Microsoft.Graph
         public Task<T> PostAsync() => SendAsync<T>(HttpMethod.Post, Body);
     }
 
-    public class UsersCollectionRequestBuilder
+    /// <summary>
+    /// A resource's URL below the client's base URL; Request() and the child builders extend it.
+    /// </summary>
+    public abstract class BaseRequestBuilder
     {
-        private readonly string _url;
-        private readonly GraphServiceClient _client;
+        protected readonly string _url;
+        protected readonly GraphServiceClient _client;
 
-        public UsersCollectionRequestBuilder(string url, GraphServiceClient client)
+        protected BaseRequestBuilder(string url, GraphServiceClient client)
         {
             _url = url;
             _client = client;
+        }
+    }
+
+    public class UsersCollectionRequestBuilder : BaseRequestBuilder
+    {
+        public UsersCollectionRequestBuilder(string url, GraphServiceClient client) : base(url, client)
+        {
         }
 
         public UserRequestBuilder this[string id] => new UserRequestBuilder(_url + "/" + Uri.EscapeDataString(id), _client);
     }
 
-    public class UserRequestBuilder
+    public class UserRequestBuilder : BaseRequestBuilder
     {
-        private readonly string _url;
-        private readonly GraphServiceClient _client;
-
-        public UserRequestBuilder(string url, GraphServiceClient client)
+        public UserRequestBuilder(string url, GraphServiceClient client) : base(url, client)
         {
-            _url = url;
-            _client = client;
         }
 
         public MailFoldersCollectionRequestBuilder MailFolders => new MailFoldersCollectionRequestBuilder(_url + "/mailFolders", _client);
@@ -334,15 +339,10 @@ namespace Microsoft.Graph
         public MessagesCollectionRequestBuilder Messages => new MessagesCollectionRequestBuilder(_url + "/messages", _client);
     }
 
-    public class MailFoldersCollectionRequestBuilder
+    public class MailFoldersCollectionRequestBuilder : BaseRequestBuilder
     {
-        private readonly string _url;
-        private readonly GraphServiceClient _client;
-
-        public MailFoldersCollectionRequestBuilder(string url, GraphServiceClient client)
+        public MailFoldersCollectionRequestBuilder(string url, GraphServiceClient client) : base(url, client)
         {
-            _url = url;
-            _client = client;
         }
 
         public MailFolderRequestBuilder this[string id] => new MailFolderRequestBuilder(_url + "/" + Uri.EscapeDataString(id), _client);
@@ -350,15 +350,10 @@ namespace Microsoft.Graph
         public CollectionRequest<MailFolder, MailFolderPage> Request() => new CollectionRequest<MailFolder, MailFolderPage>(_url, _client);
     }
 
-    public class MailFolderRequestBuilder
+    public class MailFolderRequestBuilder : BaseRequestBuilder
     {
-        private readonly string _url;
-        private readonly GraphServiceClient _client;
-
-        public MailFolderRequestBuilder(string url, GraphServiceClient client)
+        public MailFolderRequestBuilder(string url, GraphServiceClient client) : base(url, client)
         {
-            _url = url;
-            _client = client;
         }
 
         public MailFoldersCollectionRequestBuilder ChildFolders => new MailFoldersCollectionRequestBuilder(_url + "/childFolders", _client);
@@ -368,15 +363,10 @@ namespace Microsoft.Graph
         public EntityRequest<MailFolder> Request() => new EntityRequest<MailFolder>(_url, _client);
     }
 
-    public class MessagesCollectionRequestBuilder
+    public class MessagesCollectionRequestBuilder : BaseRequestBuilder
     {
-        private readonly string _url;
-        private readonly GraphServiceClient _client;
-
-        public MessagesCollectionRequestBuilder(string url, GraphServiceClient client)
+        public MessagesCollectionRequestBuilder(string url, GraphServiceClient client) : base(url, client)
         {
-            _url = url;
-            _client = client;
         }
 
         public MessageRequestBuilder this[string id] => new MessageRequestBuilder(_url + "/" + Uri.EscapeDataString(id), _client);
@@ -384,15 +374,10 @@ namespace Microsoft.Graph
         public IMailFolderMessagesCollectionRequest Request() => new MailFolderMessagesCollectionRequest(_url, _client);
     }
 
-    public class MessageRequestBuilder
+    public class MessageRequestBuilder : BaseRequestBuilder
     {
-        private readonly string _url;
-        private readonly GraphServiceClient _client;
-
-        public MessageRequestBuilder(string url, GraphServiceClient client)
+        public MessageRequestBuilder(string url, GraphServiceClient client) : base(url, client)
         {
-            _url = url;
-            _client = client;
         }
 
         public EntityRequest<Message> Request() => new EntityRequest<Message>(_url, _client);
@@ -400,16 +385,12 @@ namespace Microsoft.Graph
         public MessageMoveRequestBuilder Move(string destinationId) => new MessageMoveRequestBuilder(_url + "/move", _client, destinationId);
     }
 
-    public class MessageMoveRequestBuilder
+    public class MessageMoveRequestBuilder : BaseRequestBuilder
     {
-        private readonly string _url;
-        private readonly GraphServiceClient _client;
         private readonly string _destinationId;
 
-        public MessageMoveRequestBuilder(string url, GraphServiceClient client, string destinationId)
+        public MessageMoveRequestBuilder(string url, GraphServiceClient client, string destinationId) : base(url, client)
         {
-            _url = url;
-            _client = client;
             _destinationId = destinationId;
         }
 
