@@ -202,7 +202,7 @@ namespace ImportAgent.Config.Tests
         /// <summary>
         /// A repository stand-in and the session RepositoryUtil holds after the checked log-in.
         /// </summary>
-        private static Session OpenRepository(out string root)
+        internal static Session OpenRepository(out string root)
         {
             root = Path.Combine(Path.GetTempPath(), "ia-config-" + Guid.NewGuid().ToString("N"));
             string repo = Path.Combine(root, "srv", "Repo1");

@@ -20,23 +20,10 @@ namespace ImportAgent.Config.Tests
         [Fact]
         public void NewProfileFromTheTabsIsSavedListedAndRemoved()
         {
-            string root = Path.Combine(Path.GetTempPath(), "ia-config-" + Guid.NewGuid().ToString("N"));
-            string repo = Path.Combine(root, "srv", "Repo1");
-            Directory.CreateDirectory(Path.Combine(repo, "root"));
-            File.WriteAllText(Path.Combine(repo, "users.txt"), "admin\tpw\n");
-            File.WriteAllText(Path.Combine(repo, "fields.txt"), "Invoice No\tString\t40\t\t\t\t\n");
-            File.WriteAllText(Path.Combine(repo, "templates.txt"), "Invoice\tInvoice No\n");
-            File.WriteAllText(Path.Combine(repo, "tags.txt"), "Reviewed\tChecked\t\n");
-            File.WriteAllText(Path.Combine(repo, "volumes.txt"), "VOL2\n");
-            Environment.SetEnvironmentVariable("OBNEVIO_REPOSITORY_ROOT", root);
+            Session session = MainWindowTests.OpenRepository(out string root);
 
-            Session session = new Session();
-            session.LogIn("admin", "pw", new RepositoryRegistration("srv", "Repo1"));
-            typeof(RepositoryUtil).GetField("_session", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(RepositoryUtil.RepUtil, session);
-
-            // What the tabs collect (their view models hold WPF Window fields, so Mono cannot load
-            // them): the repository lists RepositoryUtil gives them, into the profile the dialog saves.
+            // What the tabs collect from the repository lists RepositoryUtil gives them, into the
+            // profile the dialog saves; the tab view models themselves are in MainWindowTests.
             string name = "Config test " + Guid.NewGuid().ToString("N").Substring(0, 8);
             LFTemplateModel template = RepositoryUtil.RepUtil.GetAllTemplates().First(t => t.ValueName == "Invoice");
             IProfileInfo profile = new ProfileDetail { RASession = session, LFServerName = "srv", RepositoryName = "Repo1",
@@ -55,7 +42,7 @@ namespace ImportAgent.Config.Tests
             Profile saved = ProfileSerializer.LoadProfile(name, true);
             Assert.Equal("/tmp/in", saved.strMonitoredDirectory);
             Assert.Equal(new[] { "*.pdf", "*.tif" }, saved.scFilter.Cast<string>());
-            Assert.Equal("VOL2", saved.strVolume);
+            Assert.Equal("VOL1", saved.strVolume);
             Assert.Equal(FolderHandling.AlternateFolder, saved.nFolderHandling);
             Assert.Equal("Invoice", saved.strTemplate);
             IProfileInfo edited = ProfileAdapterUtil.ConvertToConfigProfile(saved);
