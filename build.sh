@@ -17,8 +17,7 @@ dotnet build Obnevio.sln -nologo -v q -clp:ErrorsOnly || exit 1
 
 export MONO_IOMAP=all
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
-summary=/tmp/xunit-summary.txt
-: > "$summary"
+summary=$(mktemp)
 missing=0
 # One runner process an assembly; a process that lingers after its summary (threads blocked in
 # native calls under Mono) is ended, and one that prints no summary in 15 minutes counts as failed.
@@ -42,3 +41,6 @@ for dll in tests/*/bin/Debug/*.Tests.dll; do
 done
 awk -F'[:,]' -v missing=$missing '/Total: +[0-9]+, Errors/ { t+=$2; e+=$4; f+=$6; s+=$8 }
     END { printf "%d passed, %d failed, %d skipped\n", t-e-f-s, f+e+missing, s; exit (f+e+missing > 0) }' "$summary"
+status=$?
+rm -f "$summary"
+exit $status

@@ -81,8 +81,21 @@ namespace Obnevio.ImportAgent.Library
             OriginImageType,
             BitDepth,
             ImageGps,
-            LfComputerName, LfComputerDomain, LfApplicationPath, LfApplicationFolder, LfLogonUsername, LfLogonDomain, LfLogonDisplayName,
-            LfLogonFirstName, LfLogonLastName, LfDocName, LfPageCount, LfVariable, LfVariable2, LfVariable3, LfRegDetails,
+            LfComputerName,
+            LfComputerDomain,
+            LfApplicationPath,
+            LfApplicationFolder,
+            LfLogonUsername,
+            LfLogonDomain,
+            LfLogonDisplayName,
+            LfLogonFirstName,
+            LfLogonLastName,
+            LfDocName,
+            LfPageCount,
+            LfVariable,
+            LfVariable2,
+            LfVariable3,
+            LfRegDetails,
         };
         #endregion
 

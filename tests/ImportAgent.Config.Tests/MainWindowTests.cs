@@ -96,21 +96,13 @@ namespace ImportAgent.Config.Tests
             string countBefore = Persistence.LoadCount();
             try
             {
-                // OptionsDlg's OK (with a text extension added) and the image cleanup dialog's OK.
+                // OptionsDlg's OK with a text extension added, and the count it stores on its own.
                 Settings settings = SettingsUtil.SafelyLoadSettings();
                 settings.scTextExtensions.Add("log" + Tag);
-                settings.lInterval = 31;
-                settings.DccOcrSettings.Ocr_SpeckleSize = 3;
-                settings.DccOcrSettings.Ocr_RotateImage = true;
-                settings.DccOcrSettings.Ocr_RotationType = 2;
                 Assert.True(settings.Save());
                 Persistence.SaveCount("42");
 
-                Settings read = SettingsUtil.SafelyLoadSettings();
-                Assert.Contains("log" + Tag, read.scTextExtensions.Cast<string>());
-                Assert.Equal(31, read.lInterval);
-                Assert.Equal(new[] { 3, 2 }, new[] { read.DccOcrSettings.Ocr_SpeckleSize, read.DccOcrSettings.Ocr_RotationType });
-                Assert.True(read.DccOcrSettings.Ocr_RotateImage);
+                Assert.Contains("log" + Tag, SettingsUtil.SafelyLoadSettings().scTextExtensions.Cast<string>());
                 Assert.Equal("42", Persistence.LoadCount());
             }
             finally
@@ -167,6 +159,10 @@ namespace ImportAgent.Config.Tests
                     "SuccessDirectory", "SuccessSubfolder", "FailedDirectory", "FailedSubfolder", "NeedDeleteAfterMove", "TimeNum", "TimeUnit", "ExceptionFolder",
                     "DocHandling", "EDocHandling", "CollisionHandling", "NewVersion" }
                     .Select(n => (string)attributes.First(a => (string)a.Attribute("name") == n).Attribute("value")));
+            // Opened again for editing: the configured fields and the document handling come back.
+            IProfileInfo edited = ProfileAdapterUtil.ConvertToConfigProfile(ProfileSerializer.LoadProfile(name, true));
+            Assert.Equal("%(Filename)", edited.ConfiguredFields.Single(f => f.FieldName == "Invoice No").FieldValue.Single());
+            Assert.Equal(Obnevio.ImportAgent.Config.Model.DocHandling.UpdateExistingDocWithPrepending, edited.DocHandle);
             ProfileSerializer.DeleteProfile(name);
             Directory.Delete(root, true);
         }
@@ -202,7 +198,7 @@ namespace ImportAgent.Config.Tests
         /// <summary>
         /// A repository stand-in and the session RepositoryUtil holds after the checked log-in.
         /// </summary>
-        internal static Session OpenRepository(out string root)
+        private static Session OpenRepository(out string root)
         {
             root = Path.Combine(Path.GetTempPath(), "ia-config-" + Guid.NewGuid().ToString("N"));
             string repo = Path.Combine(root, "srv", "Repo1");

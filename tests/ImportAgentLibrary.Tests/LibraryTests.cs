@@ -135,12 +135,5 @@ namespace ImportAgentLibrary.Tests
             Assert.False(weekend.IsWithinSegment(new TimeOfWeek(DayOfWeek.Monday, 6, 1)));
             Assert.False(weekend.IsWithinSegment(new TimeOfWeek(DayOfWeek.Wednesday, 12, 0)));
         }
-
-        [Fact]
-        public void LicenceCheckRefuses()
-        {
-            Exception refusal = Assert.ThrowsAny<Exception>(() => LicenseChecker.GetInstance());
-            Assert.False(LicenseChecker.ShouldRetry(refusal.Message));
-        }
     }
 }

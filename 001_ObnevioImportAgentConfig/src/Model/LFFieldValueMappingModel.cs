@@ -221,7 +221,7 @@ namespace Obnevio.ImportAgent.Config.Model
                     FieldTokens.Add(null);
                     FieldTokens.Add(new IATokenItem(true));
                     break;
-                // List and Blob fields get only the entry template token.
+                // List and Blob fields get no token, only the display-token checkbox.
                 case FieldType.List:
                 case FieldType.Blob:
                     FieldTokens.Add(null);
