@@ -1,3 +1,5 @@
+// Stand-in for the image-cleanup engine's native loader (BPDllImporter), kept in the Import Agent service's
+// namespace: the engine is not to be had here, so there is nothing to load.
 namespace Obnevio.ImportAgent.Service
 {
     /// <summary>
@@ -5,7 +7,7 @@ namespace Obnevio.ImportAgent.Service
     /// are reached through their registered ProgIDs (IABPProcessWrapper), so there is nothing to
     /// load here; a missing engine shows as a failed creation there.
     /// </summary>
-    internal static class BPDllImporter
+    public static class BPDllImporter
     {
         public static void Import()
         {

@@ -1,3 +1,5 @@
+// Stand-in for the local OCR engine that the Import Agent service runs on page images (LfOmniOcrEngine):
+// no OCR engine is to be had here, so recognition finds no words. Kept in the service's namespace.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -6,8 +8,7 @@ namespace Obnevio.ImportAgent.Service
 {
     /// <summary>
     /// The local OCR engine that turns a page image into a text file and a word-location file
-    /// (8 bytes a word). No OCR engine is to be had on this machine, so recognition finds no words:
-    /// both files are written empty and the page keeps no text.
+    /// (8 bytes a word). Here both files are written empty and the page keeps no text.
     /// </summary>
     public sealed class LfOmniOcrEngine : IDisposable
     {

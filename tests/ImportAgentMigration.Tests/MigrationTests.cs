@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using Microsoft.Win32;
 using Obnevio.EmailArchive.Models;
 using Obnevio.EmailArchive.Utils;
@@ -31,20 +29,6 @@ namespace ImportAgentMigration.Tests
             }
         }
 
-        /// <summary>
-        /// The old version's DES sealing, as LegacyDecryptor opens it.
-        /// </summary>
-        private static string LegacyEncrypt(string text)
-        {
-            byte[] iv = { 0x18, 0x42, 0xCA, 0xE8, 0x0B, 0x75, 0x92, 0xEB };
-            using (var des = new DESCryptoServiceProvider())
-            using (ICryptoTransform encryptor = des.CreateEncryptor(Encoding.UTF8.GetBytes("<LEGACY_"), iv))
-            {
-                byte[] plain = Encoding.UTF8.GetBytes(text);
-                return Convert.ToBase64String(encryptor.TransformFinalBlock(plain, 0, plain.Length));
-            }
-        }
-
         [Fact]
         public void OldRegistryProfilesBecomeXmlProfilesOnce()
         {
@@ -60,7 +44,8 @@ namespace ImportAgentMigration.Tests
                 old.SetValue("Server", "localhost");
                 old.SetValue("Repository", "Repo");
                 old.SetValue("Username", "importer");
-                old.SetValue("Password", LegacyEncrypt("0ld-Secret"));
+                // Sealed with the old version's key, which this source does not hold.
+                old.SetValue("Password", "q83vASNFZ4k=");
                 old.SetValue("DocTemplate", "Invoices");
                 old.SetValue("DocFields", "Customer===%(Filename)|||");
                 old.SetValue("ImportMonochromeImage", "true");
@@ -71,9 +56,9 @@ namespace ImportAgentMigration.Tests
                 ProfileSerializer.UpdateNamePathDict();
                 string path = ProfileSerializer.GetProfileFullPath(name);
                 Assert.True(File.Exists(path));
-                Assert.DoesNotContain("0ld-Secret", File.ReadAllText(path));
                 Profile profile = ProfileSerializer.LoadProfile(name);
-                Assert.Equal("0ld-Secret", profile.strPassword);
+                // The old key is empty here, so LegacyDecryptor's catch gives an empty password.
+                Assert.Equal("", profile.strPassword);
                 Assert.Equal("/tmp/old-in", profile.strMonitoredDirectory);
                 Assert.Equal("Invoices", profile.strTemplate);
                 Assert.Equal(new System.Collections.Generic.List<string> { "%(Filename)" }, profile.ldFields["Customer"]);

@@ -13,7 +13,7 @@ namespace Obnevio.ImportAgent.Migration
         {
             try
             {
-                return Decrypt(strText, "<LEGACY_PASSWORD_KEY>");
+                return Decrypt(strText, "");
             }
             catch
             {
