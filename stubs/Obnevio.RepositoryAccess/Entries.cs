@@ -36,7 +36,7 @@ namespace Obnevio.RepositoryAccess
 
         public string Name
         {
-            get { return Id == 1 ? "" : System.IO.Path.GetFileName(Dir); }
+            get { return Id == 1 ? "" : RepositoryStore.EntryName(System.IO.Path.GetFileName(Dir)); }
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Obnevio.RepositoryAccess
         /// </summary>
         public string Path
         {
-            get { return "\\" + Dir.Substring(RepositoryStore.Root(Session.Folder).Length).Trim(System.IO.Path.DirectorySeparatorChar).Replace(System.IO.Path.DirectorySeparatorChar, '\\'); }
+            get { return "\\" + RepositoryStore.EntryName(Dir.Substring(RepositoryStore.Root(Session.Folder).Length).Trim(System.IO.Path.DirectorySeparatorChar).Replace(System.IO.Path.DirectorySeparatorChar, '\\')); }
         }
 
         public EntryType EntryType
@@ -99,14 +99,14 @@ namespace Obnevio.RepositoryAccess
 
         private static string FreeName(string parentDir, string name, EntryNameOption option)
         {
-            string free = name;
+            string free = RepositoryStore.DiskName(name);
             for (int i = 2; RepositoryRoot.FindChild(parentDir, free) != null; i++)
             {
                 if (option <= EntryNameOption.NoRenaming)
                 {
                     throw new ObnevioRepositoryException("An entry named " + name + " already exists.", 9002);
                 }
-                free = name + " (" + i + ")";
+                free = RepositoryStore.DiskName(name + " (" + i + ")");
             }
             return free;
         }
@@ -139,7 +139,7 @@ namespace Obnevio.RepositoryAccess
 
         public void MoveTo(FolderInfo parent, string newName, EntryNameOption option)
         {
-            if (string.Equals(System.IO.Path.Combine(parent.Dir, newName), Dir, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(System.IO.Path.Combine(parent.Dir, RepositoryStore.DiskName(newName)), Dir, StringComparison.OrdinalIgnoreCase))
             {
                 string temp = Dir + ".moving";
                 Directory.Move(Dir, temp);
@@ -396,7 +396,7 @@ namespace Obnevio.RepositoryAccess
 
         private static string Child(string dir, string name)
         {
-            string child = RepositoryRoot.FindChild(dir, name);
+            string child = RepositoryRoot.FindChild(dir, RepositoryStore.DiskName(name));
             return child != null && File.Exists(Path.Combine(child, RepositoryStore.MetaFile)) ? child : null;
         }
     }

@@ -14,7 +14,7 @@ namespace Obnevio.RepositoryAccess
     /// "Field[*][@group]"), tags.txt (name, description, S when secure), volumes.txt (name), linktypes.txt
     /// (source label, target label), options.txt (name, value), names.txt (kind, name, culture=text),
     /// links.txt (source id, target id, link type id, comment), nextid.txt (the last entry id).
-    /// The folder tree is root/: each entry is a folder holding entry.xml (id, type, template, fields, tags);
+    /// The folder tree is root/: each entry is a folder (named as the entry, "/" kept as %2F) holding entry.xml (id, type, template, fields, tags);
     /// a document's folder also holds its pages (N.image, N.txt, N.loc, N.ann) and its electronic file (electronic).
     /// </summary>
     public static class RepositoryStore
@@ -52,6 +52,23 @@ namespace Obnevio.RepositoryAccess
         {
             string ext = part == PagePart.Image ? "image" : part == PagePart.Text ? "txt" : part == PagePart.Annotation ? "ann" : "loc";
             return Path.Combine(document.Dir, page + "." + ext);
+        }
+
+        /// <summary>
+        /// The folder name of an entry name: "/" is a plain character of a name, so it is kept escaped as
+        /// %2F (and "%" as %25) instead of making a nested folder.
+        /// </summary>
+        internal static string DiskName(string name)
+        {
+            return name.Replace("%", "%25").Replace("/", "%2F");
+        }
+
+        /// <summary>
+        /// The entry name of a folder name (or of a relative folder path).
+        /// </summary>
+        internal static string EntryName(string diskName)
+        {
+            return diskName.Replace("%2F", "/").Replace("%25", "%");
         }
 
         internal static string[][] Read(string repository, string file)

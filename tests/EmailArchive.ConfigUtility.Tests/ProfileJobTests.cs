@@ -83,9 +83,9 @@ namespace EmailArchive.ConfigUtility.Tests
         }
 
         /// <summary>
-        /// A new SMTP profile with its tabs filled in; OK saves it and the main window lists it.
+        /// A new SMTP (or IMAP) profile with its tabs filled in; OK saves it and the main window lists it.
         /// </summary>
-        private string AddSmtpProfile()
+        private string AddProfile(EmailProtocol protocol = EmailProtocol.SMTP)
         {
             var container = NewSmtpProfile();
             string saved = null;
@@ -93,10 +93,22 @@ namespace EmailArchive.ConfigUtility.Tests
             var general = Tab<TabGeneralViewModel>(container);
             general.ID = _id;
             general.Address = "archive@example.com";
-            var rules = Tab<TabImportRulesViewModel>(container);
-            rules.IsFromConfigured = true;
-            rules.FromOperator = RuleOperatorAvailable.Equals;
-            rules.FromContent = "boss@example.com";
+            if (protocol == EmailProtocol.IMAP)
+            {
+                general.ID = _id + "-imap";
+                general.Protocol = EmailProtocol.IMAP;
+                general.ImapServer = "imap.example.com";
+                general.ImapPort = 993;
+                general.ImapUser = "mailbox@example.com";
+                general.MonitorFolder = "INBOX";
+            }
+            // Import rules are for SMTP profiles only.
+            foreach (var rules in container.AllTabsViewModels.OfType<TabImportRulesViewModel>())
+            {
+                rules.IsFromConfigured = true;
+                rules.FromOperator = RuleOperatorAvailable.Equals;
+                rules.FromContent = "boss@example.com";
+            }
             var mail = Tab<TabMailSettingsViewModel>(container);
             Assert.Equal(new[] { "DEFAULT" }, mail.Volumes);
             mail.DocName = "%(EmailSubject)";
@@ -117,18 +129,23 @@ namespace EmailArchive.ConfigUtility.Tests
         [Fact]
         public void ListShowsTheProfileFilesAndMarksBrokenOnes()
         {
-            var good = AddSmtpProfile();
+            var good = AddProfile();
             var broken = Path.Combine(LocalDirectoryUtil.GetProfilesDirectory(), _id + "-broken.xml");
             File.WriteAllText(broken, "<ImportProfile>");
+            // Well-formed, but with an element that the service's profile schema refuses.
+            var unknown = Path.Combine(LocalDirectoryUtil.GetProfilesDirectory(), _id + "-unknown.xml");
+            var xml = File.ReadAllText(good);
+            File.WriteAllText(unknown, xml.Insert(xml.LastIndexOf("</"), "<Unknown />"));
             _main.LoadProfiles();
             Assert.True(_main.Profiles.Single(p => p.FilePath == good).Valid);
             Assert.False(_main.Profiles.Single(p => p.FilePath == broken).Valid);
+            Assert.False(_main.Profiles.Single(p => p.FilePath == unknown).Valid);
         }
 
         [Fact]
         public void AddSavesTheProfileTheServiceReads()
         {
-            var path = AddSmtpProfile();
+            var path = AddProfile();
             Assert.Equal(_id + ".xml", Path.GetFileName(path));
             var profile = (ImportProfile)FileSerializeUtil.Deserialize(path, typeof(ImportProfile));
             Assert.Equal(EmailProtocol.SMTP, profile.EmailServerSettings.Protocol);
@@ -143,12 +160,16 @@ namespace EmailArchive.ConfigUtility.Tests
             Assert.Equal("Archived", profile.TagsSettings.Single().TagName);
             // Listed through the main window's loader, which checks the service's profile schema.
             Assert.True(_main.Profiles.Single(p => p.FilePath == path).Valid);
+            // An IMAP profile is loaded by the service's profile store under its mailbox.
+            AddProfile(EmailProtocol.IMAP);
+            var loaded = new Obnevio.EmailArchive.Store.StoreFactory().CreateStore(Obnevio.EmailArchive.Store.StoreType.Xml).LoadAllProfiles();
+            Assert.Equal("mailbox@example.com", loaded.Single(p => p.ID == _id + "-imap").Address);
         }
 
         [Fact]
         public void EditSavesUnderTheNewIdAndDeleteRemovesTheFile()
         {
-            var path = AddSmtpProfile();
+            var path = AddProfile();
             var row = _main.Profiles.Single(p => p.FilePath == path);
             // What EditProfileAction and App.ShowEditProfileWindow do, with the session the
             // licence-checked log-in would have opened.

@@ -9,12 +9,14 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Obnevio.EmailArchive;
 using Obnevio.EmailArchive.Email;
 using Obnevio.EmailArchive.Models;
 using Obnevio.EmailArchive.Store;
 using Obnevio.EmailArchive.Utils;
+using Obnevio.EmailArchive.Utils.ZalteNia;
 using Obnevio.LfLicense;
 using Xunit;
 
@@ -190,10 +192,11 @@ namespace EmailArchive.Service.Tests
             string multipart = "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n";
             string body = "--b1\r\nContent-Type: text/plain\r\n\r\nSee attached.\r\n--b1\r\nContent-Type: text/plain; name=\"note.txt\"\r\n"
                 + "Content-Disposition: attachment; filename=\"note.txt\"\r\n\r\nAttached note.\r\n--b1--";
-            List<string> replies = _service.Send("Archive@Test.example", ServiceFixture.Mail("archive@test.example", "Invoice 42", multipart, body));
+            List<string> replies = _service.Send("Archive@Test.example", ServiceFixture.Mail("archive@test.example", "Invoice 42 (part 1/2)", multipart, body));
             Assert.Equal(new[] { "220", "250", "250", "250", "354", "250", "221" }, replies.Select(r => r.Substring(0, 3)));
 
-            string doc = _service.WaitForDocument("Archive", "Invoice 42");
+            // "/" is a plain character of an entry name: one entry, kept on disk with "/" escaped.
+            string doc = _service.WaitForDocument("Archive", "Invoice 42 (part 1%2F2)");
             Assert.NotNull(doc);
             Assert.Equal("sender@test.example", Path.GetFileName(Path.GetDirectoryName(doc)));
             string entry = File.ReadAllText(Path.Combine(doc, "entry.xml"));
@@ -215,15 +218,41 @@ namespace EmailArchive.Service.Tests
         [Fact]
         public void WebServerAnswersTheOAuthConnectionApi()
         {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string tokenEndpoint = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/token/";
+            probe.Stop();
+            using (HttpListener tokenServer = new HttpListener())
             using (HttpClient http = new HttpClient { BaseAddress = new Uri(EmailArchiveImpl.EmbeddedServer.BaseUrl + "/") })
             {
+                tokenServer.Prefixes.Add(tokenEndpoint);
+                tokenServer.Start();
+                string form = null;
+                tokenServer.GetContextAsync().ContinueWith(task =>
+                {
+                    form = new StreamReader(task.Result.Request.InputStream).ReadToEnd();
+                    byte[] answer = Encoding.UTF8.GetBytes("{\"access_token\":\"at1\",\"refresh_token\":\"rt1\",\"expires_in\":3600,\"token_type\":\"Bearer\"}");
+                    task.Result.Response.ContentType = "application/json";
+                    task.Result.Response.OutputStream.Write(answer, 0, answer.Length);
+                    task.Result.Response.Close();
+                });
                 Func<string, StringContent> json = clientId => new StringContent("{\"ProfileId\":\"p-web\",\"ClientId\":\"" + clientId + "\",\"Scope\":\"mail\","
-                    + "\"AuthorizationEndpoint\":\"https://auth.test.example/authorize\",\"TokenEndpoint\":\"https://auth.test.example/token\"}", Encoding.UTF8, "application/json");
+                    + "\"AuthorizationEndpoint\":\"https://auth.test.example/authorize\",\"TokenEndpoint\":\"" + tokenEndpoint + "\"}", Encoding.UTF8, "application/json");
                 string id = http.PostAsync("api/OAuthConnection", json("c1")).Result.Content.ReadAsStringAsync().Result;
                 Assert.Contains("\"ClientId\":\"c1\"", http.GetStringAsync("api/OAuthConnection/" + id).Result);
                 Assert.Contains(id, http.GetStringAsync("api/OAuthConnection?profileId=p-web").Result);
                 Assert.Contains("\"ClientId\":\"c2\"", http.PutAsync("api/OAuthConnection/" + id, json("c2")).Result.Content.ReadAsStringAsync().Result);
-                Assert.StartsWith("https://auth.test.example/authorize?", http.GetStringAsync("api/OAuthConnection/" + id + "/url").Result);
+                string url = http.GetStringAsync("api/OAuthConnection/" + id + "/url").Result;
+                Assert.StartsWith("https://auth.test.example/authorize?", url);
+                string state = Regex.Match(url, "[?&]state=([^&]+)").Groups[1].Value;
+                http.GetStringAsync("api/OAuthConnectionCallback?code=code1&state=" + state).Wait();
+                Assert.Contains("code=code1", form);
+                OAuthConnection signedIn = DatabaseStore.Instance.GetOAuthConnection(id);
+                Assert.Null(signedIn.Error);
+                Assert.NotEqual("at1", signedIn.AccessToken);
+                Assert.Equal("at1", new MessageSealerWrapper().DecryptText(signedIn.AccessToken));
+                Assert.Equal("rt1", new MessageSealerWrapper().DecryptText(signedIn.RefreshToken));
+                Assert.True(signedIn.ExpirationTime > DateTime.UtcNow.AddMinutes(50));
                 Assert.Equal(HttpStatusCode.NoContent, http.DeleteAsync("api/OAuthConnection/" + id).Result.StatusCode);
                 Assert.Equal(HttpStatusCode.NotFound, http.GetAsync("api/OAuthConnection/" + id).Result.StatusCode);
                 Assert.Contains("<html", http.GetStringAsync("page/OAuthConnection").Result, StringComparison.OrdinalIgnoreCase);
@@ -239,7 +268,9 @@ namespace EmailArchive.Service.Tests
             using (SQLiteConnection cache = new SQLiteConnection("Data Source=" + Path.Combine(_service.Dir, "cache.db")))
             {
                 cache.Open();
-                Assert.True((long)new SQLiteCommand("select count(*) from eml_cache where type = 4", cache).ExecuteScalar() >= 1);
+                SQLiteCommand failed = new SQLiteCommand("select count(*) from eml_cache where type = @type", cache);
+                failed.Parameters.AddWithValue("@type", (int)CacheEmlType.Failed);
+                Assert.True((long)failed.ExecuteScalar() >= 1);
             }
             _service.CreateRepository("Later");
             Thread.Sleep(61000);

@@ -241,6 +241,7 @@ namespace Obnevio.EmailArchive.Utils
                 ClientSecret = Sealer.SafeDecryptText(connection.RawClientSecret),
                 RedirectURI = redirectURI,
                 CallbackURI = callbackURI,
+                State = connection.State,
                 CodeVerifier = connection.CodeVerifier,
             };
 

@@ -345,7 +345,7 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
 
         /// <summary>
         /// The first error of the named field, or of every field for an empty name; IMAP fields
-        /// count only for IMAP profiles and the address only for SMTP ones.
+        /// count only for IMAP profiles and the address is typed only for SMTP ones.
         /// </summary>
         private string Validation(string propertyName)
         {
@@ -386,6 +386,8 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
             {
                 return Resources.Error_TabGeneral_Property_Empty;
             }
+            // The service keys every profile by its address: an IMAP profile's is its mailbox.
+            Profile.Address = string.IsNullOrWhiteSpace(ImapSharedMailbox) ? ImapUser : ImapSharedMailbox;
             return null;
         }
     }
