@@ -163,7 +163,10 @@ namespace EmailArchive.ConfigUtility.Tests
             // An IMAP profile is loaded by the service's profile store under its mailbox.
             AddProfile(EmailProtocol.IMAP);
             var loaded = new Obnevio.EmailArchive.Store.StoreFactory().CreateStore(Obnevio.EmailArchive.Store.StoreType.Xml).LoadAllProfiles();
-            Assert.Equal("mailbox@example.com", loaded.Single(p => p.ID == _id + "-imap").Address);
+            var imap = loaded.Single(p => p.ID == _id + "-imap");
+            Assert.Equal("mailbox@example.com", imap.Address);
+            // A new profile's PDF pages are the standard colour quality, the service's page type 2.
+            Assert.Equal(2, imap.ImportSettings.PdfGeneratePageType);
         }
 
         [Fact]

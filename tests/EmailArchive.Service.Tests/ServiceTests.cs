@@ -18,6 +18,8 @@ using Obnevio.EmailArchive.Store;
 using Obnevio.EmailArchive.Utils;
 using Obnevio.EmailArchive.Utils.ZalteNia;
 using Obnevio.LfLicense;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Writer;
 using Xunit;
 
 namespace EmailArchive.Service.Tests
@@ -38,7 +40,8 @@ namespace EmailArchive.Service.Tests
         {
             Environment.SetEnvironmentVariable("OBNEVIO_REPOSITORY_ROOT", Path.Combine(Dir, "repos"));
             CreateRepository("Archive");
-            WriteProfile("archive@test.example", "Archive", "EmailSubject", "Invoice");
+            // PDF pages at the standard colour quality, as the configuration program saves a new profile.
+            WriteProfile("archive@test.example", "Archive", "EmailSubject", "Invoice", p => p.ImportSettings.PdfGeneratePageType = 2);
             WriteProfile("later@test.example", "Later", "EmailSubject", "");
             string serviceDir = Path.GetDirectoryName(typeof(EmailArchiveImpl).Assembly.Location);
             File.WriteAllText(Path.Combine(serviceDir, "config.xml"),
@@ -189,9 +192,12 @@ namespace EmailArchive.Service.Tests
         public void SmtpMailIsArchivedByTheProfileRulesWithTokensAndAttachment()
         {
             Assert.StartsWith("250", _service.Send("archive@test.example", ServiceFixture.Mail("archive@test.example", "Lunch"))[5]);
+            PdfDocumentBuilder pdf = new PdfDocumentBuilder();
+            pdf.AddPage(200, 200).AddText("pdf words", 12, new UglyToad.PdfPig.Core.PdfPoint(20, 100), pdf.AddStandard14Font(Standard14Font.Helvetica));
             string multipart = "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n";
             string body = "--b1\r\nContent-Type: text/plain\r\n\r\nSee attached.\r\n--b1\r\nContent-Type: text/plain; name=\"note.txt\"\r\n"
-                + "Content-Disposition: attachment; filename=\"note.txt\"\r\n\r\nAttached note.\r\n--b1--";
+                + "Content-Disposition: attachment; filename=\"note.txt\"\r\n\r\nAttached note.\r\n--b1\r\nContent-Type: application/pdf; name=\"scan.pdf\"\r\n"
+                + "Content-Disposition: attachment; filename=\"scan.pdf\"\r\nContent-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(pdf.Build()) + "\r\n--b1--";
             List<string> replies = _service.Send("Archive@Test.example", ServiceFixture.Mail("archive@test.example", "Invoice 42 (part 1/2)", multipart, body));
             Assert.Equal(new[] { "220", "250", "250", "250", "354", "250", "221" }, replies.Select(r => r.Substring(0, 3)));
 
@@ -204,6 +210,7 @@ namespace EmailArchive.Service.Tests
             Assert.Contains("<v>sender@test.example</v>", entry);
             Assert.Contains("Archived", entry);
             Assert.Contains("Attached note.", File.ReadAllText(Path.Combine(_service.WaitForDocument("Archive", "note*"), "1.txt")));
+            Assert.Equal("pdf words", File.ReadAllText(Path.Combine(_service.WaitForDocument("Archive", "scan*"), "1.txt")));
             Assert.Null(_service.WaitForDocument("Archive", "Lunch", 1));
         }
 

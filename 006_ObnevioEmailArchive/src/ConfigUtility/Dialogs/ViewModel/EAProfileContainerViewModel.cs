@@ -115,6 +115,8 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
             // New profiles default to IMAP. The import rules tab is still added below and is only
             // removed once the General tab raises PropertyChanged with IMAP selected.
             _profile.EmailServerSettings.Protocol = EmailProtocol.IMAP;
+            // PDF pages start at the standard colour quality (the service's page type 2).
+            _profile.ImportSettings.PdfGeneratePageType = 2;
 
             _allTabsViewModels = new ObservableCollection<ITabViewModel>();
             UpdateProfileBasedOnLoginResult(model);

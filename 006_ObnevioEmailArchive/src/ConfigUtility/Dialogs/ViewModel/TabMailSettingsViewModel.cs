@@ -74,9 +74,9 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
 
         public List<LFPdfPageTypeModel> PdfPageTypes { get; } = new List<LFPdfPageTypeModel>
         {
-            new LFPdfPageTypeModel(Resources.TabMailSettings_ComboBox_GeneratePageType_Standard, 0),
-            new LFPdfPageTypeModel(Resources.TabMailSettings_ComboBox_GeneratePageType_HighQuality, 1),
-            new LFPdfPageTypeModel(Resources.TabMailSettings_ComboBox_GeneratePageType_BlackAndWhite, 2),
+            new LFPdfPageTypeModel(Resources.TabMailSettings_ComboBox_GeneratePageType_Standard, 2),
+            new LFPdfPageTypeModel(Resources.TabMailSettings_ComboBox_GeneratePageType_HighQuality, 3),
+            new LFPdfPageTypeModel(Resources.TabMailSettings_ComboBox_GeneratePageType_BlackAndWhite, 1),
         };
 
         public string DocName
