@@ -134,7 +134,7 @@ namespace ImportAgent.Config.Tests
             ScheduleTabViewModel schedule = new ScheduleTabViewModel(profile) { ImportAtSpecifiedTimes = true };
             schedule.ImportSchedules.Add(new ScheduleSegment(new TimeOfWeek(DayOfWeek.Monday, 8, 30), new TimeOfWeek(DayOfWeek.Friday, 17, 45)));
             ProcessingTabViewModel processing = new ProcessingTabViewModel(profile) { OcrImageFile = true, OcrUseDefaultSettings = false, OcrLanguage = "German",
-                OcrOptimization = "2", OcrDeskew = true, OcrSpeckleSize = 4, SplitLargeTextToPages = true, NumberOfLinesPerPage = 57, PdfImportSetDPI = true, PdfImportDPISetting = 301 };
+                OcrOptimization = "2", OcrDeskew = true, OcrSpeckleSize = 4, SplitLargeTextToPages = true, NumberOfLinesPerPage = 57, PdfImportSetDPI = true, PdfImportDPISetting = 301, PdfGeneratePages = true };
             PostProcessingTabViewModel post = new PostProcessingTabViewModel(profile) { SucceedProcessFolder = "/tmp/done", SucceedProcessSubfolder = "ok%(Date)",
                 FailedProcessFolder = "/tmp/failed", FailedProcessSubfolder = "bad", NeedDeleteAfterMove = true, TimeNum = 12, TimeUnit = "Hours", ExceptionFolder = "/tmp/exc" };
             DocumentHandlingTabViewModel documents = new DocumentHandlingTabViewModel(profile) { ChangeExistingDoc = true, SelectedExistDocHandle = Obnevio.ImportAgent.Config.Model.DocHandling.UpdateExistingDocWithPrepending,
@@ -160,7 +160,10 @@ namespace ImportAgent.Config.Tests
                     "DocHandling", "EDocHandling", "CollisionHandling", "NewVersion" }
                     .Select(n => (string)attributes.First(a => (string)a.Attribute("name") == n).Attribute("value")));
             // Opened again for editing: the configured fields and the document handling come back.
-            IProfileInfo edited = ProfileAdapterUtil.ConvertToConfigProfile(ProfileSerializer.LoadProfile(name, true));
+            Profile saved = ProfileSerializer.LoadProfile(name, true);
+            // Pages from PDFs at the page type that a new profile starts with: standard (2), one the service takes.
+            Assert.Equal(2, saved.nGeneratePageType);
+            IProfileInfo edited = ProfileAdapterUtil.ConvertToConfigProfile(saved);
             Assert.Equal("%(Filename)", edited.ConfiguredFields.Single(f => f.FieldName == "Invoice No").FieldValue.Single());
             Assert.Equal(Obnevio.ImportAgent.Config.Model.DocHandling.UpdateExistingDocWithPrepending, edited.DocHandle);
             ProfileSerializer.DeleteProfile(name);

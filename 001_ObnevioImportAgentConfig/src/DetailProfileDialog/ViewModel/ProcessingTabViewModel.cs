@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
+using Obnevio.ImportAgent.Config.LocalResources;
 using Obnevio.ImportAgent.Config.Model;
 using Obnevio.ImportAgent.Config.Utils;
 using Obnevio.ImportAgent.Config.WPF;
@@ -28,7 +29,8 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             PdfIgnoreNativeText = source.PdfIgnoreNativeText;
             PdfImportSetDPI = source.PdfImportSetDPI;
             PdfImportDPISetting = source.PdfImportDPISetting;
-            PdfGeneratePageType = source.PdfGeneratePageType;
+            // A new profile's PDF pages start at the standard colour quality (the service's page type 2).
+            PdfGeneratePageType = profile.OpenExistingProfile ? source.PdfGeneratePageType : 2;
             OcrUseDefaultSettings = source.OcrUseDefaultSettings;
             OcrLanguage = source.OcrLanguage;
             OcrOptimization = source.OcrOptimization;
@@ -48,7 +50,12 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
         public bool AutoIndexRepo { get; set; }
         public bool SplitLargeTextToPages { get; set; }
         public int NumberOfLinesPerPage { get; set; }
-        public bool PdfGeneratePages { get; set; }
+        private bool _pdfGeneratePages;
+        public bool PdfGeneratePages
+        {
+            get { return _pdfGeneratePages; }
+            set { _pdfGeneratePages = value; OnPropertyChanged(); }
+        }
         public bool PdfKeepOriginal { get; set; }
         public bool PdfPerserveAnnotations { get; set; }
         public bool PdfImportMonochromeImage { get; set; }
@@ -80,6 +87,22 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
         public IList<string> OcrOptimizations
         {
             get { return new[] { "0", "1", "2" }; }
+        }
+
+        /// <summary>
+        /// The page types in the service's values: 1 black and white, 2 standard, 3 high quality.
+        /// </summary>
+        public IList<LFPdfPageTypeModel> PdfPageTypes
+        {
+            get
+            {
+                return new[]
+                {
+                    new LFPdfPageTypeModel(DialogResources.OptionsDlg_ComboBox_GeneratePageType_BlackAndWhite, 1),
+                    new LFPdfPageTypeModel(DialogResources.OptionsDlg_ComboBox_GeneratePageType_Standard, 2),
+                    new LFPdfPageTypeModel(DialogResources.OptionsDlg_ComboBox_GeneratePageType_HighQuality, 3),
+                };
+            }
         }
 
         #region ITabViewModel Members
