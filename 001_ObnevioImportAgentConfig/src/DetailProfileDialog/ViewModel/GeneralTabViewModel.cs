@@ -76,7 +76,12 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             set { _filterFiles = value; OnPropertyChanged("FilterFiles"); }
         }
 
-        public bool UseLocalObnevioFilesSettings { get; set; }
+        private bool _useLocalObnevioFilesSettings;
+        public bool UseLocalObnevioFilesSettings
+        {
+            get { return _useLocalObnevioFilesSettings; }
+            set { _useLocalObnevioFilesSettings = value; OnPropertyChanged(); }
+        }
         public bool ImportListFiles { get; set; }
         public bool ImportXmlFiles { get; set; }
         public bool ImportBriefcaseFiles { get; set; }

@@ -54,7 +54,12 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
         }
 
         public string FailedProcessSubfolder { get; set; }
-        public bool NeedDeleteAfterMove { get; set; }
+        private bool _needDeleteAfterMove;
+        public bool NeedDeleteAfterMove
+        {
+            get { return _needDeleteAfterMove; }
+            set { _needDeleteAfterMove = value; OnPropertyChanged(); }
+        }
         public bool LeaveReferencedFiles { get; set; }
         public int TimeNum { get; set; }
         public string TimeUnit { get; set; }

@@ -48,7 +48,12 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
         public bool OcrImageFile { get; set; }
         public bool FastGenerateText { get; set; }
         public bool AutoIndexRepo { get; set; }
-        public bool SplitLargeTextToPages { get; set; }
+        private bool _splitLargeTextToPages;
+        public bool SplitLargeTextToPages
+        {
+            get { return _splitLargeTextToPages; }
+            set { _splitLargeTextToPages = value; OnPropertyChanged(); }
+        }
         public int NumberOfLinesPerPage { get; set; }
         private bool _pdfGeneratePages;
         public bool PdfGeneratePages
