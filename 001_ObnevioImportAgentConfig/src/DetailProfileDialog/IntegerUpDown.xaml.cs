@@ -50,14 +50,14 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog
         /// Property Maximum
         /// </summary>
         public static readonly DependencyProperty MaximumProperty =
-            DependencyProperty.Register("MaximumProperty", typeof(int), typeof(IntegerUpDown),
+            DependencyProperty.Register("Maximum", typeof(int), typeof(IntegerUpDown),
             new PropertyMetadata(int.MaxValue));
 
         /// <summary>
         /// Property Minimum
         /// </summary>
         public static readonly DependencyProperty MinimumProperty =
-            DependencyProperty.Register("MinimumProperty", typeof(int), typeof(IntegerUpDown),
+            DependencyProperty.Register("Minimum", typeof(int), typeof(IntegerUpDown),
                 new PropertyMetadata(int.MinValue));
 
         /// <summary>
