@@ -79,11 +79,12 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog
             if (target is MultiValueControl control)
             {
                 //if there is no field value,add an extra field
-                if (control.FieldValueCopy.Count == 0)
+                if (!((e.NewValue as ObservableCollection<Model.LFFieldValueModel>) ?? Enumerable.Empty<Model.LFFieldValueModel>()).SequenceEqual(control.FieldValueCopy.Where(x => !x.IsExtra)))
                 {
-                    // The copy is seeded only while it is empty, so later assignments of
-                    // FieldValue, including the ones this control makes itself, never replace the
-                    // rows being edited.
+                    // The copy is reseeded only when the new value differs from its non-extra rows,
+                    // so the assignments this control makes itself never replace the rows being
+                    // edited.
+                    control.FieldValueCopy.Clear();
                     if (e.NewValue is ObservableCollection<Model.LFFieldValueModel> newValue)
                     {
                         foreach (var val in newValue.ToList())
