@@ -78,8 +78,16 @@ namespace Obnevio.ImportAgent.Config.Dialogs
         private void chkSelectAll_Click(object sender, RoutedEventArgs e)
         {
             // Runs after the header checkbox binding has changed IsSelectAll, so an uncheck here
-            // does not clear the fields; only the next uncheck does.
+            // clears the fields itself; the setter ran before the clear flag was set.
             this.Model.IsClearAll = true;
+            ToggleButton headerBox = sender as ToggleButton;
+            if (headerBox != null && headerBox.IsChecked != true)
+            {
+                foreach (LFFieldSelectionModel field in this.Model.AllFields)
+                {
+                    field.IsSelected = false;
+                }
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
