@@ -184,7 +184,17 @@ namespace Obnevio.ImportAgent.Config
 
             // A zero handle makes Icon.FromHandle throw, which sends the caller to the
             // ExtractIconEx fallback.
-            return Icon.FromHandle(shinfo.hIcon);
+            try
+            {
+                return (Icon)Icon.FromHandle(shinfo.hIcon).Clone();
+            }
+            finally
+            {
+                if (shinfo.hIcon != IntPtr.Zero)
+                {
+                    DestroyIcon(shinfo.hIcon);
+                }
+            }
         }
 
         /// <summary>
@@ -284,7 +294,18 @@ namespace Obnevio.ImportAgent.Config
         }
         public static Icon GetOverlayIcon(System.Drawing.Image originalIcon, System.Drawing.Image overlay, bool isLarge, bool isLeft)
         {
-            return System.Drawing.Icon.FromHandle(InnerDrawOverlayIcon(originalIcon, overlay, isLarge, isLeft).GetHicon());
+            using (var bitmap = InnerDrawOverlayIcon(originalIcon, overlay, isLarge, isLeft))
+            {
+                var hIcon = bitmap.GetHicon();
+                try
+                {
+                    return (Icon)System.Drawing.Icon.FromHandle(hIcon).Clone();
+                }
+                finally
+                {
+                    DestroyIcon(hIcon);
+                }
+            }
         }
 
         /// <summary>
@@ -345,7 +366,11 @@ namespace Obnevio.ImportAgent.Config
         {
             using (System.IO.Stream resource = GetPackResourceStream(uriPath))
             {
-                return Image.FromStream(resource);
+                // The image keeps reading from its stream, so it gets an in-memory copy that is not disposed.
+                var memory = new MemoryStream();
+                resource.CopyTo(memory);
+                memory.Position = 0;
+                return Image.FromStream(memory);
             }
         }
 
