@@ -147,9 +147,8 @@ namespace Obnevio.ImportAgent.Config.Model
                     return;
                 }
                 _selectedTemplate = value;
-                // A null value falls back to the first template. AllTemplates is never null, so an
-                // empty list throws here.
-                if (_selectedTemplate == null && this.AllTemplates != null)
+                // A null value falls back to the first template, if the list has any.
+                if (_selectedTemplate == null && this.AllTemplates != null && this.AllTemplates.Count > 0)
                 {
                     _selectedTemplate = this.AllTemplates[0];
                 }
@@ -260,7 +259,11 @@ namespace Obnevio.ImportAgent.Config.Model
         private List<string> GetTemplateFieldsNameList()
         {
             var list = new List<string>();
-            // Throws when no template is selected.
+            // Returns an empty list when no template is selected.
+            if (_selectedTemplate == null)
+            {
+                return list;
+            }
             foreach (var field in _selectedTemplate.Fields)
             {
                 list.Add(field.Name);
@@ -301,6 +304,7 @@ namespace Obnevio.ImportAgent.Config.Model
 
                 OnPropertyChanged("TemplateName");
                 OnPropertyChanged("SelectedIndividualFields");
+                OnPropertyChanged("SelectedTemplateFields");
             }
             else
             //Require hightlight the original select item in the dialog, when cancel is pressed (this says the popup cancel)
