@@ -46,7 +46,7 @@ namespace Obnevio.ImportAgent.Config.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ((Name == null) ? 0 : Name.GetHashCode()) ^ Id;
         }
     }
 }
