@@ -89,7 +89,7 @@ namespace Obnevio.ImportAgent.Config.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(FullPath);
         }
 
         public override string ToString()
