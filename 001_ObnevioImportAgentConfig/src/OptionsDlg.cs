@@ -1209,6 +1209,11 @@ namespace Obnevio.ImportAgent.Config
             // Settings are reloaded fresh rather than reusing those read in OptionsDlg_Load. This
             // keeps values not shown here, including any written by _bnConfigure_Click meanwhile.
             Settings settings = SettingsUtil.SafelyLoadSettings();
+            // The loader has already shown why the settings could not be read.
+            if (null == settings)
+            {
+                return;
+            }
             // The count is reloaded so the comparison below is against what is stored now, not
             // what was stored when the dialog opened.
             strOriginalCount = Persistence.LoadCount();
@@ -1382,6 +1387,11 @@ namespace Obnevio.ImportAgent.Config
         private void _bnConfigure_Click(object sender, System.EventArgs e)
         {
             Settings settings = SettingsUtil.SafelyLoadSettings();
+            // The loader has already shown why the settings could not be read.
+            if (null == settings)
+            {
+                return;
+            }
 
             // The settings are reloaded from storage rather than taken from the controls, so
             // unsaved edits in this dialog are not part of what gets saved after the cleanup
@@ -1424,7 +1434,14 @@ namespace Obnevio.ImportAgent.Config
             // is the saved one, not the user's unsaved choice.
             Settings settings = SettingsUtil.SafelyLoadSettings();
 
-            UpdateOCRLanguageList(settings, _cbUseDCC.Checked);
+            try
+            {
+                UpdateOCRLanguageList(settings, _cbUseDCC.Checked);
+            }
+            catch (Exception ex)
+            {
+                MessageBoxUtil.ShowMessage(this, ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         private void chkOCRAutoOrient_CheckedChanged(object sender, EventArgs e)
