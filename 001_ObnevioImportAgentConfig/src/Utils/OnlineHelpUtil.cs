@@ -39,10 +39,12 @@ namespace Obnevio.ImportAgent.Config.Utils
                     // Simplified: zh-CHS or zh-Hans.
                     // Traditional: zh-Hant or zh-CHT.
                     var countryCode = Thread.CurrentThread.CurrentUICulture.Name;
-                    // Only the names zh-CHS and zh-Hans select simplified Chinese; any other
+                    // Only the names zh-CHS, zh-Hans, zh-CN and zh-SG select simplified Chinese; any other
                     // Chinese culture name maps to "zh-hant".
                     if ((string.Equals(countryCode, "zh-CHS", StringComparison.OrdinalIgnoreCase))
-                        || (string.Equals(countryCode, "zh-Hans", StringComparison.OrdinalIgnoreCase)))
+                        || (string.Equals(countryCode, "zh-Hans", StringComparison.OrdinalIgnoreCase))
+                        || (string.Equals(countryCode, "zh-CN", StringComparison.OrdinalIgnoreCase))
+                        || (string.Equals(countryCode, "zh-SG", StringComparison.OrdinalIgnoreCase)))
                         localeTag = "zh-hans";
                     else
                         localeTag = "zh-hant";
