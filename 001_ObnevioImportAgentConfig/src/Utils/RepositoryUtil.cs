@@ -370,7 +370,7 @@ namespace Obnevio.ImportAgent.Config.Utils
         private LFFieldModel ConstructField(FieldInfo fieldInfo)
         {
            
-            // Defaults of date fields become a short date in UTC and date-time defaults become a
+            // Defaults of date fields become a short date and date-time defaults become a
             // UTC timestamp; text that does not parse is kept as it is.
             var value = RAUtil.ValueToString(fieldInfo.DefaultValue);
             //we have to do special treatment for date and time
@@ -378,7 +378,7 @@ namespace Obnevio.ImportAgent.Config.Utils
             {
                 DateTime dt;
                 if (DateTime.TryParse(value, out dt))
-                    value = dt.ToUniversalTime().ToShortDateString();
+                    value = dt.ToShortDateString();
             }
             else if(fieldInfo.FieldType == FieldType.DateTime)
             {
