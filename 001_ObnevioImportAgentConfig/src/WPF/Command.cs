@@ -47,7 +47,7 @@ namespace Obnevio.ImportAgent.Config.WPF
         private readonly Action _execute;
         private readonly Func<bool> _canExecute;
 
-        public ConfigCommand() : this(null) { }
+        public ConfigCommand() : this(() => { }) { }
         public ConfigCommand(Action execute) : this(execute, null) { }
         /// <summary>
         /// execute is required; a null canExecute leaves the command always enabled.
