@@ -36,7 +36,7 @@ namespace Obnevio.ImportAgent.Library
                     AccountId = accountId,
                     UserName = userName,
                     Password = password,
-                    CustomEndpoint = new System.Uri("https://acs." + _domain + "/ACS"),
+                    CustomEndpoint = new System.Uri("https://acs." + _domain.TrimStart('.') + "/ACS"),
                 });
             }
             catch(Exception e)
@@ -271,6 +271,8 @@ namespace Obnevio.ImportAgent.Library
                                     _roles.Add(parsedRole);
                                 }
                             }
+
+                            break;
                         }
                     }
                 }
