@@ -397,7 +397,7 @@ namespace Obnevio.ImportAgent.Library
 
             if (propUsesQuote && input[i] == antiQuote)
               state = ParseState.FormatQuote;
-            else if (input[i] == ')')
+            else if (input[i] == ')' && !propUsesQuote)
             {
               if (ReplaceToken(context, isLegacy, name.ToString(), prop.ToString(), format.ToString(), output, locale))
                 hasAny = true;
@@ -528,8 +528,8 @@ namespace Obnevio.ImportAgent.Library
       if (value != null)
         vType = value.GetType();
       
-      // Casts SourceValue to Token.Type for every definition, including FixedString ones.
-      bool isDateTokenWithNoFormat = (Token.Type)tokenDef.SourceValue == Token.Type.Date || (Token.Type)tokenDef.SourceValue == Token.Type.DateTime || (Token.Type)tokenDef.SourceValue == Token.Type.Time;
+      // Casts SourceValue to Token.Type only for Callback definitions.
+      bool isDateTokenWithNoFormat = tokenDef.SourceLocation == IATokenSource.Callback && ((Token.Type)tokenDef.SourceValue == Token.Type.Date || (Token.Type)tokenDef.SourceValue == Token.Type.DateTime || (Token.Type)tokenDef.SourceValue == Token.Type.Time);
 
       string s;
       // Integral and floating values without a format go through Convert.ToInt32, so they are
@@ -539,7 +539,7 @@ namespace Obnevio.ImportAgent.Library
         s = FormatInt(locale, format, value);
       else if (vType == typeof(String) || vType == typeof(Char) || vType == typeof(Guid))
         s = value.ToString();
-      else if (tokenDef.SourceLocation == IATokenSource.Callback && (Token.Type)tokenDef.SourceValue == Token.Type.Date)
+      else if (value != null && tokenDef.SourceLocation == IATokenSource.Callback && (Token.Type)tokenDef.SourceValue == Token.Type.Date)
       {
         s = FormatDate(locale, format, (DateTime)value);
 
