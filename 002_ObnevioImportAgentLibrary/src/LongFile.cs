@@ -29,7 +29,7 @@ namespace Obnevio.ImportAgent.Library
                 // Same test behind the prefix: in "\\?\UNC\srv\docs" the search from index 8 finds
                 // the backslash at 11, which is also the last one.
                 int unc = path.IndexOf("\\", 8);
-                if (path.LastIndexOf("\\", path.Length - 1) == unc)
+                if (path.StartsWith("\\\\?\\UNC\\", StringComparison.OrdinalIgnoreCase) && path.LastIndexOf("\\", path.Length - 1) == unc)
                     return System.IO.Directory.Exists(Helpers.GetNormalPath(path));
             }
             bool bRet = Helpers.PathExists(path);
