@@ -270,6 +270,12 @@ namespace Obnevio.ImportAgent.Library
                     hasChanges = true;
                 }
 
+                if (k.GetValue(OCR_IMPORT_MODIFIED_IMAGE)?.ToString() != settings.DccOcrSettings.ImportModifiedImage.ToString())
+                {
+                    k.SetValue(OCR_IMPORT_MODIFIED_IMAGE, settings.DccOcrSettings.ImportModifiedImage);
+                    hasChanges = true;
+                }
+
                 // Save user preference of using DCC OCR against local OCR
                 if (k.GetValue(DCC_ENABLED)?.ToString() != settings.UseDccOcr.ToString())
                 {
