@@ -234,6 +234,7 @@ namespace Obnevio.ImportAgent.Library
             profileDef.Attributes.Add(new IAAttributeDef() { Name = LINESPERPAGE, Value = XmlConvert.ToString(profile.nLinesPerPage) });
             //Add PDF options
             profileDef.Attributes.Add(new IAAttributeDef() { Name = PDFGENERATEPAGES, Value = XmlConvert.ToString(profile.bGeneratePDFPages) });
+            profileDef.Attributes.Add(new IAAttributeDef() { Name = PDFIMPORTMONO, Value = XmlConvert.ToString(profile.bImportMonoChromeImage) });
             profileDef.Attributes.Add(new IAAttributeDef() { Name = PDFIGNORENATIVETEXT, Value = XmlConvert.ToString(profile.bIgnoreNativeText) });
             profileDef.Attributes.Add(new IAAttributeDef() { Name = PDFKEEPORIGINAL, Value = XmlConvert.ToString(profile.bKeepOriginalPDF) });
             profileDef.Attributes.Add(new IAAttributeDef() { Name = PDFPDFIMAGEDPI, Value = XmlConvert.ToString(profile.nPDFImageDPI) });

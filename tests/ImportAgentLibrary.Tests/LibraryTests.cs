@@ -25,6 +25,7 @@ namespace ImportAgentLibrary.Tests
             profile.strTemplate = "Invoices";
             profile.strLfFolder = "\\Imports\\%(Date)";
             profile.bAllFiles = false;
+            profile.bImportMonoChromeImage = true;
             profile.scFilter.Add("*.pdf");
             profile.scFilter.Add("*.tif");
             profile.ldFields.AddOrUpdateValue("Customer", "%(Filename)");
@@ -46,6 +47,7 @@ namespace ImportAgentLibrary.Tests
                 Assert.Equal("Invoices", loaded.strTemplate);
                 Assert.Equal("\\Imports\\%(Date)", loaded.strLfFolder);
                 Assert.False(loaded.bAllFiles);
+                Assert.True(loaded.bImportMonoChromeImage);
                 Assert.Equal(new[] { "*.pdf", "*.tif" }, new List<string>(new[] { loaded.scFilter[0], loaded.scFilter[1] }));
                 Assert.Equal(new List<string> { "%(Filename)" }, loaded.ldFields["customer"]);
                 Assert.Equal(new List<string> { "a", "b" }, loaded.ldFields["Keywords"]);
