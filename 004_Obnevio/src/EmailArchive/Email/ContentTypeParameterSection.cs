@@ -90,8 +90,8 @@ namespace Obnevio.EmailArchive.Email
             this.IsQuotedValue = isQuotedValue;
             this.NeedDecode = needDecode;
 
-            // Value is computed once, here. Changing OriginValue later would not update it, and
-            // Merge appends to Value directly.
+            // Value is computed here. Merge extends OriginValue and recomputes Value for
+            // percent-encoded values, and appends to Value directly otherwise.
             this.Interpret();
         }
 
@@ -165,9 +165,19 @@ namespace Obnevio.EmailArchive.Email
             if (p2.Section - this.Section == 1)
             {
                 this.Section = p2.Section;
-                // Values are joined as already decoded per section. This is why each section is
-                // interpreted on its own when constructed.
-                this.Value += p2.Value;
+                // Percent-encoded values are joined raw and decoded together, so escapes split
+                // across sections form whole characters. Other values are joined as interpreted.
+                if (this.NeedDecode && !this.IsQuotedValue)
+                {
+                    this.OriginValue += (p2.NeedDecode && !p2.IsQuotedValue)
+                        ? p2.OriginValue
+                        : Uri.EscapeDataString(p2.Value ?? string.Empty);
+                    this.Interpret();
+                }
+                else
+                {
+                    this.Value += p2.Value;
+                }
                 return true;
             }
             return false;
