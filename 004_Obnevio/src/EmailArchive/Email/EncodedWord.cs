@@ -176,6 +176,7 @@ namespace Obnevio.EmailArchive.Email
                             {
                                 // Whitespace and CRLF folding between two encoded words is skipped
                                 // and never copied to output.
+                                state = Rfc2047ParseState.Normal;
                                 for (var i = index + 1; i < input.Length; i++)
                                 {
                                     if (input[i] == '\r')
