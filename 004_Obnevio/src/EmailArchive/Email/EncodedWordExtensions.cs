@@ -477,8 +477,9 @@ namespace Obnevio.EmailArchive.Email
             // Keys ignore case, and each name appears once because its sections are merged
             // together.
             var parameters = new Dictionary<string, ContentTypeParameter>(StringComparer.OrdinalIgnoreCase);
+            if (rawParameter == string.Empty) { return parameters; }
             var parsedParameters = ParseInternal(rawParameter);
-            // ParseInternal returns null for null or empty input, so this loop throws
+            // ParseInternal returns null for null input, so this loop throws
             // NullReferenceException there. TryParse reports that as false.
             foreach (var paras in parsedParameters)
             {
