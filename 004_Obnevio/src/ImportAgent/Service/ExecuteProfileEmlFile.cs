@@ -315,10 +315,10 @@ namespace Obnevio.ImportAgent.Service
             if (string.IsNullOrEmpty(subjectPrefixes))
                 subjectPrefixes = SUBJ_PREFIXES;
 
-            // A stored value ending in "|" yields an empty prefix, which StartsWith always
-            // matches; removing zero characters would then set found on every pass and the loop
-            // would never end.
-            var prefixes = subjectPrefixes.Split('|');
+            // Empty entries, such as from a stored value ending in "|", are dropped: StartsWith
+            // always matches an empty prefix, removing zero characters would then set found on
+            // every pass and the loop would never end.
+            var prefixes = subjectPrefixes.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (prefixes != null)
             {
