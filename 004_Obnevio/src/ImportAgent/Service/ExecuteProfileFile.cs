@@ -464,7 +464,7 @@ namespace Obnevio.ImportAgent.Service
 			{
 				List<string> values = _profile.ldFields[token] as List<string>;
 				FieldInfo fi = Field.GetInfo(token, session);
-				Object[] fieldValue = this.GetFieldValue(null, fi, values.ToArray(), ti);
+				Object[] fieldValue = this.GetFieldValue(null, fi, values.ToArray(), ti) ?? new Object[0];
 				for (int index = 0; index < fieldValue.Length; index++)
 				{
 					fieldValue[index] = ConstructFieldValue(fieldValue[index], fi.FieldType);
@@ -804,7 +804,7 @@ namespace Obnevio.ImportAgent.Service
 					foreach (DictionaryEntry item in profile.ldTags)
 					{
 						var taginfo = Tag.GetInfo(item.Key as string, LFDatabase);
-						LFDoc.AssignTag(taginfo, (string)item.Value);
+						LFDoc.AssignTag(taginfo, _tokenResolver.Parse(item.Value as string, ti));
 
 					}
 				}
@@ -1654,9 +1654,9 @@ namespace Obnevio.ImportAgent.Service
 				return;
 			}
 			LFFieldData.Remove(field.Name);
-			// When values is null, reading Length here throws; a non-grouped field with no profile
-			// values reaches this point with null.
-			if (values.Length == 0)
+			// A non-grouped field with no profile values reaches this point with null, which
+			// clears the field.
+			if (values == null || values.Length == 0)
 			{
 				LFFieldData.Add(field.Name, null);
 			}
