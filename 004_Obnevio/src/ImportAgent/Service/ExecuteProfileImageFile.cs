@@ -944,6 +944,7 @@ namespace Obnevio.ImportAgent.Service
                     doc.Create(parent, strDocName, EntryNameOption.autoNameNoExtension);
                 }
 
+                bCreated = true;
                 ImportImageOrTextToPage(context, doc, nPage, fi, bOCRImages, bIndexText);
 
                 LongFileInfo firstPage = new LongFileInfo(firstPagePath);
@@ -954,8 +955,6 @@ namespace Obnevio.ImportAgent.Service
                     new IAFileTokenSubstituteContext(profile.strMonitoredDirectory, fi),          // {file:} tokens
                     this                                                    // most {} tokens
                 });
-
-                bCreated = true;
 
                 // Fields are written only when the profile names a template or lists fields.
                 if (!string.IsNullOrEmpty(profile.strTemplate) || ((ListDictionary)profile.ldFields).Count > 0)
@@ -1048,7 +1047,7 @@ namespace Obnevio.ImportAgent.Service
                 catch
                 {
                 }
-                // Only a document that had its pages imported is deleted. Either way, null is
+                // Only a document that was created here is deleted. Either way, null is
                 // never returned on failure, because the exception is rethrown.
                 if (bCreated && doc != null)
                 {
