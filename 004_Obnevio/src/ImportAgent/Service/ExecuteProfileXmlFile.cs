@@ -72,7 +72,6 @@ namespace Obnevio.ImportAgent.Service
                         if (ocrElement != null)
                         {
                             _elements.Add(ocrElement);
-                            element.RemoveChild(ocrElement);
                         }
                     }
 
@@ -597,12 +596,12 @@ namespace Obnevio.ImportAgent.Service
                 }
                 int index = mCountOccurrences[fieldName];
 
-                object value = values[index];
-                if (value.GetType() == typeof(DateTime))
+                object value = (values != null) ? values[index] : null;
+                if (value is DateTime)
                 {
                     nodeWithNewValue.InnerText = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss"); //LF:dt_serializedformat is "yyyy-MM-ddTHH:mm:ss" which we don't want
                 }
-                else if (value.GetType() == typeof(TimeOfDay))
+                else if (value is TimeOfDay)
                 {
                     nodeWithNewValue.InnerText = ((TimeOfDay)value).ToString("HH:mm:ss"); //LF:tod_serializedformat is "yyyy-MM-ddTHH:mm:ss" which we don't want
                 }
@@ -611,7 +610,7 @@ namespace Obnevio.ImportAgent.Service
                     nodeWithNewValue.InnerText = Convert.ToString(value);
                 }
 
-                lfMetadataNode.FirstChild.ReplaceChild(nodeWithNewValue, fieldValueNode);
+                lfFieldValuesNode.ReplaceChild(nodeWithNewValue, fieldValueNode);
             }
 
             return true;
