@@ -17,10 +17,9 @@ namespace Obnevio.ImportAgent.Service
         ISettingProvider _settingProvider;
 
         /// <summary>
-        /// With PreserveSig false, a failed HRESULT surfaces as an exception instead of a return
-        /// code.
+        /// The HRESULT is returned as the result; a failed HRESULT is returned rather than thrown.
         /// </summary>
-        [DllImport("ole32.dll", ExactSpelling = true, CharSet = CharSet.Unicode, PreserveSig = false)]
+        [DllImport("ole32.dll", ExactSpelling = true, CharSet = CharSet.Unicode, PreserveSig = true)]
         public static extern int CLSIDFromProgID([MarshalAs(UnmanagedType.LPWStr)] string lpszProgID, out Guid pclsid);
 
 
@@ -75,11 +74,17 @@ namespace Obnevio.ImportAgent.Service
 
                 ocrEngine = new LfOmniOcrEngine();
                 ocrEngine.SetOcrEngineOptions(autoOrient, dccOrientation, decolumnize, optimization, language);
-                using (Task t = ocrEngine.OcrImageAsync(imageFile, textFile, locationFile))
+                Task t = ocrEngine.OcrImageAsync(imageFile, textFile, locationFile);
                 {
-                    // Waits at most 300 s. On timeout the engine is still disposed in finally.
+                    // Waits at most 300 s. On timeout the engine is disposed once the OCR task ends.
                     if (!t.Wait(300 * 1000))
+                    {
+                        LfOmniOcrEngine runningEngine = ocrEngine;
+                        ocrEngine = null;
+                        t.ContinueWith(_ => runningEngine.Dispose());
                         throw new TimeoutException();
+                    }
+                    t.Dispose();
                 }
             }
             catch
