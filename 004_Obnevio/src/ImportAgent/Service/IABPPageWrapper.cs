@@ -50,7 +50,10 @@ namespace Obnevio.ImportAgent.Service
 
             if (BPImageFile != null)
             {
-                Marshal.ReleaseComObject(BPImageFile);
+                if (Marshal.IsComObject(BPImageFile))
+                {
+                    Marshal.ReleaseComObject(BPImageFile);
+                }
                 BPImageFile = null;
             }
 
