@@ -157,7 +157,7 @@ namespace ImportAgent.Service.Tests
             }
             File.WriteAllText(Path.Combine(files, "page.txt"), "list page text");
             File.WriteAllText(Path.Combine(_in, "batch.lst"), string.Join("\r\n", "OBNEVIO IMPORT LIST", "FOLDERS(Listed)", "DOCUMENT(fromlist)",
-                "STARTFIELDS", "Mail", "listed", "ENDFIELDS", "STARTLIST", Path.Combine(files, "l.jpg"), "," + Path.Combine(files, "page.txt"), "ENDLIST"));
+                "STARTFIELDS", "Mail", "; the source comes next", "listed", "ENDFIELDS", "STARTLIST", Path.Combine(files, "l.jpg"), "," + Path.Combine(files, "page.txt"), "ENDLIST"));
             string xml = "<LF:importengine xmlns:LF=\"http://obnevio.com/namespaces/importengine\"><LF:document name=\"{0}\"><LF:metadata><LF:field_values>" +
                 "<LF:field_value name=\"Source\">%(Filename) via xml</LF:field_value></LF:field_values></LF:metadata><LF:pages><LF:page><LF:imagepart>" +
                 "<LF:fileref ref=\"{1}\"/></LF:imagepart></LF:page></LF:pages></LF:document></LF:importengine>";

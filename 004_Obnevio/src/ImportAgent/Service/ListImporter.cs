@@ -285,6 +285,9 @@ namespace Obnevio.ImportAgent.Service
                             this.ILChangeOcrOption(context, currentLine);
                             break;
 
+                        case ListImporterCommand.Comment:
+                            break;
+
                         default:
                             if (parseState == ListImportParseState.ReadFile)
                             {
