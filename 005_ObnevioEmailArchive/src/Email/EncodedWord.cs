@@ -175,6 +175,7 @@ namespace Obnevio.EmailArchive.Email
                             // "=?", and that character is handed back to Normal.
                             if (input.Length > (i + 2))
                             {
+                                state = Rfc2047ParseState.Normal;
                                 for (int z = i + 1; z < input.Length; z++)
                                 {
                                     if (input[z] == '\r')
@@ -196,7 +197,7 @@ namespace Obnevio.EmailArchive.Email
                                         // text after it is copied as is. The next word's prefix is
                                         // checked against the previous word's charset, language
                                         // and encoding, as in "=?UTF-8?B".
-                                        if (input[z] == '=' && input[z + 1] == '?')
+                                        if (input[z] == '=' && z + 1 < input.Length && input[z + 1] == '?')
                                         {
                                             // Adjacent base64 words with the same prefix are
                                             // joined and decoded together, so a multi-byte
