@@ -37,7 +37,7 @@ namespace Obnevio.EmailArchive.Email
 
         public LfMailParserErrorObjs Remove(string sEmlPath, Stream output)
         {
-            using (Stream stream = File.Open(sEmlPath, FileMode.Open))
+            using (Stream stream = File.Open(sEmlPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 return Remove(stream, output);
             }
@@ -120,12 +120,16 @@ namespace Obnevio.EmailArchive.Email
                 if (child.ContentDisposition == null
                     || child.ContentDisposition.Inline == false)
                 {
-                    // Drops the whole buffered attachment part. When this was the last part, the
-                    // closing boundary is put back, because it was read into the discarded buffer.
+                    // Drops the whole buffered attachment part. The boundary that ended it (closing or
+                    // next opening) is put back, because it was read into the discarded buffer.
                     _lines.Clear();
                     if (parentBoundaryEnd)
                     {
                         _lines.Add(parentBoundaryStart + "--");
+                    }
+                    else
+                    {
+                        _lines.Add(parentBoundaryStart);
                     }
                 }
             }
