@@ -24,7 +24,7 @@ namespace Obnevio.EmailArchive.Email
 		{
 			// FileMode.Open throws when the file does not exist, so a missing path surfaces as an
 			// exception rather than a false result.
-			using (var fileStream = System.IO.File.Open(sEmlPath, System.IO.FileMode.Open))
+			using (var fileStream = System.IO.File.Open(sEmlPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
 			{
 				return this.Parse(fileStream, out message);
 			}
