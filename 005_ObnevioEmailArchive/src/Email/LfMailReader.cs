@@ -78,6 +78,7 @@ namespace Obnevio.EmailArchive.Email
         public LfMailParserErrorObjs Read(Stream stream, out LfMailMessage message)
         {
             _streamReader = new LfEmailStreamReader(stream);
+            _errors = default(LfMailParserErrorObjs);
 
             message = new LfMailMessage();
             var err = ProcessMimeEntity(message, string.Empty);
