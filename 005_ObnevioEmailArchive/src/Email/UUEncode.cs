@@ -38,8 +38,8 @@ namespace Obnevio.EmailArchive.Email
                 foreach (string uuLine in strArr)
                 {
                     byte[] buf = Encoding.ASCII.GetBytes(uuLine);
-                    // A line starting with a backtick is the zero-length line that ends the data.
-                    if (buf[0] == 0x60) break;
+                    // A line starting with a backtick or a space is the zero-length line that ends the data.
+                    if (buf[0] == 0x60 || buf[0] == 0x20) break;
 
                     // The first character holds the byte count plus 32; for example 'M' gives 45
                     // bytes.
@@ -52,7 +52,7 @@ namespace Obnevio.EmailArchive.Email
                     {
                         // Each group of 4 characters carries 6 bits apiece and becomes 3 bytes;
                         // the loop stops once the declared count is reached.
-                        byte[] decoded = buf.Skip(i).Take(4).Select(b => (byte)((b - 32) & 0x3f)).ToArray();
+                        byte[] decoded = buf.Skip(i).Take(4).Select(b => (byte)((b - 32) & 0x3f)).Concat(Enumerable.Repeat((byte)0, 4)).Take(4).ToArray();
                         data[j++] = (byte)((decoded[0] << 2 | (decoded[1] >> 4)));
                         if (j == bufLen) break;
 
