@@ -423,7 +423,7 @@ namespace Obnevio.EmailArchive
                 Certificate = certificate,
                 CheckClientCertificate = checkClientCertificate,
                 ClientCertificateRequired = requireClientCertificate,
-                SslProtocols = System.Security.Authentication.SslProtocols.Default,
+                SslProtocols = System.Security.Authentication.SslProtocols.Default | System.Security.Authentication.SslProtocols.Tls11 | System.Security.Authentication.SslProtocols.Tls12,
                 DefaultGreeting = "Obnevio Email Archiver",
                 MaxNumberOfIncomingMails = _licenseChecker!.IsDemo ? DEMO_LIMIT : long.MaxValue,
                 MaxMailMessageSize = maxEmailSize
