@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Obnevio.EmailArchive.Email;
 using Obnevio.EmailArchive.Email.Model;
 using Obnevio.EmailArchive.Models;
@@ -16,6 +17,9 @@ namespace Obnevio.EmailArchive
     {
         ImportProfile _profile;
         EATokenResolver _tokenResolver;
+        // The profile's own folder settings, kept per settings object before the first message
+        // writes its resolved folders back into the shared profile.
+        static readonly ConditionalWeakTable<ImapServerSettingsDef, string[]> _rawFolders = new ConditionalWeakTable<ImapServerSettingsDef, string[]>();
 
         public EmailExecuteJob(ImportProfile profile)
         {
@@ -32,8 +36,9 @@ namespace Obnevio.EmailArchive
             // untouched.
             if (profile.EmailServerSettings != null && profile.EmailServerSettings.Protocol == EmailProtocol.IMAP)
             {
-                string pFolder = profile.ImapServerSettings.ProcessedFolder;
-                string eFolder = profile.ImapServerSettings.ErrorFolder;
+                string[] rawFolders = _rawFolders.GetValue(profile.ImapServerSettings, s => new[] { s.ProcessedFolder, s.ErrorFolder });
+                string pFolder = rawFolders[0];
+                string eFolder = rawFolders[1];
                 try
                 {
                     // A parse failure keeps the raw setting for both folders, because eFolder is
@@ -66,8 +71,8 @@ namespace Obnevio.EmailArchive
             var assignMetaWork = new AssignMetadataWork(session, new EmailAssignMetadataParameters(_profile, _tokenResolver, context));
             var createDocParam = new EmailCreateDocumentParameters(_tokenResolver, _profile, context, mailWrapper.Mail);
             // Resolves the IMAP processed and error folder tokens against this message and writes
-            // the result back into the shared profile, so a value holding tokens is replaced by
-            // its first resolved form and later messages see no tokens in it.
+            // the result back into the shared profile; the original settings are kept aside so
+            // each message resolves its own tokens.
             ParsePostProcessParameters(_profile, _tokenResolver, context);
 
             // In this mode the mail body is never stored: only attachments and the distribution
@@ -168,11 +173,11 @@ namespace Obnevio.EmailArchive
             if (!String.IsNullOrEmpty(_profile.AttachmentSettings.AttachmentExtensionList))
             {
                 // The whitelist is lower-cased and stripped of dots, so ".PDF, doc" gives "pdf"
-                // and " doc". Only the whole string is trimmed, so a space after a comma stays in
-                // the entry and that entry never matches.
+                // and "doc". Each entry is trimmed, so a space after a comma does not stop a
+                // match.
                 string[] whiteList = _profile.AttachmentSettings.AttachmentExtensionList.Trim()
                     .ToLower().Replace(".", "")
-                    .Split(new char[] { ',' });
+                    .Split(new char[] { ',' }).Select(s => s.Trim()).ToArray();
 
                 bool b = false;
                 foreach (var x in whiteList)

@@ -420,6 +420,18 @@ userdb {{
         }
 
         [Fact]
+        public void ImapProcessedFolderTokensAreResolvedForEachMessage()
+        {
+            StartProfile("tok@test.example", "Archive", "Tok", "BasicAuth", "archive", "Tokens", false, s => s.ProcessedFolder = "Done %(EmailSubject)");
+            foreach (string subject in new[] { "Tok one", "Tok two" })
+            {
+                _dovecot.Place("archive", "Tokens", ServiceFixture.Mail("tok@test.example", subject));
+                Assert.True(WaitFor(() => _dovecot.Mailboxes("archive").TryGetValue("Done " + subject, out int moved) && moved == 1),
+                    String.Join(", ", _dovecot.Mailboxes("archive")));
+            }
+        }
+
+        [Fact]
         public void GmailProfileLogsInWithTheOAuthDatabaseTokenOverXOAuth2AndDeletesArchivedMail()
         {
             _dovecot.Place("gmail", "INBOX", ServiceFixture.Mail("gmail@test.example", "Gmail one"));
