@@ -98,7 +98,7 @@ namespace Obnevio.EmailArchive.GoogleGmail
             var gmailClient = new GmailMessageClient(_userId, _connection);
 
             // blocking here should be fine given that we are using a COM API
-            var movedMessage = gmailClient.MoveMessage(uid, mailbox.Id, destination.Id).Result;
+            var movedMessage = gmailClient.MoveMessage(uid, mailbox?.Id, destination.Id).Result;
 
             // the message id should remain the same on a move
             return movedMessage.Id;
