@@ -105,7 +105,7 @@ namespace Obnevio.EmailArchive
             {
                 // An empty id means the root, so all top-level folders are listed unless
                 // subfolders are skipped; with that setting the root yields no folders.
-                return new List<LFMailboxInfo>();
+                monitoredFolder = new LFMailboxInfo();
             }
 
             if (string.IsNullOrEmpty(monitoredFolder.Id))
