@@ -67,7 +67,11 @@ namespace Obnevio.EmailArchive.Store
             _dbfile = string.IsNullOrEmpty(dbfile) ? Path.Combine(LocalDirectoryUtil.GetServiceDirectory(), "cache.db") : dbfile;
 
             // Make sure the db file is available
-            Directory.CreateDirectory(Path.GetDirectoryName(_dbfile));
+            string dbDirectory = Path.GetDirectoryName(_dbfile);
+            if (!string.IsNullOrEmpty(dbDirectory))
+            {
+                Directory.CreateDirectory(dbDirectory);
+            }
 
             // init db
             try
