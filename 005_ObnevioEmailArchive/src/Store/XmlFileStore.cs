@@ -227,13 +227,13 @@ namespace Obnevio.EmailArchive.Store
                             }
                             // When the address changes, the mailbox entry keeps its alias and
                             // profiles but is re-keyed: the alias now points to the new address.
-                            // If the new address already has an entry, TryAdd fails and the moved
-                            // profiles are dropped with the old key.
-                            if (newProfile.Address != existingProfileAddr)
+                            // If the new address already has an entry, the old entry is left as it
+                            // is and the profile joins the existing entry.
+                            if (!string.Equals(newProfile.Address, existingProfileAddr, StringComparison.InvariantCultureIgnoreCase) && !this._importProfiles.ContainsKey(newProfile.Address))
                             {
                                 foreach (KeyValuePair<string, string> addr in this._accountAddressMapping)
                                 {
-                                    if (addr.Value.Equals(existingProfileAddr))
+                                    if (string.Equals(addr.Value, existingProfileAddr, StringComparison.InvariantCultureIgnoreCase))
                                     {
                                         this._accountAddressMapping[addr.Key] = newProfile.Address;
                                         break;
