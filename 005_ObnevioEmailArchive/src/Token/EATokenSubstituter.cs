@@ -778,8 +778,8 @@ namespace Obnevio.EmailArchive.Token
 
             if (valueType == typeof(int) || valueType == typeof(uint) || valueType == typeof(short) || valueType == typeof(ushort) || valueType == typeof(float) || valueType == typeof(double) || valueType == typeof(long) || valueType == typeof(ulong) || valueType == typeof(decimal))
             {
-                // With no format, every numeric type goes through Convert.ToInt32, which rounds
-                // 2.5 to 2 and throws on values outside the int range.
+                // With no format, every numeric type is written with its own default string
+                // form, keeping fractions and the full range of the type.
                 strValue = FormatInt(locale, format, value);
             }
             else if (valueType == typeof(string) || valueType == typeof(char) || valueType == typeof(Guid))
@@ -838,7 +838,7 @@ namespace Obnevio.EmailArchive.Token
         private static string FormatInt(ILfLocale locale, string format, object value)
         {
             if (format.Length == 0)
-                return Convert.ToInt32(value).ToString();
+                return value.ToString();
 
             // -- Use the format string to format the integer value
             else
