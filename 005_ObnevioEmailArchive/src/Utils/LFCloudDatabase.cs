@@ -50,7 +50,7 @@ namespace Obnevio.EmailArchive.Utils
                     AccountId = accountId,
                     UserName = userName,
                     Password = sealer.DecryptText(password),
-                    CustomEndpoint = new Uri("https://acs." + _domain + "/ACS")
+                    CustomEndpoint = new Uri("https://acs." + _domain.TrimStart('.') + "/ACS")
                 });
             }
             catch (Exception ex)
@@ -286,6 +286,7 @@ namespace Obnevio.EmailArchive.Utils
                                     _roles.Add(role);
                                 }
                             }
+                            break;
                         }
                     }
                 }
