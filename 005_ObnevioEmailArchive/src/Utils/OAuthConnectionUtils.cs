@@ -140,9 +140,11 @@ namespace Obnevio.EmailArchive.Utils
 
         public static async Task RefreshCache(List<string> profileIds)
         {
-            // The semaphore is not released inside a finally block, so an exception from the store
-            // here blocks every later refresh and cleanup.
+            // The semaphore is released inside a finally block, so an exception from the store
+            // here does not block later refresh and cleanup.
             await semaphore.WaitAsync();
+            try
+            {
             var db = DatabaseStore.Instance;
             var connections = db.GetOAuthConnections();
             // Refreshes every listed profile's connection whether or not its token has expired;
@@ -165,12 +167,18 @@ namespace Obnevio.EmailArchive.Utils
                     }
                 }
             }
-            semaphore.Release();
+            }
+            finally
+            {
+                semaphore.Release();
+            }
         }
 
         public static async Task CleanupCache(List<string> profileIds, DateTime timestamp, int cacheLifetimeInMinutes)
         {
             await semaphore.WaitAsync();
+            try
+            {
             var db = DatabaseStore.Instance;
             var connections = db.GetOAuthConnections();
             var staleConnections = new List<string>();
@@ -209,7 +217,11 @@ namespace Obnevio.EmailArchive.Utils
             {
                 db.DeleteOAuthConnection(id);
             }
-            semaphore.Release();
+            }
+            finally
+            {
+                semaphore.Release();
+            }
         }
 
         private static async Task RunRefreshTokenFlow(OAuthConnection connection)
