@@ -228,7 +228,7 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
 
                 using (IAuthenticatedCryptoTransform encryptor = aes.CreateAuthenticatedEncryptor())
                 {
-                    using (CryptoStream xfs = new CryptoStream(output, encryptor, CryptoStreamMode.Write))
+                    using (CryptoStream xfs = new CryptoStream(output, encryptor, CryptoStreamMode.Write, true))
                     {
                         xfs.Write(plaintext, offset, length);
                         xfs.FlushFinalBlock();
@@ -307,10 +307,12 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
                         {
                             xfs.Write(sealedBytes, offset + 28, length - 28 - 16);
                             xfs.FlushFinalBlock();
-                            // This reads the IV's last four bytes as an int in machine byte order,
-                            // while Encrypt wrote them high byte first. On a little-endian
-                            // machine, messageNum 1 comes back as 16777216.
-                            messageNum = BitConverter.ToInt32(sealedBytes, offset + 24);
+                            // This reads the IV's last four bytes back in the reverse of the order
+                            // Encrypt wrote them, so messageNum 1 comes back as 1.
+                            byte[] messageNumBytes = new byte[4];
+                            Array.Copy(sealedBytes, offset + 24, messageNumBytes, 0, 4);
+                            Array.Reverse(messageNumBytes);
+                            messageNum = BitConverter.ToInt32(messageNumBytes, 0);
                             return length - 28 - 16;
                         }
                     }
@@ -374,6 +376,26 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
                 aes.IV = iv;
                 aes.CngMode = CngChainingMode.Gcm;
 
+                int remaining = length - 28 - 16;
+                byte[] buffer = new byte[remaining];
+                while (remaining > 0)
+                {
+                    int read = input.Read(buffer, buffer.Length - remaining, remaining);
+                    if (read <= 0)
+                    {
+                        throw new IOException("Unexpected EOF");
+                    }
+                    remaining -= read;
+                }
+                byte[] tag = new byte[16];
+                if (input.Read(tag, 0, 16) != 16)
+                {
+                    throw new IOException("Unexpected EOF");
+                }
+                // On a stream the tag trails the ciphertext, so the whole body is read first.
+                // The tag must be set before the decryptor is created, which takes the tag it
+                // checks at FlushFinalBlock.
+                aes.Tag = tag;
 
                 using (MemoryStream ms = new MemoryStream(plaintext, true))
                 {
@@ -381,29 +403,12 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
                     {
                         using (CryptoStream xfs = new CryptoStream(ms, decryptor, CryptoStreamMode.Write))
                         {
-                            int remaining = length - 28 - 16;
-                            byte[] buffer = new byte[4096];
-                            while (remaining > 0)
-                            {
-                                int read = input.Read(buffer, 0, Math.Min(buffer.Length, remaining));
-                                if (read <= 0)
-                                {
-                                    throw new IOException("Unexpected EOF");
-                                }
-                                xfs.Write(buffer, 0, read);
-                                remaining -= read;
-                            }
-                            byte[] tag = new byte[16];
-                            if (input.Read(tag, 0, 16) != 16)
-                            {
-                                throw new IOException("Unexpected EOF");
-                            }
-                            // On a stream the tag trails the ciphertext, so it can only be set
-                            // once the whole body has been read. It must still come before
-                            // FlushFinalBlock, which checks it.
-                            aes.Tag = tag;
+                            xfs.Write(buffer, 0, buffer.Length);
                             xfs.FlushFinalBlock();
-                            messageNum = BitConverter.ToInt32(kdfSalt, 24);
+                            byte[] messageNumBytes = new byte[4];
+                            Array.Copy(kdfSalt, 24, messageNumBytes, 0, 4);
+                            Array.Reverse(messageNumBytes);
+                            messageNum = BitConverter.ToInt32(messageNumBytes, 0);
                             return length - 28 - 16;
                         }
                     }
