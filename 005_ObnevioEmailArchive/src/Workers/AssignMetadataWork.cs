@@ -340,7 +340,7 @@ namespace Obnevio.EmailArchive.Workers
 		{
 			if(rawValue != null)
 			{
-				string value = Convert.ToString(rawValue);
+				string value = Convert.ToString(rawValue, CultureInfo.InvariantCulture);
 				// Number constraints use the custom expression syntax that ValidateMaskedNumber
 				// reads, not Regex.
 				if(!string.IsNullOrEmpty(value) && !ContainsToken(value))
