@@ -236,9 +236,12 @@ namespace Obnevio.EmailArchive.Workers
                         // On a password error only the PDF file is stored, with no pages, images
                         // or text.
                         UpdateNotGeneratePage(extractor);
-                        // The retry reads the same stream, which may already be past its start
-                        // after the failed attempt.
-                        extractor.ImportPDFStream(content, doc);
+                        // The retry reads a new stream from source.Content, starting at its
+                        // beginning.
+                        using (Stream retryContent = source.Content)
+                        {
+                            extractor.ImportPDFStream(retryContent, doc);
+                        }
                     }
                     else
                     {
