@@ -11,10 +11,10 @@ namespace Obnevio.EmailArchive.ConfigUtility.Commands
         private readonly Func<bool> _canExecute;
 
         /// <summary>
-        /// The parameterless constructor passes a null action and throws. This also affects
+        /// The parameterless constructor passes an action that does nothing. This is used by
         /// CommandBase.ProvideValue, which calls new T().
         /// </summary>
-        public ActionCommand() : this(null)
+        public ActionCommand() : this(_ => { })
         {
         }
 
