@@ -289,7 +289,7 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
             // the indexer again and show their errors. These names must match the ones Validation
             // checks.
             _validationTurnedOn = true;
-            OnPropertyChanged("CertificateThumbprint");
+            OnPropertyChanged(nameof(SelectedCertificate));
             OnPropertyChanged("Port");
             // An empty name runs every check, and null means no error.
             return this[string.Empty] == null;
@@ -365,7 +365,7 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
             }
             // An empty name is the whole-dialog query from IsValid. If both checks fail, only the
             // certificate message is returned.
-            if (propertyName == "CertificateThumbprint" || propertyName == "")
+            if (propertyName == "CertificateThumbprint" || propertyName == nameof(SelectedCertificate) || propertyName == "")
             {
                 if (RequiredTLS && _selectedCertificate == null)
                 {
