@@ -630,9 +630,9 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                MessageBoxUtil.ShowException(ex);
+                throw;
             }
             return profilePath;
         }
