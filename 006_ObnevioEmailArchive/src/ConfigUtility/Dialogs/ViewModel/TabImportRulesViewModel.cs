@@ -209,6 +209,12 @@ namespace Obnevio.EmailArchive.ConfigUtility.Dialogs.ViewModel
                 {
                     return;
                 }
+                // The simple form holds one rule per key, so a repeated key cannot be shown.
+                if (rules.Rules.GroupBy(r => r.Key, StringComparer.OrdinalIgnoreCase).Any(g => g.Count() > 1))
+                {
+                    IsSimpleRule = false;
+                    return;
+                }
                 foreach (var rule in rules.Rules)
                 {
                     if (String.Equals(rule.Key, _ruleKeyTo, StringComparison.OrdinalIgnoreCase))
