@@ -71,7 +71,10 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
                     throw new Exception(Resources.Error_MainWindow_ManageService);
                 }
 
-                sc.Start();
+                if (sc.Status == ServiceControllerStatus.Paused)
+                    sc.Continue();
+                else
+                    sc.Start();
                 int tryCount = 0;
                 while (true)
                 {
@@ -92,9 +95,9 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
                             break;
                         }
 
-                        // Any state other than StartPending means the start will not finish, so
-                        // waiting longer would not help.
-                        if (sc.Status != ServiceControllerStatus.StartPending)
+                        // Any state other than StartPending or ContinuePending means the start will
+                        // not finish, so waiting longer would not help.
+                        if (sc.Status != ServiceControllerStatus.StartPending && sc.Status != ServiceControllerStatus.ContinuePending)
                         {
                             throw new Exception(Resources.Error_MainWindow_StartService);
                         }
