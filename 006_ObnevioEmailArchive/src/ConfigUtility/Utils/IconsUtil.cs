@@ -14,6 +14,9 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
         public const int SMALL_ICON_SIZE = 16;
         public const int LARGE_ICON_SIZE = 32;
 
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern int DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// Pastes overlay into the bottom-left or bottom-right corner of original drawn at 16 or 32
         /// pixels; on the right a white overlay pixel keeps the icon's pixel.
@@ -80,7 +83,18 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
         /// </summary>
         public static Icon GetOverlayIcon(Image originalIcon, Image overlay, bool isLarge)
         {
-            return Icon.FromHandle(InnerDrawOverlayIcon(originalIcon, overlay, isLarge, true).GetHicon());
+            using (var bitmap = InnerDrawOverlayIcon(originalIcon, overlay, isLarge, true))
+            {
+                var hIcon = bitmap.GetHicon();
+                try
+                {
+                    return (Icon)Icon.FromHandle(hIcon).Clone();
+                }
+                finally
+                {
+                    DestroyIcon(hIcon);
+                }
+            }
         }
 
         /// <summary>
@@ -121,7 +135,11 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
         {
             using (var resource = System.Windows.Application.GetResourceStream(new Uri(uriPath)).Stream)
             {
-                return Image.FromStream(resource);
+                // The image keeps reading from its stream, so it gets an in-memory copy that is not disposed.
+                var memory = new System.IO.MemoryStream();
+                resource.CopyTo(memory);
+                memory.Position = 0;
+                return Image.FromStream(memory);
             }
         }
     }
