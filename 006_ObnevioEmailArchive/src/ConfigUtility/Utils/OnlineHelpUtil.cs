@@ -33,10 +33,12 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
                 else if (helpLang.StartsWith("zh"))
                 {
                     string zhlang = Thread.CurrentThread.CurrentCulture.Name;
-                    // Only zh-CHS and zh-CN map to simplified Chinese. Every other zh culture,
-                    // such as zh-SG, gets traditional.
+                    // Only zh-CHS, zh-Hans, zh-CN and zh-SG map to simplified Chinese. Every other
+                    // zh culture gets traditional.
                     if (string.Equals(zhlang, "zh-CHS", System.StringComparison.OrdinalIgnoreCase)
-                        || string.Equals(zhlang, "zh-CN", System.StringComparison.OrdinalIgnoreCase))
+                        || string.Equals(zhlang, "zh-Hans", System.StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(zhlang, "zh-CN", System.StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(zhlang, "zh-SG", System.StringComparison.OrdinalIgnoreCase))
                     {
                         helpLang = "zh-hans";
                     }
