@@ -12,7 +12,8 @@ using Xunit;
 namespace EmailArchive.Shared.Tests
 {
     /// <summary>
-    /// One test per job of the shared library: parse a mail, seal a secret, read a profile.
+    /// One test per job of the shared library: parse a mail, remove its attachments, seal a secret,
+    /// read a profile.
     /// </summary>
     public class SharedTests
     {
@@ -63,6 +64,26 @@ namespace EmailArchive.Shared.Tests
             LfAlternateView body = message.AlternateViews.Single();
             Assert.Equal("text/plain", body.ContentType.MediaType);
             Assert.Equal("Café at noon.", Encoding.UTF8.GetString(body.Content).TrimEnd());
+        }
+
+        [Fact]
+        public void AttachmentBeforeBodyKeepsItsSplitNameAndIsRemovedWhole()
+        {
+            string eml = "From: a@example.com\r\nTo: b@example.com\r\nSubject: s\r\nContent-Type: multipart/mixed; boundary=\"XYZ\"\r\n\r\n--XYZ\r\n" +
+                "Content-Type: application/octet-stream\r\nContent-Disposition: attachment; filename*0*=utf-8''%E8%8D; filename*1*=%AF.bin\r\n" +
+                "Content-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(Encoding.ASCII.GetBytes("attached data")) +
+                "\r\n--XYZ\r\nContent-Type: text/plain\r\n\r\nbody text\r\n--XYZ--\r\n";
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, eml, Encoding.ASCII);
+            Assert.True(new LfMailParser().Parse(path, out LfMailMessage message));
+            File.Delete(path);
+            Assert.Equal("\u836F.bin", message.Attachments.Single().Name);
+
+            MemoryStream output = new MemoryStream();
+            new LfAttachmentRemoval().Remove(Encoding.ASCII.GetBytes(eml), output);
+            string removed = Encoding.ASCII.GetString(output.ToArray());
+            Assert.DoesNotContain("filename", removed);
+            Assert.Contains("--XYZ\r\nContent-Type: text/plain\r\n\r\nbody text\r\n--XYZ--", removed);
         }
 
         [Fact]

@@ -98,7 +98,17 @@ namespace Obnevio.EmailArchive.Email
             if (p2.Section - Section == 1)
             {
                 this.Section = p2.Section;
-                Value += p2.Value;
+                // Percent-encoded values are joined raw and decoded together, so escapes split
+                // across sections form whole characters. Other values are joined as interpreted.
+                if (NeedDecode && !IsQuotedValue)
+                {
+                    OriginValue += (p2.NeedDecode && !p2.IsQuotedValue) ? p2.OriginValue : Uri.EscapeDataString(p2.Value ?? string.Empty);
+                    Interpret();
+                }
+                else
+                {
+                    Value += p2.Value;
+                }
                 return true;
             }
             else
