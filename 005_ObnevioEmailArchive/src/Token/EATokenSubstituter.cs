@@ -585,8 +585,6 @@ namespace Obnevio.EmailArchive.Token
                     // -- In a qutoed format text
                     case ParseState.Format:
                     {
-                        // Inside a quoted format, ')' still ends the token even if the closing
-                        // quote never came.
                         if (isLegacy || (isQuote && antiQuote == 0)) throw new NotSupportedException();
 
                         // 1.1 We have met a closing " for the format text
@@ -595,8 +593,8 @@ namespace Obnevio.EmailArchive.Token
                             // The only allowed situaton is double quote
                             state = ParseState.FormatQuote;
                         }
-                        // 1.2 If we have met the end of token. Note it's the end of token w/o an end quote
-                        else if (input[i] == ')')
+                        // 1.2 If we have met the end of token. Inside a quoted format ')' is text
+                        else if (input[i] == ')' && !isQuote)
                         {
                             // Go ahead to substitute
                             if (ReplaceToken(context, isLegacy, tokenBuff.ToString(), propertyNameBuff.ToString(), formatBuff.ToString(), output, locale))
