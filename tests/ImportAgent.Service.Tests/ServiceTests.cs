@@ -97,9 +97,11 @@ namespace ImportAgent.Service.Tests
             }
             new Obnevio.Imaging.LfiBitmapEncoder(Obnevio.Imaging.LfiContainerFormat.Tiff) { Frames = frames }.Save(Path.Combine(_in, "pages.tif"));
 
-            Run(NewProfile());
+            Profile profile = NewProfile();
+            profile.ldTags["Inbox"] = "from %(Filename)";
+            Run(profile);
 
-            Assert.Equal(new[] { "Mail", "from import", "scan" }, Values(Entry("Imports", "scan"), "template", "v", "tag"));
+            Assert.Equal(new[] { "Mail", "from scan", "scan" }, Values(Entry("Imports", "scan"), "template", "v", "tag"));
             Assert.Equal("1", (string)Entry("Imports", "scan").Attribute("pages"));
             Assert.Equal("2", (string)Entry("Imports", "pages").Attribute("pages"));
             Assert.True(File.Exists(Path.Combine(_repo, "root", "Imports", "pages", "2.image")));

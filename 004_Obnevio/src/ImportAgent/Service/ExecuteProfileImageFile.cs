@@ -1026,13 +1026,13 @@ namespace Obnevio.ImportAgent.Service
                     DeleteTempFile(firstPagePath);
                 }
 
-                // Tag values come straight from the profile, with no token substitution.
+                // Tag values have their tokens replaced, as the fields do.
                 if (((ListDictionary)profile.ldTags).Count > 0)
                 {
                     foreach (DictionaryEntry tag in (ListDictionary)profile.ldTags)
                     {
                         TagInfo ti1 = Tag.GetInfo((string)tag.Key, LFDatabase);
-                        doc.AssignTag(ti1, (string)tag.Value);
+                        doc.AssignTag(ti1, _tokenResolver.Parse((string)tag.Value, tiFirstPage));
                     }
                 }
             }
