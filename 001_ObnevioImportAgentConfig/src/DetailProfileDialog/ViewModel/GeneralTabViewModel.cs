@@ -8,7 +8,7 @@ using Obnevio.ImportAgent.Config.LocalResources;
 using Obnevio.ImportAgent.Config.Model;
 using Obnevio.ImportAgent.Config.WPF;
 using Obnevio.ImportAgent.Library;
-using dlg = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 
 namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
 {
@@ -98,9 +98,9 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
 
         private void BrowseFolder()
         {
-            using (dlg.FolderBrowserDialog browser = new dlg.FolderBrowserDialog { SelectedPath = MonitoredFolder ?? "" })
+            using (WinForms.FolderBrowserDialog browser = new WinForms.FolderBrowserDialog { SelectedPath = MonitoredFolder ?? "" })
             {
-                if (browser.ShowDialog(Owner.GetWin32Window()) == dlg.DialogResult.OK)
+                if (browser.ShowDialog(Owner.GetWin32Window()) == WinForms.DialogResult.OK)
                     MonitoredFolder = browser.SelectedPath;
             }
         }

@@ -7,7 +7,7 @@ using Obnevio.ImportAgent.Config.Model;
 using Obnevio.ImportAgent.Config.Utils;
 using Obnevio.ImportAgent.Config.WPF;
 using Obnevio.ImportAgent.Library;
-using dlg = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 
 namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
 {
@@ -96,9 +96,9 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
 
         private string BrowseFolder(string folder)
         {
-            using (dlg.FolderBrowserDialog browser = new dlg.FolderBrowserDialog { SelectedPath = folder ?? "" })
+            using (WinForms.FolderBrowserDialog browser = new WinForms.FolderBrowserDialog { SelectedPath = folder ?? "" })
             {
-                return browser.ShowDialog(Owner.GetWin32Window()) == dlg.DialogResult.OK ? browser.SelectedPath : folder;
+                return browser.ShowDialog(Owner.GetWin32Window()) == WinForms.DialogResult.OK ? browser.SelectedPath : folder;
             }
         }
 

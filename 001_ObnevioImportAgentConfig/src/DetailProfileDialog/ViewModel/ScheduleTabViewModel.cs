@@ -9,7 +9,7 @@ using Obnevio.ImportAgent.Config.LocalResources;
 using Obnevio.ImportAgent.Config.WPF;
 using Obnevio.ImportAgent.Library;
 
-using dlg = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 
 namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
 {
@@ -208,7 +208,7 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
         {
             AddScheduleSegDlg addDlg = new AddScheduleSegDlg();
 
-            if( addDlg.ShowDialog(Owner.GetWin32Window()) == dlg.DialogResult.OK )
+            if( addDlg.ShowDialog(Owner.GetWin32Window()) == WinForms.DialogResult.OK )
             {
                 ScheduleSegment segment = addDlg.Segment;
                 ImportSchedules.Add(segment);
@@ -221,7 +221,7 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             // replaced in place, keeping its position in the list.
             ScheduleSegment oldGroup = SelectedSchedule;
             AddScheduleSegDlg editDlg = new AddScheduleSegDlg(SelectedSchedule);
-            if( editDlg.ShowDialog(Owner.GetWin32Window()) == dlg.DialogResult.OK )
+            if( editDlg.ShowDialog(Owner.GetWin32Window()) == WinForms.DialogResult.OK )
             {
                 int idx = ImportSchedules.IndexOf(oldGroup);
                 ImportSchedules.RemoveAt(idx);
