@@ -2438,9 +2438,9 @@ namespace Obnevio.EmailArchive.Email
         {
             try
             {
-                List<MsgId> idz = ParseMsgId(input);
+                List<MsgId> msgIds = ParseMsgId(input);
                 ret = new List<string>();
-                foreach (MsgId m in idz)
+                foreach (MsgId m in msgIds)
                 {
                     ret.Add(m.ToString());
                 }

@@ -39,14 +39,14 @@ namespace Obnevio.EmailArchive.Token
                     value = _attachment.Name;
                     return true;
                 }
-                string edm = System.IO.Path.GetExtension(_attachment.Name);
+                string extension = System.IO.Path.GetExtension(_attachment.Name);
                 string str = _attachment.Name;
 
                 // Only the last extension is removed, so "a.tar.gz" becomes "a.tar". A name with
                 // no extension is kept whole.
-                if (edm?.Length > 0)
+                if (extension?.Length > 0)
                 {
-                    str = str.Substring(0, str.Length - edm.Length);
+                    str = str.Substring(0, str.Length - extension.Length);
                 }
                 value = str;
 

@@ -18,10 +18,10 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
         public static void OpenWebUrl(string url)
         {
             string tempFile = Path.Combine(Path.GetTempPath(), string.Format("LFEA{0}.url", DateTime.Now.Ticks));
-            using (StreamWriter wer = File.CreateText(tempFile))
+            using (StreamWriter writer = File.CreateText(tempFile))
             {
-                wer.WriteLine("[InternetShortcut]");
-                wer.WriteLine("URL=" + url);
+                writer.WriteLine("[InternetShortcut]");
+                writer.WriteLine("URL=" + url);
             }
 
             Process.Start(tempFile);
