@@ -29,8 +29,8 @@ namespace Obnevio.ImportAgent.Library
         /// <param name="outputFile"></param>
         public static void Serialize(object inputObj, string outputFile)
         {
-            // OpenWrite does not truncate, so writing shorter XML over an existing longer file may
-            // leave old bytes after the new content.
+            // LongFile.OpenWrite opens with FileMode.Create, so an existing longer file is truncated
+            // and no old bytes are left after the new content.
             using (FileStream outputStream = LongFile.OpenWrite(outputFile))
             {
                 Serialize(inputObj, outputStream);

@@ -226,8 +226,8 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
             }
            
 
-            // The profile is saved under the name captured at construction; the tabs may have
-            // changed the profile's own name.
+            // The name captured at construction goes in as the original name, so a profile that the
+            // tabs renamed is saved to a new file under its new name.
             ProfileSerializer.Save(_profile.ConvertToLibProfile(_profileName));
 
             // When an existing profile was renamed, the entry under the old name is then deleted.
