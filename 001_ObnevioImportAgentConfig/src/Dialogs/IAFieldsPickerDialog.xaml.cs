@@ -77,17 +77,10 @@ namespace Obnevio.ImportAgent.Config.Dialogs
 
         private void chkSelectAll_Click(object sender, RoutedEventArgs e)
         {
-            // Runs after the header checkbox binding has changed IsSelectAll, so an uncheck here
-            // clears the fields itself; the setter ran before the clear flag was set.
+            // Runs after the header checkbox binding has changed IsSelectAll, before the clear flag
+            // was set, so the selection is applied again with the flag set.
             this.Model.IsClearAll = true;
-            ToggleButton headerBox = sender as ToggleButton;
-            if (headerBox != null && headerBox.IsChecked != true)
-            {
-                foreach (LFFieldSelectionModel field in this.Model.AllFields)
-                {
-                    field.IsSelected = false;
-                }
-            }
+            this.Model.UpdateAllFieldsSelection();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

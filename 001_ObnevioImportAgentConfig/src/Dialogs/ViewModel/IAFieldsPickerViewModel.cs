@@ -257,7 +257,7 @@ namespace Obnevio.ImportAgent.Config.Dialogs.ViewModel
             OnPropertyChanged("LabelContent");
         }
 
-        private void UpdateAllFieldsSelection()
+        internal void UpdateAllFieldsSelection()
         {
             foreach (LFFieldSelectionModel field in _allFields)
             {
