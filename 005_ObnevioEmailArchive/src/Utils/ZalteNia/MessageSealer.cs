@@ -307,12 +307,7 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
                         {
                             xfs.Write(sealedBytes, offset + 28, length - 28 - 16);
                             xfs.FlushFinalBlock();
-                            // This reads the IV's last four bytes back in the reverse of the order
-                            // Encrypt wrote them, so messageNum 1 comes back as 1.
-                            byte[] messageNumBytes = new byte[4];
-                            Array.Copy(sealedBytes, offset + 24, messageNumBytes, 0, 4);
-                            Array.Reverse(messageNumBytes);
-                            messageNum = BitConverter.ToInt32(messageNumBytes, 0);
+                            messageNum = ReadMessageNum(sealedBytes, offset);
                             return length - 28 - 16;
                         }
                     }
@@ -405,15 +400,24 @@ namespace Obnevio.EmailArchive.Utils.ZalteNia
                         {
                             xfs.Write(buffer, 0, buffer.Length);
                             xfs.FlushFinalBlock();
-                            byte[] messageNumBytes = new byte[4];
-                            Array.Copy(kdfSalt, 24, messageNumBytes, 0, 4);
-                            Array.Reverse(messageNumBytes);
-                            messageNum = BitConverter.ToInt32(messageNumBytes, 0);
+                            messageNum = ReadMessageNum(kdfSalt, 0);
                             return length - 28 - 16;
                         }
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Reads the IV's last four bytes of the header at offset back in the reverse of the order
+        /// Encrypt wrote them, so messageNum 1 comes back as 1.
+        /// </summary>
+        private static int ReadMessageNum(byte[] header, int offset)
+        {
+            byte[] messageNumBytes = new byte[4];
+            Array.Copy(header, offset + 24, messageNumBytes, 0, 4);
+            Array.Reverse(messageNumBytes);
+            return BitConverter.ToInt32(messageNumBytes, 0);
         }
 
         /// <summary>
