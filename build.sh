@@ -19,11 +19,12 @@ export MONO_IOMAP=all
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 summary=$(mktemp)
 missing=0
-# One runner process an assembly; a process that lingers after its summary (threads blocked in
+# One runner process an assembly, with no app domain of its own: Mono can hang unloading one whose
+# timer thread is aborted mid-sort. A process that lingers after its summary (threads blocked in
 # native calls under Mono) is ended, and one that prints no summary in 15 minutes counts as failed.
 for dll in tests/*/bin/Debug/*.Tests.dll; do
     log=$(mktemp)
-    mono "$runner" "$dll" -parallel none -noshadow > "$log" 2>&1 &
+    mono "$runner" "$dll" -parallel none -noshadow -noappdomain > "$log" 2>&1 &
     pid=$!
     for ((i = 0; i < 900; i++)); do
         kill -0 $pid 2>/dev/null || break
