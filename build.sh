@@ -24,7 +24,7 @@ missing=0
 # native calls under Mono) is ended, and one that prints no summary in 15 minutes counts as failed.
 for dll in tests/*/bin/Debug/*.Tests.dll; do
     log=$(mktemp)
-    mono "$runner" "$dll" -parallel none -noshadow -noappdomain > "$log" 2>&1 &
+    mono "$runner" "$dll" -parallel none -noappdomain > "$log" 2>&1 &
     pid=$!
     for ((i = 0; i < 900; i++)); do
         kill -0 $pid 2>/dev/null || break
