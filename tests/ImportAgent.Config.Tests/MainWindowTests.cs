@@ -137,6 +137,12 @@ namespace ImportAgent.Config.Tests
                 OcrOptimization = "2", OcrDeskew = true, OcrSpeckleSize = 4, SplitLargeTextToPages = true, NumberOfLinesPerPage = 57, PdfImportSetDPI = true, PdfImportDPISetting = 301, PdfGeneratePages = true };
             PostProcessingTabViewModel post = new PostProcessingTabViewModel(profile) { SucceedProcessFolder = "/tmp/done", SucceedProcessSubfolder = "ok%(Date)",
                 FailedProcessFolder = "/tmp/failed", FailedProcessSubfolder = "bad", NeedDeleteAfterMove = true, TimeNum = 12, TimeUnit = "Hours", ExceptionFolder = "/tmp/exc" };
+            // Changing existing documents and merging metadata, switched on and off again, leave the create-new modes.
+            DocumentHandlingTabViewModel undone = new DocumentHandlingTabViewModel(profile) { ChangeExistingDoc = true, UpdateExistingMeta = true };
+            undone.ChangeExistingDoc = false;
+            undone.UpdateExistingMeta = false;
+            Assert.Equal(Obnevio.ImportAgent.Config.Model.DocHandling.CreateNewDoc, undone.DocHandle);
+            Assert.Equal(MetadataHandling.NotModifyExisting, undone.MetadataHandle);
             DocumentHandlingTabViewModel documents = new DocumentHandlingTabViewModel(profile) { ChangeExistingDoc = true, SelectedExistDocHandle = Obnevio.ImportAgent.Config.Model.DocHandling.UpdateExistingDocWithPrepending,
                 EdocHandle = EdocHandling.ReplaceEdoc, UpdateExistingMeta = true, SelectedExistMetaHandle = MetadataHandling.MergeMetadataWithNewDocFirst, NewVersion = true };
             ITabViewModel[] tabs = { general, properties, fields, tags, schedule, processing, post, documents };

@@ -68,11 +68,15 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
         if (value == _changeExistingDoc)
           return;
         _changeExistingDoc = value;
-        // Turning the flag on while the mode is still replace switches to appending, so the flag
-        // and the mode never disagree; turning it off leaves DocHandle as it is.
+        // Turning the flag on while the mode is still create-new switches to appending, and
+        // turning it off goes back to create-new, so the flag and the mode never disagree.
         if (_changeExistingDoc && DocHandle == DocHandling.CreateNewDoc)
         {
           DocHandle = DocHandling.UpdateExistingDocWithAppending;
+        }
+        else if (!_changeExistingDoc)
+        {
+          DocHandle = DocHandling.CreateNewDoc;
         }
         OnPropertyChanged("ChangeExistingDoc");
         OnPropertyChanged("DocHandle");
@@ -116,10 +120,14 @@ namespace Obnevio.ImportAgent.Config.DetailProfileDialog.ViewModel
           return;
         _updateExistingMeta = value;
         // Switching on merging from the default or replace mode picks existing-first merge; an
-        // existing merge mode is kept.
+        // existing merge mode is kept. Switching it off leaves a merge mode for the default.
         if (_updateExistingMeta && (MetadataHandle == default(MetadataHandling) || MetadataHandle == MetadataHandling.ReplaceMetadata))
         {
           MetadataHandle = MetadataHandling.MergeMetadataWithExistingFirst;
+        }
+        else if (!_updateExistingMeta && (MetadataHandle == MetadataHandling.MergeMetadataWithExistingFirst || MetadataHandle == MetadataHandling.MergeMetadataWithNewDocFirst))
+        {
+          MetadataHandle = default(MetadataHandling);
         }
         OnPropertyChanged("UpdateExistingMeta");
         OnPropertyChanged("MetadataHandle");
