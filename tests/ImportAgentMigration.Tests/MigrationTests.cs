@@ -103,9 +103,19 @@ namespace ImportAgentMigration.Tests
             File.WriteAllText(badPath, "not a profile");
             string log = Path.Combine(ToolDir, "MigrationLog.txt");
             File.Delete(log);
+            // An old-version profiles key with no profiles in it: nothing to move, the rest still runs.
+            Registry.LocalMachine.CreateSubKey(OldProfiles).Dispose();
+            using (RegistryKey settings = Registry.LocalMachine.CreateSubKey(Settings))
+            {
+                settings.DeleteValue("Migrated", false);
+            }
             try
             {
                 RunTool();
+                using (RegistryKey settings = Registry.LocalMachine.OpenSubKey(Settings))
+                {
+                    Assert.Equal("true", settings.GetValue("Migrated"));
+                }
 
                 Profile upgraded = ProfileSerializer.LoadProfile(name);
                 Assert.Equal("1.1", upgraded.SchemaVersion);
@@ -130,6 +140,11 @@ namespace ImportAgentMigration.Tests
                 File.Delete(badPath);
                 Directory.Delete(Path.Combine(eaDir, "Backup"), true);
                 Directory.Delete(Path.Combine(ProfileSerializer.ProfileDir, "Backup"), true);
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\Obnevio\Import Agent 8", false);
+                using (RegistryKey settings = Registry.LocalMachine.CreateSubKey(Settings))
+                {
+                    settings.DeleteValue("Migrated", false);
+                }
             }
         }
     }

@@ -46,50 +46,52 @@ namespace Obnevio.ImportAgent.Migration
                         if (profileNames == null || profileNames.Count == 0)
                         {
                             log.WriteLine("Migration finished. No profiles available.");
-                            return;
-                        }
-
-                        string tempDir = "";
-                        tempDir = GetTemporaryDirectory();
-                        log.WriteLine(string.Format("Create temp folder {0}", tempDir));
-                        foreach (string name in profileNames)
-                        {
-                            log.WriteLine(string.Format("Process profile {0}", name));
-                            try
-                            {
-                                Profile pf = LoadRegistry.LoadProfile(name);
-                                ProfileSerializer.Save(pf, tempDir);
-                            }
-                            catch (Exception e)
-                            {
-                                log.WriteLine(string.Format("**Error: Fail to migrate profile {0}. {1}", name, e.Message));
-                                success = false;
-                                break;
-                            }
-                        }
-
-                        if (success)
-                        {
-                            log.WriteLine("Copy to profile folder");
-                            try
-                            {
-                                if (!Directory.Exists(ProfileSerializer.ProfileDir))
-                                {
-                                    Directory.CreateDirectory(ProfileSerializer.ProfileDir);
-                                }
-                                MoveProfiles(tempDir, ProfileSerializer.ProfileDir);
-                            }
-                            catch (Exception e)
-                            {
-                                success = false;
-                                log.WriteLine(string.Format("**Error: Fail to copy profiles to target folder {0}. {1}", ProfileSerializer.ProfileDir, e.Message));
-                            }
-                        }
-
-                        if (success)
-                        {
-                            log.WriteLine("Migrated to profiles successfully.");
                             SetRegistry();
+                        }
+                        else
+                        {
+                            string tempDir = "";
+                            tempDir = GetTemporaryDirectory();
+                            log.WriteLine(string.Format("Create temp folder {0}", tempDir));
+                            foreach (string name in profileNames)
+                            {
+                                log.WriteLine(string.Format("Process profile {0}", name));
+                                try
+                                {
+                                    Profile pf = LoadRegistry.LoadProfile(name);
+                                    ProfileSerializer.Save(pf, tempDir);
+                                }
+                                catch (Exception e)
+                                {
+                                    log.WriteLine(string.Format("**Error: Fail to migrate profile {0}. {1}", name, e.Message));
+                                    success = false;
+                                    break;
+                                }
+                            }
+
+                            if (success)
+                            {
+                                log.WriteLine("Copy to profile folder");
+                                try
+                                {
+                                    if (!Directory.Exists(ProfileSerializer.ProfileDir))
+                                    {
+                                        Directory.CreateDirectory(ProfileSerializer.ProfileDir);
+                                    }
+                                    MoveProfiles(tempDir, ProfileSerializer.ProfileDir);
+                                }
+                                catch (Exception e)
+                                {
+                                    success = false;
+                                    log.WriteLine(string.Format("**Error: Fail to copy profiles to target folder {0}. {1}", ProfileSerializer.ProfileDir, e.Message));
+                                }
+                            }
+
+                            if (success)
+                            {
+                                log.WriteLine("Migrated to profiles successfully.");
+                                SetRegistry();
+                            }
                         }
                     }
                 }
