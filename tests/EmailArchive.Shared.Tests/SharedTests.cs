@@ -45,10 +45,16 @@ namespace EmailArchive.Shared.Tests
                 "Content-Disposition: attachment; filename=\"report.bin\"",
                 "",
                 Convert.ToBase64String(Encoding.ASCII.GetBytes("attached data")),
+                "--XYZ",
+                "Content-Type: application/octet-stream",
+                "Content-Transfer-Encoding: 8bit",
+                "Content-Disposition: attachment; filename*=iso-8859-1''caf%E9.txt",
+                "",
+                "Grüße",
                 "--XYZ--",
                 "");
             string path = Path.GetTempFileName();
-            File.WriteAllText(path, eml, Encoding.ASCII);
+            File.WriteAllText(path, eml, new UTF8Encoding(false));
 
             Assert.True(new LfMailParser().Parse(path, out LfMailMessage message));
             File.Delete(path);
@@ -58,9 +64,13 @@ namespace EmailArchive.Shared.Tests
             Assert.Equal("Jürgen Sender", message.From.Single().MailBoxList.Single().DisplayName);
             Assert.Equal(new[] { "rita@example.com", "bob@example.com" }, message.To.SelectMany(a => a.MailBoxList).Select(m => m.EmailAddress));
             Assert.Equal(new DateTime(2024, 1, 2, 10, 30, 0, DateTimeKind.Utc), message.DeliveryDate.ToUniversalTime());
-            LfAttachment attachment = message.Attachments.Single();
+            Assert.Equal(2, message.Attachments.Count);
+            LfAttachment attachment = message.Attachments[0];
             Assert.Equal("report.bin", attachment.Name);
             Assert.Equal("attached data", Encoding.ASCII.GetString(attachment.Content));
+            // An 8bit part keeps its bytes, and its file name is read in the charset it names.
+            Assert.Equal("café.txt", message.Attachments[1].Name);
+            Assert.StartsWith("Grüße", Encoding.UTF8.GetString(message.Attachments[1].Content));
             LfAlternateView body = message.AlternateViews.Single();
             Assert.Equal("text/plain", body.ContentType.MediaType);
             Assert.Equal("Café at noon.", Encoding.UTF8.GetString(body.Content).TrimEnd());

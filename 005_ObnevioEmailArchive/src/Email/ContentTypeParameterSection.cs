@@ -2,6 +2,7 @@
 
 using System;
 using System.Linq;
+using System.Net;
 using System.Text;
 
 #endregion
@@ -45,8 +46,9 @@ namespace Obnevio.EmailArchive.Email
             }
             else if (NeedDecode)
             {
-                // Percent-escaped values are unescaped without applying Charset.
-                this.Value = string.IsNullOrEmpty(OriginValue) ? string.Empty : Uri.UnescapeDataString(OriginValue);
+                // Percent escapes give bytes, which are read in Charset (UTF-8 when none is named).
+                byte[] escaped = Encoding.ASCII.GetBytes((OriginValue ?? string.Empty).Replace("+", "%2B"));
+                this.Value = LfMailStringUtil.GetEncoding(Charset, Encoding.UTF8).GetString(WebUtility.UrlDecodeToBytes(escaped, 0, escaped.Length));
             }
             else
             {

@@ -137,7 +137,8 @@ namespace Obnevio.EmailArchive.Email
 				switch (encoding)
 				{
 					case LfTransferEncoding.SevenBit:
-						return Encoding.ASCII.GetBytes(transferEncodedMessage);
+						// 8bit parts arrive here too (the header processor maps 8bit to SevenBit).
+						return Encoding.GetEncoding(28591).GetBytes(transferEncodedMessage);
 					case LfTransferEncoding.Base64:
 						return Convert.FromBase64String(transferEncodedMessage);
 					case LfTransferEncoding.QuotedPrintable:
@@ -145,9 +146,9 @@ namespace Obnevio.EmailArchive.Email
 					case LfTransferEncoding.UUEncode:
 						return UUEncode.Decode(transferEncodedMessage);
 					default:
-						// 8bit, binary and unrecognised encodings are all read as ASCII;
-						// characters above 0x7F become '?'.
-						return Encoding.ASCII.GetBytes(transferEncodedMessage);
+						// Binary and unrecognised encodings hold one byte per char, as the stream
+						// reader read them, so Latin-1 gives those bytes back.
+						return Encoding.GetEncoding(28591).GetBytes(transferEncodedMessage);
 				}
 			}
 			catch

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Text;
 
 namespace Obnevio.EmailArchive.Email
@@ -108,10 +109,10 @@ namespace Obnevio.EmailArchive.Email
             }
             else if (this.NeedDecode)
             {
-                // Decoding always uses UTF-8 through Uri.UnescapeDataString. Charset is not
-                // consulted. Sequences that don't form valid escapes are left as they are.
-                this.Value = string.IsNullOrEmpty(this.OriginValue) ? string.Empty
-                    : Uri.UnescapeDataString(this.OriginValue);
+                // Percent escapes give bytes, which are read in Charset (UTF-8 when none is named).
+                // Sequences that don't form valid escapes are left as they are.
+                byte[] escaped = Encoding.ASCII.GetBytes((this.OriginValue ?? string.Empty).Replace("+", "%2B"));
+                this.Value = LfMailStringUtil.GetEncoding(this.Charset, Encoding.UTF8).GetString(WebUtility.UrlDecodeToBytes(escaped, 0, escaped.Length));
             }
             else
             {
