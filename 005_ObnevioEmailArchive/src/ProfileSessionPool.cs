@@ -273,7 +273,7 @@ namespace Obnevio.EmailArchive
                     // The user name is built as "!" + resourceId + ";" + applicationKey. For
                     // example, resource "R1" and key "K" give "!R1;K".
                     string userName = GenerateUserName(repository.ResourceId, repository.ApplicationKey);
-                    string password = string.Empty;
+                    string password = DerivePassword(repository.ResourceId, repository.ApplicationKey, repository.SharedSecret);
 
                     var settings = new CloudTicketRequestSettings()
                     {

@@ -16,5 +16,7 @@ namespace Obnevio.EmailArchive.Models
         public string ApplicationKey { get; set; }
 
         public string ResourceId { get; set; }
+
+        public string SharedSecret { get; set; }
     }
 }

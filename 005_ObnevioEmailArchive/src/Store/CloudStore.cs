@@ -66,7 +66,8 @@ namespace Obnevio.EmailArchive.Store
                     AcsEndPoint = _cloudConfig.AcsEndPoint,
                     AccountId = accountID,
                     ApplicationKey = _cloudConfig.AcsApplicationKey,
-                    ResourceId = resourceId
+                    ResourceId = resourceId,
+                    SharedSecret = _cloudConfig.AcsSharedSecret
                 };
             }
 
