@@ -47,9 +47,10 @@ namespace Obnevio.EmailArchive.Email
 
         /// <summary>
         /// Returns true with the next line, without its terminator, and false once the stream is
-        /// exhausted. CRLF and a bare LF both end a line. A final line with no terminator is still
-        /// returned as true, and the next call then returns false. An empty stream returns false on
-        /// the first call.
+        /// exhausted. CRLF and a bare LF both end a line; a bare LF that ends the stream stays on
+        /// the last line, so a caller writing lines back keeps it. A final line with no terminator
+        /// is still returned as true, and the next call then returns false. An empty stream returns
+        /// false on the first call.
         /// </summary>
         public bool ReadLine(out string response)
         {

@@ -19,7 +19,7 @@ namespace Obnevio.EmailArchive.ConfigUtility.Utils
         }
 
         /// <summary>
-        /// Returns null when the key or the value is missing. System reads HKLM and any other level
+        /// Returns null when the key or the value is missing. Public reads HKLM and any other level
         /// reads HKCU.
         /// </summary>
         public static object GetRegistryKeyValue(string keyPath, string valueName, RegistryValueLevel level)
