@@ -136,18 +136,17 @@ namespace Obnevio.EmailArchive.Email
 			{
 				switch (encoding)
 				{
-					case LfTransferEncoding.SevenBit:
-						// 8bit parts arrive here too (the header processor maps 8bit to SevenBit).
-						return Encoding.GetEncoding(28591).GetBytes(transferEncodedMessage);
 					case LfTransferEncoding.Base64:
 						return Convert.FromBase64String(transferEncodedMessage);
 					case LfTransferEncoding.QuotedPrintable:
 						return QuotedPrintable.Decode(transferEncodedMessage);
 					case LfTransferEncoding.UUEncode:
 						return UUEncode.Decode(transferEncodedMessage);
+					case LfTransferEncoding.SevenBit:
 					default:
-						// Binary and unrecognised encodings hold one byte per char, as the stream
-						// reader read them, so Latin-1 gives those bytes back.
+						// 7bit, 8bit (which the header processor maps to SevenBit), binary and
+						// unrecognised encodings hold one byte per char, as the stream reader read
+						// them, so Latin-1 gives those bytes back.
 						return Encoding.GetEncoding(28591).GetBytes(transferEncodedMessage);
 				}
 			}
