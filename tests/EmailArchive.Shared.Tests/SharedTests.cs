@@ -82,18 +82,19 @@ namespace EmailArchive.Shared.Tests
             string eml = "From: a@example.com\r\nTo: b@example.com\r\nSubject: s\r\nContent-Type: multipart/mixed; boundary=\"XYZ\"\r\n\r\n--XYZ\r\n" +
                 "Content-Type: application/octet-stream\r\nContent-Disposition: attachment; filename*0*=utf-8''%E8%8D; filename*1*=%AF.bin\r\n" +
                 "Content-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(Encoding.ASCII.GetBytes("attached data")) +
-                "\r\n--XYZ\r\nContent-Type: text/plain\r\n\r\nbody text\r\n--XYZ--\r\n";
+                "\r\n--XYZ\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\nbody text Grüße\r\n--XYZ--\r\n";
             string path = Path.GetTempFileName();
-            File.WriteAllText(path, eml, Encoding.ASCII);
+            File.WriteAllText(path, eml, new UTF8Encoding(false));
             Assert.True(new LfMailParser().Parse(path, out LfMailMessage message));
             File.Delete(path);
             Assert.Equal("\u836F.bin", message.Attachments.Single().Name);
 
             MemoryStream output = new MemoryStream();
-            new LfAttachmentRemoval().Remove(Encoding.ASCII.GetBytes(eml), output);
-            string removed = Encoding.ASCII.GetString(output.ToArray());
+            new LfAttachmentRemoval().Remove(Encoding.UTF8.GetBytes(eml), output);
+            // The 8bit body keeps its bytes.
+            string removed = Encoding.UTF8.GetString(output.ToArray());
             Assert.DoesNotContain("filename", removed);
-            Assert.Contains("--XYZ\r\nContent-Type: text/plain\r\n\r\nbody text\r\n--XYZ--", removed);
+            Assert.Contains("--XYZ\r\nContent-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\nbody text Grüße\r\n--XYZ--", removed);
         }
 
         [Fact]

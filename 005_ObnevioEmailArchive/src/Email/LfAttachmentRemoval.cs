@@ -46,9 +46,10 @@ namespace Obnevio.EmailArchive.Email
         public LfMailParserErrorObjs Remove(Stream input, Stream output)
         {
             LfMailParserErrorObjs errorObjs;
-            // ASCII output with a 16 KB buffer; leaveOpen is true, so disposing the writer flushes
-            // it but leaves the caller's stream open.
-            _streamWriter = new StreamWriter(output, Encoding.ASCII, 16 * 1024, true);
+            // Latin-1 output, so each char that the stream reader made of a byte is written back as
+            // that byte, with a 16 KB buffer; leaveOpen is true, so disposing the writer flushes it
+            // but leaves the caller's stream open.
+            _streamWriter = new StreamWriter(output, Encoding.GetEncoding(28591), 16 * 1024, true);
             try
             {
                 _lines = new List<string>();
